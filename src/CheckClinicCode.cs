@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CheckClinicCode : MonoBehaviour
+{
+    public GameObject warningSign;
+    public Button rdvButton;
+
+    void Start()
+    {
+        
+    }
+
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CheckTarifs : MonoBehaviour
+{
+    public GameObject tarifsWarning;
+    public GameObject drVetoWarning;
+
+    void Start()
+    {
+        Check();
+    }
+
+    /// <summary>
+    /// The price warning shows when every price is zero or the list is empty.
+    /// </summary>
+    public void Check()
+    {
+        bool isEverythingNull = true;
+        Dictionary<string, float> dico = ClinicManager.Instance.GetTarifs();
+        foreach (var item in dico)
+        {
+            if(item.Value != 0)
+            {
+                isEverythingNull = false;
+            }
+        }
+        tarifsWarning.SetActive(isEverythingNull);
+        drVetoWarning.SetActive(ClinicManager.Instance.GetPartner() == "DRVETO");
+    }
+
+}

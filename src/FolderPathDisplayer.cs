@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using Susanin.FSE;
+
+public class FolderPathDisplayer : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
