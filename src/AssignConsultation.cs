@@ -12,7 +12,7 @@ public class AssignConsultation : MonoBehaviour
     public TMP_Dropdown hours; 
     public TMP_Dropdown minutes;
     public TMP_Dropdown vets;
-    public Calendar calendar;
+    public Paroxe.SuperCalendar.Calendar calendar;
     public TMP_Text contactNameTextObject;
     public TMP_Text contactPhoneTextObject;
     public TMP_Text contactEmailTextObject;

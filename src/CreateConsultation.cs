@@ -18,7 +18,7 @@ public class CreateConsultation : MonoBehaviour
     public TMP_Dropdown vets;
     Dictionary<string, int> veterinariesDico;
 
-    public Calendar calendar;
+    public Paroxe.SuperCalendar.Calendar calendar;
 
     ConsultIcon currentlySelectedConsultIcon;
 

@@ -146,7 +146,7 @@ public class InterfaceManager : MonoBehaviour
         ShowScreen(currentPanel.returnPanel.GetComponent<CustomPanel>(), true);
     }
     
-    public void ShowScreen(CustomPanel prefab, object payload, bool isReturn = false, float durationTime = .5f)
+    public void ShowScreen(CustomPanel prefab, object payload = null, bool isReturn = false, float durationTime = .5f)
     {
         // Asking for the panel that is already shown does nothing, so repeated clicks do not stack
         // copies.

@@ -40,7 +40,7 @@ public static class JSONUtilities
             });
     }
 
-    public static string GetCleanString(JSONObject obj)
+    public static string GetCleanString(this JSONObject obj)
     {
         if (obj == null || obj.IsNull)
         {
@@ -65,7 +65,7 @@ public static class JSONUtilities
         Debug.LogWarning("Optionnal field " + name + " not found! - Might be normal");
     }
 
-    public static Texture2D GetJsonAsPicture(string picture)
+    public static Texture2D GetJsonAsPicture(this string picture)
     {
         if (!string.IsNullOrEmpty(picture))
         {
@@ -80,7 +80,7 @@ public static class JSONUtilities
         }
         return null;
     }
-    public static string GetPictureAsJson(Texture2D tex)
+    public static string GetPictureAsJson(this Texture2D tex)
     {
         return Convert.ToBase64String(ImageConversion.EncodeToPNG(tex));
     }

@@ -24,7 +24,7 @@ public class RequestError
 public static class RequestsManager
 {
     public static string domainURL = "https://api.vetconsult.example";
-    private static string baseUrl = domainURL + "/api/";
+    private static string baseUrl => domainURL + "/api/";
     /// <summary>
     /// Loaded lazily from PlayerPrefs once, then kept in memory; each new token is written back at
     /// once.

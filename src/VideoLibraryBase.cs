@@ -81,7 +81,7 @@ public abstract class VideoLibraryBase : MonoBehaviour
     /// Always acts on videoPlayer and ignores source. The parameter only lets this match the
     /// loopPointReached handler signature.
     /// </summary>
-    protected void HideVideo(VideoPlayer source)
+    protected void HideVideo(VideoPlayer source = null)
     {
         videoPlayer.Stop();
         videoPlayer.clip = null;

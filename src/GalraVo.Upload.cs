@@ -1,0 +1,4 @@
+// Namespace named by a using directive in InterfaceManager; it declares no type of its own.
+namespace GalraVo.Upload
+{
+}

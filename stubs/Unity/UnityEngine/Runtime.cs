@@ -1,0 +1,295 @@
+// Stand-in for UnityEngine's runtime services: Debug (to standard output), Application (settings
+// from GALRAVO_VERSION and GALRAVO_DATA; OpenURL and Quit recorded), PlayerPrefs (a file under
+// persistentDataPath), Resources (files beside the program), Time (simulated), Input (keys the
+// host presses for one frame), Screen, SceneManager and the attributes scripts carry.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
+    public static class Debug
+    {
+        /// <summary>Every line logged, in order (the host prints them).</summary>
+        public static readonly List<string> Lines = new List<string>();
+        public static event Action<string> Logged;
+
+        static void Write(string prefix, object message)
+        {
+            string line = prefix + (message ?? "Null");
+            lock (Lines) Lines.Add(line);
+            Console.WriteLine(line);
+            Logged?.Invoke(line);
+        }
+
+        public static void Log(object message) => Write("", message);
+        public static void Log(object message, Object context) => Write("", message);
+        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
+        public static void LogWarning(object message) => Write("Warning: ", message);
+        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
+        public static void LogError(object message) => Write("Error: ", message);
+        public static void LogError(object message, Object context) => Write("Error: ", message);
+        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
+        public static void LogException(Exception exception) => Write("Exception: ", exception);
+        public static void Assert(bool condition, object message = null) { if (!condition) Write("Assertion failed: ", message); }
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+
+    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+
+    public static class Application
+    {
+        public static string version = Environment.GetEnvironmentVariable("GALRAVO_VERSION") ?? "1.0.0";
+        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
+        public static bool isEditor => false;
+        public static string dataPath => AppContext.BaseDirectory;
+        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        public static string temporaryCachePath => Path.GetTempPath();
+
+        static string _persistentDataPath;
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (_persistentDataPath == null)
+                {
+                    _persistentDataPath = Environment.GetEnvironmentVariable("GALRAVO_DATA")
+                        ?? Path.Combine(Path.GetTempPath(), "galravo-data");
+                    Directory.CreateDirectory(_persistentDataPath);
+                }
+                return _persistentDataPath;
+            }
+            set
+            {
+                _persistentDataPath = value;
+                Directory.CreateDirectory(value);
+                PlayerPrefs.Reload();
+            }
+        }
+
+        /// <summary>The deep link the app was opened with (the host sets it), and links received while running.</summary>
+        public static string absoluteURL = "";
+        public static event Action<string> deepLinkActivated;
+        public static void ActivateDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
+
+        /// <summary>Every URL opened, in order.</summary>
+        public static readonly List<string> OpenedUrls = new List<string>();
+        public static bool QuitRequested { get; set; }
+        static readonly HashSet<UserAuthorization> granted = new HashSet<UserAuthorization>();
+
+        public static void OpenURL(string url)
+        {
+            OpenedUrls.Add(url);
+            Debug.Log("OpenURL: " + url);
+        }
+
+        public static void Quit()
+        {
+            QuitRequested = true;
+            Debug.Log("Application.Quit");
+        }
+
+        public static bool HasUserAuthorization(UserAuthorization mode) => granted.Contains(mode);
+
+        /// <summary>The user's answer is a device matter: this stand-in grants it.</summary>
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
+        {
+            granted.Add(mode);
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> values;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values == null)
+                {
+                    values = File.Exists(FilePath)
+                        ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath))
+                        : new Dictionary<string, object>();
+                }
+                return values;
+            }
+        }
+
+        internal static void Reload() => values = null;
+
+        static void Set(string key, object value) { Values[key] = value; Save(); }
+
+        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue;
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        public static void DeleteAll() { Values.Clear(); Save(); }
+        public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
+        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
+        public override string ToString() => text;
+    }
+
+    public static class Resources
+    {
+        /// <summary>Folder the resources are read from: Resources/ beside the program.</summary>
+        public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+
+        public static Object Load(string path, Type type)
+        {
+            string dir = Path.GetDirectoryName(Path.Combine(Folder, path));
+            if (!Directory.Exists(dir)) return null;
+            string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault();
+            if (file == null) return null;
+            if (type == typeof(Texture2D) || type == typeof(Texture) || type == typeof(Sprite))
+            {
+                var tex = new Texture2D(2, 2);
+                tex.LoadImage(File.ReadAllBytes(file));
+                tex.name = Path.GetFileNameWithoutExtension(file);
+                if (type == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                return tex;
+            }
+            if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
+            return null;
+        }
+    }
+
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float unscaledTime => time;
+        public static float realtimeSinceStartup => time;
+        public static float deltaTime { get; set; } = 1f / 60f;
+        public static float unscaledDeltaTime => deltaTime;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+
+        internal static void Advance()
+        {
+            time += deltaTime;
+            frameCount++;
+        }
+    }
+
+    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, LeftShift = 304, RightShift = 303 }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+
+        /// <summary>The host presses a key: GetKeyDown answers true during the next frame.</summary>
+        public static void PressKey(KeyCode key) { down.Add(key); }
+
+        /// <summary>The host holds or releases a key (GetKey).</summary>
+        public static void HoldKey(KeyCode key, bool value) { if (value) held.Add(key); else held.Remove(key); }
+
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKey(KeyCode key) => held.Contains(key) || down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => false;
+
+        internal static void EndFrame() => down.Clear();
+    }
+
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static bool autorotateToLandscapeLeft { get; set; } = true;
+        public static bool autorotateToLandscapeRight { get; set; } = true;
+        public static bool autorotateToPortrait { get; set; } = true;
+        public static bool autorotateToPortraitUpsideDown { get; set; } = true;
+        public static float dpi => 96f;
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute
+    {
+        public string fileName { get; set; }
+        public string menuName { get; set; }
+        public int order { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type a, Type b) { m_Type0 = a; m_Type1 = b; }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public sealed class Scene
+    {
+        public Scene(string name) { this.name = name; }
+        public string name { get; }
+        public bool isLoaded => true;
+        public GameObject[] GetRootGameObjects() =>
+            GameObject.AllLive().Where(g => g.scene == this && g.transform.parent == null).ToArray();
+    }
+
+    public static class SceneManager
+    {
+        /// <summary>The active scene; the host may listen to Loaded to build a scene's objects.</summary>
+        internal static Scene activeScene = new Scene("");
+        public static event Action<string> Loaded;
+
+        public static Scene GetActiveScene() => activeScene;
+
+        /// <summary>Makes the named scene the active one: objects of the old scene go, but those kept with DontDestroyOnLoad.</summary>
+        public static void LoadScene(string sceneName)
+        {
+            foreach (GameObject go in activeScene.GetRootGameObjects())
+                if (!go.dontDestroy) Object.Destroy(go);
+            activeScene = new Scene(sceneName);
+            Loaded?.Invoke(sceneName);
+        }
+
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex.ToString());
+
+        internal static void ResetLoaded() => Loaded = null;
+    }
+}
