@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GalraVo.Server;
 using GalraVoExample;
 using UnityEngine;
@@ -29,7 +30,19 @@ public abstract class AppTest : IDisposable
         dataDir = Path.Combine(Path.GetTempPath(), "galravo-test-" + Guid.NewGuid().ToString("N"));
         Application.persistentDataPath = dataDir;
         Player.Reset();
+        ResetStatics();
         Host.Configure();
+    }
+
+    /// <summary>A new process starts with RequestsManager's statics empty: no request running, no token.</summary>
+    static void ResetStatics()
+    {
+        const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+        typeof(RequestsManager).GetField("currentRequest", flags).SetValue(null, null);
+        typeof(RequestsManager).GetField("_authToken", flags).SetValue(null, null);
+        var queue = typeof(RequestsManager).GetField("requestsQueue", flags).GetValue(null);
+        queue.GetType().GetMethod("Clear").Invoke(queue, null);
+        RequestsManager.ignoreRequests = false;
     }
 
     public virtual void Dispose()
@@ -73,6 +86,7 @@ public abstract class AppTest : IDisposable
     /// <summary>Signs a clinic up and in through the request classes; returns its user id.</summary>
     protected int SignInClinic(string email = "clinique@example.org", string password = "motdepasse1")
     {
+        if (manager == null) Start(owner: false);
         bool signedUp = false;
         GalraVoRequests.Inscription(Json(("email", email), ("password", password), ("name", "Clinique du Parc"), ("phone", "0102030405")),
             () => signedUp = true, e => throw new Exception(e.err.Message));

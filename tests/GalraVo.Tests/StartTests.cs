@@ -52,4 +52,36 @@ public class StartTests : AppTest
         Assert.Equal("FirstPanel", Panel());
         Assert.Empty(Application.OpenedUrls);
     }
+
+    [Fact]
+    public void OwnerStartsWithoutVersionCheckAndLoadsASavedSession()
+    {
+        SignInClinic();
+        string code = ClinicManager.Instance.GetClinicCode();
+        requests.Clear();
+
+        Restart(owner: true);
+        Assert.Equal("FirstPanel", Panel());
+        Assert.DoesNotContain(requests, l => l.Contains("version"));
+
+        bool signedUp = false;
+        OwnerRequests.Inscription(Json(("email", "jean@example.org"), ("password", "motdepasse2"), ("firstname", "Jean"),
+            ("lastname", "Dupont"), ("clinicCode", code)), () => signedUp = true);
+        Wait(() => signedUp);
+        JSONObject login = null;
+        OwnerRequests.Connexion(Json(("email", "jean@example.org"), ("password", "motdepasse2")), j => login = j);
+        Wait(() => login != null);
+        bool loaded = false;
+        OwnerManager.Instance.LoadOwnerData(int.Parse(login["data"]["id"].ToString()), () => loaded = true);
+        Wait(() => loaded);
+
+        // The saved owner is loaded at the next start, with the clinic's prices.
+        Assert.Equal("MainPanel", Restart(owner: true));
+        Assert.Equal("Clinique du Parc", OwnerManager.Instance.GetClinicName());
+        Assert.Equal(0f, OwnerManager.Instance.GetPrice("CONSLT"));
+
+        // A saved owner the server no longer knows leads to the first panel.
+        PlayerPrefs.SetInt("ownerId", 9999);
+        Assert.Equal("FirstPanel", Restart(owner: true));
+    }
 }

@@ -79,14 +79,19 @@ namespace UnityEngine
                 Guard(entry.action);
             }
 
-            List<MonoBehaviour> live = LiveBehaviours();
-            foreach (MonoBehaviour mb in live)
-                if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed)
+            // Objects made during Start get their own Start in the same frame, before any Update.
+            List<MonoBehaviour> live = LiveBehaviours(), starting;
+            while ((starting = live.Where(mb => !mb.started && mb.isActiveAndEnabled && !mb.destroyed).ToList()).Count > 0)
+            {
+                foreach (MonoBehaviour mb in starting)
                 {
+                    if (mb.started || mb.destroyed) continue;
                     mb.started = true;
                     object r = Call(mb, "Start");
                     if (r is IEnumerator e) mb.StartCoroutine(e);
                 }
+                live = LiveBehaviours();
+            }
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "Update");
 
