@@ -119,17 +119,36 @@ namespace GalraVoExample
         /// <summary>The panel's prefab name, without Unity's "(Clone)".</summary>
         public static string PanelName(CustomPanel panel) => panel == null ? "none" : panel.name.Replace("(Clone)", "");
 
-        public static int Main(string[] args)
+        /// <summary>
+        /// The user signing in: the app's own login calls, then the session is loaded and saved as
+        /// after the first panel's form.
+        /// </summary>
+        static bool SignIn(bool owner, string email, string password)
         {
-            string app = args.Length > 0 ? args[0] : "clinic";
-            if (app != "clinic" && app != "owner")
+            JSONObject data = JSONObject.Create();
+            data.AddField("email", email);
+            data.AddField("password", password);
+            bool done = false, ok = false;
+            Action<JSONObject> loggedIn = login =>
             {
-                Console.Error.WriteLine("usage: Example clinic|owner");
-                return 2;
-            }
-            Configure();
-            InterfaceManager manager = LoadScene(app == "owner");
-            bool settled = Player.RunUntil(() =>
+                int id = int.Parse(login["data"]["id"].ToString());
+                if (owner)
+                    OwnerManager.Instance.LoadOwnerData(id, () => done = ok = true, e => done = true);
+                else
+                    ClinicManager.Instance.LoadClinicData(id, () => done = ok = true, e => done = true);
+            };
+            if (owner)
+                OwnerRequests.Connexion(data, loggedIn, e => done = true);
+            else
+                GalraVoRequests.Connexion(data, loggedIn, e => done = true);
+            Player.RunUntil(() => done, 30f);
+            return ok;
+        }
+
+        static InterfaceManager Run(bool owner)
+        {
+            InterfaceManager manager = LoadScene(owner);
+            Player.RunUntil(() =>
             {
                 string name = PanelName(CurrentPanel(manager));
                 return (name != "LoadingPanel" && name != "none") || manager.genericPopUp.gameObject.activeSelf;
@@ -138,7 +157,32 @@ namespace GalraVoExample
             if (manager.genericPopUp.gameObject.activeSelf)
                 Console.WriteLine("Modal on screen: " + manager.genericPopUp.titleTextObject.text);
             Console.WriteLine("Panel on screen: " + PanelName(CurrentPanel(manager)));
-            return settled ? 0 : 1;
+            return manager;
+        }
+
+        /// <summary>Usage: Example clinic|owner [email password]</summary>
+        public static int Main(string[] args)
+        {
+            string app = args.Length > 0 ? args[0] : "clinic";
+            if (app != "clinic" && app != "owner")
+            {
+                Console.Error.WriteLine("usage: Example clinic|owner [email password]");
+                return 2;
+            }
+            bool owner = app == "owner";
+            Configure();
+            Run(owner);
+            if (args.Length < 3)
+                return 0;
+            if (!SignIn(owner, args[1], args[2]))
+            {
+                Console.WriteLine("Sign-in failed");
+                return 1;
+            }
+            // The app starts again with the saved session.
+            Console.WriteLine("Signed in; restarting");
+            Run(owner);
+            return 0;
         }
     }
 }

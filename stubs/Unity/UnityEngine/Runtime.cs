@@ -283,7 +283,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName)
         {
             foreach (GameObject go in activeScene.GetRootGameObjects())
-                if (!go.dontDestroy) Object.Destroy(go);
+                if (!go.dontDestroy) Object.DestroyImmediate(go);
             activeScene = new Scene(sceneName);
             Loaded?.Invoke(sceneName);
         }
