@@ -42,6 +42,9 @@ public static class Texture2DExtensions
 			if (rotation == Rotation.Right) {
 				rotatedPixels = rotatedPixels.Reverse();
 			}
+
+			// A quarter turn swaps width and height.
+			texture.Resize(texture.height, texture.width);
 		}
 
 		texture.SetPixels32(rotatedPixels.ToArray());
