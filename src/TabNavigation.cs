@@ -28,7 +28,7 @@ public class TabNavigation : MonoBehaviour
 
             if (previous != null)
             {
-                Selectable next = previous.GetComponent<Selectable>();
+                Selectable next = previous.GetComponent("Selectable") as Selectable;
 
                 if (next != null)
                 {

@@ -28,12 +28,6 @@ public class SharedWidgetTests : AppTest
         return icon.transform.parent.gameObject.AddComponent<FadingObject>();
     }
 
-    public override void Dispose()
-    {
-        Application.OpenedUrls.Clear();
-        base.Dispose();
-    }
-
     [Fact]
     public void CustomButtonFadesTheShownPanelOutThenReturns()
     {

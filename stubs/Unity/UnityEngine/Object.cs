@@ -334,7 +334,13 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
 
-        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && IsNamed(c.GetType(), type));
+
+        static bool IsNamed(Type t, string name)
+        {
+            for (; t != null; t = t.BaseType) if (t.Name == name) return true;
+            return false;
+        }
 
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 

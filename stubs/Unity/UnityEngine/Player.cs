@@ -170,6 +170,8 @@ namespace UnityEngine
             scheduled.Clear();
             while (posted.TryDequeue(out _)) { }
             Exceptions.Clear();
+            Application.OpenedUrls.Clear();
+            Application.QuitRequested = false;
             Resetting?.Invoke();
             SceneManager.activeScene = new Scene(sceneName);
         }
