@@ -68,7 +68,7 @@ public class TchatCapsule : MonoBehaviour
             // A pending payment overrides the expiry text. Otherwise "é"/"e" follows whether
             // expiredAt is already past local now. Date and time use the short "d" and "t"
             // patterns of the "fr" culture.
-            expirationDate.text = metadata.NeedPayment ? "En attente de règlement" : "Expir" + (metadata.expiredAt < System.DateTime.Now ? "é" : "e") + " le le " + metadata.expiredAt.ToString("d", culture) + " à " + metadata.expiredAt.ToString("t", culture);
+            expirationDate.text = metadata.NeedPayment ? "En attente de règlement" : "Expir" + (metadata.expiredAt < System.DateTime.Now ? "é" : "e") + " le " + metadata.expiredAt.ToString("d", culture) + " à " + metadata.expiredAt.ToString("t", culture);
         }
 
         // Status priority is payment pending, then expired, then active. pastilleNotif is read
