@@ -80,13 +80,7 @@ namespace UnityEngine
             }
 
             List<MonoBehaviour> live = LiveBehaviours();
-            foreach (MonoBehaviour mb in live)
-                if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed)
-                {
-                    mb.started = true;
-                    object r = Call(mb, "Start");
-                    if (r is IEnumerator e) mb.StartCoroutine(e);
-                }
+            StartNew(live);
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "Update");
 
@@ -107,6 +101,8 @@ namespace UnityEngine
             }
             FrameUpdate?.Invoke();
 
+            // Objects made during the frame start before its end, as Unity documents.
+            StartNew(LiveBehaviours());
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
             foreach (MonoBehaviour mb in live)
@@ -124,6 +120,17 @@ namespace UnityEngine
             }
             Input.EndFrame();
             Time.Advance();
+        }
+
+        static void StartNew(List<MonoBehaviour> behaviours)
+        {
+            foreach (MonoBehaviour mb in behaviours)
+                if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed)
+                {
+                    mb.started = true;
+                    object r = Call(mb, "Start");
+                    if (r is IEnumerator e) mb.StartCoroutine(e);
+                }
         }
 
         /// <summary>Hooks run each frame after coroutines (tweens, calls, video playback).</summary>
