@@ -3,6 +3,7 @@ using System.Linq;
 using GalraVoExample;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Jobs 15 to 19: the owner's account, animals and booking, in the owner app.</summary>
@@ -89,5 +90,171 @@ public class OwnerAccountTests : AppTest
         Assert.False(PlayerPrefs.HasKey("ownerId"));
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<OwnerManager>());
         Assert.Contains("POST /api/auth/logout -> 200", requests);
+    }
+
+    static TMP_InputField Field(GameObject form, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(form.transform);
+        var field = go.AddComponent<TMP_InputField>();
+        field.textComponent = go.AddComponent<TextMeshProUGUI>();
+        return field;
+    }
+
+    [Fact]
+    public void OwnerEditsProfileEmailAndPasswordAndCallsTheClinic()
+    {
+        SignUpAndIn(ClinicThenOwnerApp());
+        GenericPopUp popUp = manager.genericPopUp;
+
+        // The profile form as the screen holds it: fed from the owner, "+33-" stripped.
+        var form = new GameObject("EditInformations");
+        form.SetActive(false);
+        var edit = form.AddComponent<EditInformations>();
+        foreach (string key in new[] { "lastname", "firstname", "phone" }) edit.inputsKeys[key] = Field(form, key);
+        form.SetActive(true);
+        Player.Frame();
+        Assert.Equal("0612345678", edit.inputsKeys["phone"].text);
+        Assert.Equal("Dupont", edit.inputsKeys["lastname"].text);
+        edit.inputsKeys["lastname"].text = "Durand";
+        edit.PrepareRequest();
+        Wait(() => popUp.gameObject.activeSelf);
+        Assert.Equal("Vos modifications ont bien été enregistrées.", popUp.titleTextObject.text);
+        Assert.Equal("Monsieur Durand Jean", OwnerManager.Instance.GetOwnerName());
+        Assert.Equal("+33-0612345678", OwnerManager.Instance.GetOwnerPhone());
+        popUp.CloseModal();
+
+        // The email pop-up stays open on a wrong password, closes once it is right.
+        var emailPopUp = new GameObject("EditEmail").AddComponent<EditEmailOwner>();
+        emailPopUp.email = Field(emailPopUp.gameObject, "email");
+        emailPopUp.password = Field(emailPopUp.gameObject, "password");
+        emailPopUp.Display();
+        emailPopUp.email.text = "jean.durand@example.org";
+        emailPopUp.password.text = "mauvais12";
+        emailPopUp.Confirm();
+        Wait(() => Errors.gameObject.activeSelf);
+        Assert.Equal("Le mot de passe saisi est incorrect.", Errors.errorMessageTextObject.text);
+        Assert.True(emailPopUp.gameObject.activeSelf);
+        emailPopUp.password.text = Pw;
+        emailPopUp.Confirm();
+        Wait(() => !emailPopUp.gameObject.activeSelf);
+
+        // New passwords must match; then the change is made.
+        var pwPopUp = new GameObject("EditPassword").AddComponent<EditPasswordOwner>();
+        pwPopUp.oldPw = Field(pwPopUp.gameObject, "old");
+        pwPopUp.newPw1 = Field(pwPopUp.gameObject, "new1");
+        pwPopUp.newPw2 = Field(pwPopUp.gameObject, "new2");
+        pwPopUp.Display();
+        pwPopUp.oldPw.text = Pw;
+        pwPopUp.newPw1.text = "nouveau123";
+        pwPopUp.newPw2.text = "nouveau124";
+        pwPopUp.Confirm();
+        Assert.Equal("Les mots de passe ne sont pas identiques", popUp.titleTextObject.text);
+        pwPopUp.newPw2.text = "nouveau123";
+        pwPopUp.Confirm();
+        Wait(() => !pwPopUp.gameObject.activeSelf);
+
+        JSONObject login = null;
+        OwnerRequests.Connexion(Json(("email", "jean.durand@example.org"), ("password", "nouveau123")), j => login = j);
+        Wait(() => login != null);
+
+        new GameObject("Call").AddComponent<CallClinic>().OpenPhoneCall();
+        Assert.Equal("tel://0102030405", Application.OpenedUrls.Last());
+        Assert.Empty(Player.Exceptions);
+    }
+
+    /// <summary>An internal OwnerRequests entry (Unity builds every script into one assembly; the tests are another).</summary>
+    static void Internal(string name, params object[] args) =>
+        typeof(OwnerRequests).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, args);
+
+    /// <summary>A picture in the device gallery, width x 30 pixels.</summary>
+    string GalleryPicture(string name, int width)
+    {
+        var tex = new Texture2D(width, 30);
+        tex.SetPixels(Enumerable.Repeat(Color.red, width * 30).ToArray());
+        string path = System.IO.Path.Combine(dataDir, name + ".png");
+        System.IO.File.WriteAllBytes(path, tex.EncodeToPNG());
+        return path;
+    }
+
+    static ImageDisplayer Displayer(GameObject go)
+    {
+        var displayer = go.AddComponent<ImageDisplayer>();
+        displayer.image = go.AddComponent<Image>();
+        return displayer;
+    }
+
+    /// <summary>The animals screen: the lister of icons and the button opening the edit screen.</summary>
+    static CustomPanel AnimalsPanel(CustomPanel editPanel) => Prefab.Build("AnimalsPanel", go =>
+    {
+        var lister = new GameObject("Lister").AddComponent<AnimalsLister>();
+        lister.transform.SetParent(go.transform);
+        lister.prefab = Prefab.Build("AnimalIcon", icon =>
+        {
+            var ai = icon.AddComponent<AnimalIcon>();
+            ai.displayer = Displayer(icon);
+            ai.selectObject = new GameObject("Selected");
+            ai.selectObject.transform.SetParent(icon.transform);
+        }).GetComponent<AnimalIcon>();
+        var edit = go.AddComponent<LoadAnimalEdit>();
+        edit.lister = lister;
+        edit.panel = editPanel;
+    }).AddComponent<CustomPanel>();
+
+    [Fact]
+    public void OwnerAddsTwoAnimalsWithAPhotoAndOpensOneForEdit()
+    {
+        SignUpAndIn(ClinicThenOwnerApp());
+        var loader = new GameObject("PhotoPicker").AddComponent<AndroidImageLoader>();
+        loader.displayer = Displayer(loader.gameObject);
+        foreach (var (name, species, width) in new[] { ("Rex", "DOG", 40), ("Mimi", "CAT", 50) })
+        {
+            EasyMobile.Media.Gallery.QueuePick(GalleryPicture(name, width));
+            loader.AskForImage();
+            Wait(() => loader.displayer.image.sprite?.texture.width == width);
+            Assert.True(loader.displayer.IsDirty);
+            Assert.False(manager.loadingModal.activeSelf);
+            bool added = false;
+            OwnerRequests.AddAnimal(Json(("name", name), ("species", species), ("photo", loader.displayer.GetResizedTexture().GetPictureAsJson())),
+                () => added = true, e => throw new Exception(e.err.Message));
+            Wait(() => added);
+        }
+        bool reloaded = false;
+        OwnerManager.Instance.ReloadOwner(() => reloaded = true);
+        Wait(() => reloaded);
+
+        // Each icon shows its species' picture until its photo arrives, then the photo (saved too).
+        CustomPanel editPanel = Prefab.Build("AnimalEdit", go =>
+        {
+            go.AddComponent<TMP_Dropdown>();
+            go.AddComponent<GetAnimalsList>();
+        }).AddComponent<CustomPanel>();
+        manager.ShowScreen(AnimalsPanel(editPanel));
+        AnimalIcon[] icons = manager.panelsTransform.GetChild(0).GetComponentsInChildren<AnimalIcon>();
+        Assert.Equal(new[] { "Rex", "Mimi" }, icons.Select(i => i.animalData.name));
+        Assert.Equal(new[] { "dog", "cat" }, icons.Select(i => i.displayer.image.sprite.name));
+        Wait(() => icons.All(i => i.displayer.image.sprite.texture == i.animalData.photoTexture));
+        Assert.Equal(new[] { 40, 50 }, icons.Select(i => i.displayer.image.sprite.texture.width));
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataDir, icons[0].animalData.id + ".png")));
+
+        icons[0].OnSelected();
+        Player.RunSeconds(1f);
+        Host.CurrentPanel(manager).GetComponent<LoadAnimalEdit>().RequestAnimalEdit();
+        Player.RunSeconds(1f);
+        Assert.Equal("AnimalEdit", Panel());
+        Animal rex = icons[0].animalData;
+        var speciesList = Host.CurrentPanel(manager).GetComponent<GetAnimalsList>();
+        speciesList.SetOption(rex.species.ToString());
+        Assert.Equal("Chien", speciesList.GetCurrentOption());
+
+        int done = 0;
+        Action<RequestError> failed = e => throw new Exception(e.err.Message);
+        Internal("UpdateAnimal", rex.id, Json(("name", "Rex II"), ("species", Animal.GetSpeciesCodeFromLabel(speciesList.GetCurrentOption()))), (Action)(() => done++), failed);
+        Internal("DeleteAnimal", icons[1].animalData.id, (Action)(() => done++), failed);
+        Wait(() => done == 2);
+        OwnerManager.Instance.ReloadOwner(() => done++);
+        Wait(() => done == 3);
+        Assert.Equal("Rex II", OwnerManager.Instance.GetAnimals().Single().name);
+        Assert.Empty(Player.Exceptions);
     }
 }
