@@ -257,4 +257,110 @@ public class OwnerAccountTests : AppTest
         Assert.Equal("Rex II", OwnerManager.Instance.GetAnimals().Single().name);
         Assert.Empty(Player.Exceptions);
     }
+
+    static T Add<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    static CustomPanel Screen(string name, Action<GameObject> build = null) =>
+        Prefab.Build(name, go => build?.Invoke(go)).AddComponent<CustomPanel>();
+
+    /// <summary>The booking screen: type icons, animals, summary texts, next button, urgency and confirm screens.</summary>
+    static CustomPanel BookingPanel() => Screen("Booking", go =>
+    {
+        var s = go.AddComponent<ScheduleConsultation>();
+        s.typeLister = Add<RDVTypeLister>(go, "Types");
+        foreach (ConsultationType.TYPE type in new[] { ConsultationType.TYPE.CONSLT, ConsultationType.TYPE.PREVNT, ConsultationType.TYPE.URGNCY })
+        {
+            var icon = Add<Icon>(s.typeLister.gameObject, type.ToString());
+            icon.consultType = type;
+            icon.selectObject = new GameObject("Selected");
+            typeof(Icon).GetField("text", Private).SetValue(icon, Add<TextMeshProUGUI>(icon.gameObject, "Label"));
+            typeof(Icon).GetField("descriptionText", Private).SetValue(icon, new GameObject("Description"));
+        }
+        s.animalsLister = AnimalsPanel(null).GetComponentInChildren<AnimalsLister>();
+        s.animalsLister.transform.SetParent(go.transform);
+        s.typeLister.selectCallback = new UnityEngine.Events.UnityEvent();
+        s.typeLister.selectCallback.AddListener(s.UpdateView);
+        s.animalTextObject = Add<TextMeshProUGUI>(go, "Animal");
+        s.consultationTypeTextObject = Add<TextMeshProUGUI>(go, "Type");
+        s.clinicTextObject = Add<TextMeshProUGUI>(go, "Clinic");
+        s.priceTextObject = Add<TextMeshProUGUI>(go, "Price");
+        s.nextButton = Add<Button>(go, "Next");
+        s.urgencyWarningScreen = Screen("UrgencyWarning");
+        s.confirmScreen = Screen("Confirm", c =>
+        {
+            var confirm = c.AddComponent<ConfirmRendezVous>();
+            c.AddComponent<GalraVoPayment>();
+            confirm.consultOKPanel = Screen("ConsultOK");
+            confirm.button = Add<TextMeshProUGUI>(Add<Button>(c, "Submit").gameObject, "Text");
+            confirm.animalTextObject = Add<TextMeshProUGUI>(c, "Animal");
+            confirm.consultationTypeTextObject = Add<TextMeshProUGUI>(c, "Type");
+            confirm.clinicTextObject = Add<TextMeshProUGUI>(c, "Clinic");
+            confirm.priceTextObject = Add<TextMeshProUGUI>(c, "Price");
+        });
+    });
+
+    const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+    /// <summary>Shows the booking screen, picks the type and goes on; the confirm or urgency screen is shown.</summary>
+    ScheduleConsultation Book(CustomPanel booking, ConsultationType.TYPE type)
+    {
+        manager.ShowScreen(booking);
+        Player.RunSeconds(1f);
+        var schedule = Host.CurrentPanel(manager).GetComponent<ScheduleConsultation>();
+        Assert.False(schedule.nextButton.interactable);
+        schedule.typeLister.Select(schedule.typeLister.GetComponentsInChildren<Icon>().Single(i => i.consultType == type));
+        Assert.True(schedule.nextButton.interactable);
+        schedule.CheckConsultationTypeAndPrepareRequest();
+        Player.RunSeconds(1f);
+        return schedule;
+    }
+
+    [Fact]
+    public void OwnerBooksAFreeConsultationThenAPaidOneWhosePaymentFailsUntilPaid()
+    {
+        SignUpAndIn(ClinicThenOwnerApp());
+        bool added = false;
+        OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG")), () => added = true);
+        Wait(() => added);
+        OwnerManager.Instance.ReloadOwner(() => added = false);
+        Wait(() => !added);
+        CustomPanel booking = BookingPanel();
+
+        Book(booking, ConsultationType.TYPE.URGNCY);
+        Assert.Equal("UrgencyWarning", Panel());
+
+        ScheduleConsultation schedule = Book(booking, ConsultationType.TYPE.PREVNT);
+        var confirm = Host.CurrentPanel(manager).GetComponent<ConfirmRendezVous>();
+        Assert.Equal("<b>Type de consultation :</b> Vaccins.", confirm.consultationTypeTextObject.text);
+        Assert.Equal("<b>Animal concerné :</b> Rex.", confirm.animalTextObject.text);
+        Assert.Equal("<b>Tarif :</b> 0.00€.", confirm.priceTextObject.text);
+        Assert.Equal("Envoyer ma demande de rendez-vous", confirm.button.text);
+        confirm.SubmitConsultation();
+        Wait(() => Panel() == "ConsultOK");
+
+        Book(booking, ConsultationType.TYPE.CONSLT);
+        confirm = Host.CurrentPanel(manager).GetComponent<ConfirmRendezVous>();
+        Assert.Equal("<b>Tarif :</b> 24.00€.", confirm.priceTextObject.text);
+        Assert.Equal("<b>Votre clinique :</b> Clinique du Parc.", confirm.clinicTextObject.text);
+        Assert.Equal("Procéder au paiement", confirm.button.text);
+        confirm.SubmitConsultation();
+        Wait(() => manager.genericPopUp.gameObject.activeSelf);
+        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", manager.genericPopUp.titleTextObject.text);
+        Assert.Equal("Confirm", Panel());
+        manager.genericPopUp.CloseModal();
+
+        server.MarkPaid();
+        confirm.SubmitConsultation();
+        Wait(() => Panel() == "ConsultOK");
+        JSONObject future = null;
+        OwnerRequests.GetFutureConsultations(j => future = j);
+        Wait(() => future != null);
+        Assert.Equal(new[] { "PREVNT", "CONSLT" }, future["data"].list.Select(c => c["type"].GetCleanString()));
+        Assert.Empty(Player.Exceptions);
+    }
 }
