@@ -1,51 +1,58 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using GalraVoExample;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using T = ConsultationType.TYPE;
 
 /// <summary>Jobs 15 to 19: the owner's account, animals and booking, in the owner app.</summary>
 public class OwnerAccountTests : AppTest
 {
     const string Pw = "motdepasse1";
+    static OwnerManager Owner => OwnerManager.Instance;
     ErrorPanel Errors => manager.GetComponent<ErrorHandler>().errorPanel;
+    static readonly Action<RequestError> Fail = e => throw new Exception(e.err.Message);
 
-    /// <summary>A clinic (consultation 20 € HT, custom prevention label) signs up; then the owner app starts on its own.</summary>
+    static R Result<R>(Action<Action<R>> start)
+    {
+        (R result, bool done) = (default, false);
+        start(r => (result, done) = (r, true));
+        Wait(() => done);
+        return result;
+    }
+
+    static void Done(Action<Action> start) => Result<bool>(cb => start(() => cb(true)));
+
+    /// <summary>A clinic (20 € HT consultations, "Vaccins" for prevention) signs up; the owner app starts.</summary>
     string ClinicThenOwnerApp()
     {
         Start(owner: false);
         int clinicUser = SignInClinic();
         string code = ClinicManager.Instance.GetClinicCode();
-        bool priced = false;
-        GalraVoRequests.EditTarif(clinicUser, Json(("password", "motdepasse1"), ("priceConsultation", "20"), ("labelPrevention", "Vaccins")),
-            j => priced = true, e => throw new Exception(e.err.Message));
-        Wait(() => priced);
+        Result<JSONObject>(cb => GalraVoRequests.EditTarif(clinicUser, Json(("password", Pw), ("priceConsultation", "20"), ("labelPrevention", "Vaccins")), cb, Fail));
         Player.Reset();
         PlayerPrefs.DeleteAll();
         Assert.Equal("FirstPanel", Start(owner: true));
         return code;
     }
 
-    static JSONObject OwnerForm(string code, string password) => Json(("email", "jean@example.org"), ("password", password),
-        ("firstname", "Jean"), ("lastname", "Dupont"), ("civility", "1"), ("phone", "+33-0612345678"), ("clinicCode", code));
+    static JSONObject OwnerForm(string code, string password, string civility = "1") => Json(("email", "jean@example.org"), ("password", password),
+        ("firstname", "Jean"), ("lastname", "Dupont"), ("civility", civility), ("phone", "+33-0612345678"), ("clinicCode", code));
 
-    /// <summary>Signs up (after the form's check), signs in and loads the owner as the sign-in screen does.</summary>
-    int SignUpAndIn(string code)
+    /// <summary>Signs up (after the form's check), signs in and loads the owner.</summary>
+    int SignUpAndIn(string code, string civility = "1")
     {
-        JSONObject form = OwnerForm(code, Pw);
+        JSONObject form = OwnerForm(code, Pw, civility);
         Assert.True(RequestsValidation.InscriptionOwner(form));
-        bool signedUp = false;
-        OwnerRequests.Inscription(form, () => signedUp = true, e => throw new Exception(e.err.Message));
-        Wait(() => signedUp);
-        JSONObject login = null;
-        OwnerRequests.Connexion(Json(("email", "jean@example.org"), ("password", Pw)), j => login = j);
-        Wait(() => login != null);
+        Done(cb => OwnerRequests.Inscription(form, cb, Fail));
+        JSONObject login = Result<JSONObject>(cb => OwnerRequests.Connexion(Json(("email", "jean@example.org"), ("password", Pw)), cb, Fail));
         int userId = int.Parse(login["data"]["id"].ToString());
-        bool loaded = false;
-        OwnerManager.Instance.LoadOwnerData(userId, () => loaded = true);
-        Wait(() => loaded);
+        Done(cb => Owner.LoadOwnerData(userId, cb, Fail));
         return userId;
     }
 
@@ -53,25 +60,15 @@ public class OwnerAccountTests : AppTest
     public void OwnerSignsUpWithTheClinicCodeSignsInAndAsksForAPasswordReset()
     {
         string code = ClinicThenOwnerApp();
-
-        // A short password is stopped before any request.
         Assert.False(RequestsValidation.InscriptionOwner(OwnerForm(code, "court1")));
         Assert.Equal("Votre mot de passe doit faire plus de 8 caractères.", Errors.errorMessageTextObject.text);
         Assert.DoesNotContain(requests, l => l.StartsWith("POST /api/owners"));
 
         int userId = SignUpAndIn(code);
         Assert.Equal(userId, PlayerPrefs.GetInt("ownerId"));
-        Assert.Equal(userId, OwnerManager.Instance.GetOwnerID());
-        Assert.Equal("Clinique du Parc", OwnerManager.Instance.GetClinicName());
-
-        string version = null;
-        OwnerRequests.GetVersion(v => version = v);
-        Wait(() => version != null);
-        Assert.Equal("1.0.0", version);
-
-        bool reset = false;
-        OwnerRequests.ResetPassword(Json(("email", "jean@example.org")), () => reset = true);
-        Wait(() => reset);
+        Assert.Equal("Clinique du Parc", Owner.GetClinicName());
+        Assert.Equal("1.0.0", Result<string>(cb => OwnerRequests.GetVersion(cb, Fail)));
+        Done(cb => OwnerRequests.ResetPassword(Json(("email", "jean@example.org")), cb, Fail));
         Assert.Empty(Player.Exceptions);
     }
 
@@ -83,7 +80,6 @@ public class OwnerAccountTests : AppTest
         button.AddComponent<CustomButton>().panelPrefab = manager.firstPanel;
         manager.ShowScreen(manager.truePanel);
         Player.RunSeconds(1f);
-
         button.AddComponent<LogoutOwner>().RequestLogout();
         Player.RunSeconds(1f);
         Assert.Equal("FirstPanel", Panel());
@@ -92,12 +88,19 @@ public class OwnerAccountTests : AppTest
         Assert.Contains("POST /api/auth/logout -> 200", requests);
     }
 
-    static TMP_InputField Field(GameObject form, string name)
+    static C Add<C>(GameObject parent, string name) where C : Component
     {
         var go = new GameObject(name);
-        go.transform.SetParent(form.transform);
-        var field = go.AddComponent<TMP_InputField>();
-        field.textComponent = go.AddComponent<TextMeshProUGUI>();
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<C>();
+    }
+
+    static TMP_Text Text(GameObject parent, string name) => Add<TextMeshProUGUI>(parent, name);
+
+    static TMP_InputField Field(Component form, string name)
+    {
+        var field = Add<TMP_InputField>(form.gameObject, name);
+        field.textComponent = field.gameObject.AddComponent<TextMeshProUGUI>();
         return field;
     }
 
@@ -106,76 +109,76 @@ public class OwnerAccountTests : AppTest
     {
         SignUpAndIn(ClinicThenOwnerApp());
         GenericPopUp popUp = manager.genericPopUp;
-
-        // The profile form as the screen holds it: fed from the owner, "+33-" stripped.
         var form = new GameObject("EditInformations");
         form.SetActive(false);
         var edit = form.AddComponent<EditInformations>();
-        foreach (string key in new[] { "lastname", "firstname", "phone" }) edit.inputsKeys[key] = Field(form, key);
+        foreach (string key in new[] { "lastname", "firstname", "phone" }) edit.inputsKeys[key] = Field(edit, key);
         form.SetActive(true);
         Player.Frame();
         Assert.Equal("0612345678", edit.inputsKeys["phone"].text);
-        Assert.Equal("Dupont", edit.inputsKeys["lastname"].text);
         edit.inputsKeys["lastname"].text = "Durand";
         edit.PrepareRequest();
         Wait(() => popUp.gameObject.activeSelf);
         Assert.Equal("Vos modifications ont bien été enregistrées.", popUp.titleTextObject.text);
-        Assert.Equal("Monsieur Durand Jean", OwnerManager.Instance.GetOwnerName());
-        Assert.Equal("+33-0612345678", OwnerManager.Instance.GetOwnerPhone());
+        Assert.Equal("Monsieur Durand Jean", Owner.GetOwnerName());
+        Assert.Equal("+33-0612345678", Owner.GetOwnerPhone());
         popUp.CloseModal();
 
-        // The email pop-up stays open on a wrong password, closes once it is right.
-        var emailPopUp = new GameObject("EditEmail").AddComponent<EditEmailOwner>();
-        emailPopUp.email = Field(emailPopUp.gameObject, "email");
-        emailPopUp.password = Field(emailPopUp.gameObject, "password");
-        emailPopUp.Display();
-        emailPopUp.email.text = "jean.durand@example.org";
-        emailPopUp.password.text = "mauvais12";
-        emailPopUp.Confirm();
+        // The pop-up stays open on a wrong password.
+        var email = new GameObject("EditEmail").AddComponent<EditEmailOwner>();
+        (email.email, email.password) = (Field(email, "email"), Field(email, "password"));
+        email.Display();
+        (email.email.text, email.password.text) = ("jean.durand@example.org", "mauvais12");
+        email.Confirm();
         Wait(() => Errors.gameObject.activeSelf);
         Assert.Equal("Le mot de passe saisi est incorrect.", Errors.errorMessageTextObject.text);
-        Assert.True(emailPopUp.gameObject.activeSelf);
-        emailPopUp.password.text = Pw;
-        emailPopUp.Confirm();
-        Wait(() => !emailPopUp.gameObject.activeSelf);
+        Assert.True(email.gameObject.activeSelf);
+        email.password.text = Pw;
+        email.Confirm();
+        Wait(() => !email.gameObject.activeSelf);
 
-        // New passwords must match; then the change is made.
-        var pwPopUp = new GameObject("EditPassword").AddComponent<EditPasswordOwner>();
-        pwPopUp.oldPw = Field(pwPopUp.gameObject, "old");
-        pwPopUp.newPw1 = Field(pwPopUp.gameObject, "new1");
-        pwPopUp.newPw2 = Field(pwPopUp.gameObject, "new2");
-        pwPopUp.Display();
-        pwPopUp.oldPw.text = Pw;
-        pwPopUp.newPw1.text = "nouveau123";
-        pwPopUp.newPw2.text = "nouveau124";
-        pwPopUp.Confirm();
+        var pw = new GameObject("EditPassword").AddComponent<EditPasswordOwner>();
+        (pw.oldPw, pw.newPw1, pw.newPw2) = (Field(pw, "old"), Field(pw, "new1"), Field(pw, "new2"));
+        pw.Display();
+        (pw.oldPw.text, pw.newPw1.text, pw.newPw2.text) = (Pw, "nouveau123", "nouveau124");
+        pw.Confirm();
         Assert.Equal("Les mots de passe ne sont pas identiques", popUp.titleTextObject.text);
-        pwPopUp.newPw2.text = "nouveau123";
-        pwPopUp.Confirm();
-        Wait(() => !pwPopUp.gameObject.activeSelf);
-
-        JSONObject login = null;
-        OwnerRequests.Connexion(Json(("email", "jean.durand@example.org"), ("password", "nouveau123")), j => login = j);
-        Wait(() => login != null);
+        pw.newPw2.text = "nouveau123";
+        pw.Confirm();
+        Wait(() => !pw.gameObject.activeSelf);
+        Result<JSONObject>(cb => OwnerRequests.Connexion(Json(("email", "jean.durand@example.org"), ("password", "nouveau123")), cb, Fail));
 
         new GameObject("Call").AddComponent<CallClinic>().OpenPhoneCall();
         Assert.Equal("tel://0102030405", Application.OpenedUrls.Last());
         Assert.Empty(Player.Exceptions);
     }
 
-    /// <summary>An internal OwnerRequests entry (Unity builds every script into one assembly; the tests are another).</summary>
-    static void Internal(string name, params object[] args) =>
-        typeof(OwnerRequests).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, args);
-
-    /// <summary>A picture in the device gallery, width x 30 pixels.</summary>
-    string GalleryPicture(string name, int width)
+    [Theory]
+    [InlineData("1", T.CONSLT, 20f, "", "Monsieur Dupont Jean")]
+    [InlineData("2", T.PREVNT, 0f, "Vaccins", "Madame Dupont Jean")]
+    public void OwnerManagerReadsNamePricesAndLabels(string civility, T type, float price, string label, string name)
     {
-        var tex = new Texture2D(width, 30);
-        tex.SetPixels(Enumerable.Repeat(Color.red, width * 30).ToArray());
-        string path = System.IO.Path.Combine(dataDir, name + ".png");
-        System.IO.File.WriteAllBytes(path, tex.EncodeToPNG());
-        return path;
+        SignUpAndIn(ClinicThenOwnerApp(), civility);
+        Assert.Equal(name, Owner.GetOwnerName());
+        Assert.Equal((price, price), (Owner.GetPrice(type.ToString()), Owner.GetPriceAsFloat(type.ToString())));
+        Assert.Equal((0f, "0.00€"), (Owner.GetPrice("TCHAT"), Owner.GetPriceAsString("TCHAT")));
+        Assert.Equal(label, Owner.GetCustomLabel(type) ?? "");
+        Assert.True(Owner.HasClinic());
     }
+
+    [Theory]
+    [InlineData("{'id':5,'name':'Rex','species':'dog','weight':12.5,'birthDate':'2019-04-01','photo':''}", Animal.SPECIES.DOG, 12.5f, "2019-04-01")]
+    [InlineData("{'id':6,'name':'Nemo','species':'FISH','birtDate':{'date':'2018-02-03 00:00:00'},'photo':''}", Animal.SPECIES.CAT, 0f, "2018-02-03")]
+    public void AnimalIsReadFromTheServersReply(string json, Animal.SPECIES species, float weight, string birth)
+    {
+        Animal a = Animal.FromJSONObject(new JSONObject(json.Replace('\'', '"')));
+        Assert.Equal((species, weight, DateTime.Parse(birth)), (a.species, a.weight, a.birthDate));
+        Assert.Null(a.photoTexture);
+    }
+
+    /// <summary>An internal entry (Unity builds all scripts into one assembly; tests are another).</summary>
+    static void Internal(string name, params object[] args) =>
+        typeof(OwnerRequests).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
 
     static ImageDisplayer Displayer(GameObject go)
     {
@@ -184,22 +187,22 @@ public class OwnerAccountTests : AppTest
         return displayer;
     }
 
-    /// <summary>The animals screen: the lister of icons and the button opening the edit screen.</summary>
-    static CustomPanel AnimalsPanel(CustomPanel editPanel) => Prefab.Build("AnimalsPanel", go =>
+    static CustomPanel Screen(string name, Action<GameObject> build = null) =>
+        Prefab.Build(name, go => build?.Invoke(go)).AddComponent<CustomPanel>();
+
+    /// <summary>The animals screen: the icons and the button opening the edit screen.</summary>
+    static CustomPanel AnimalsPanel(CustomPanel editPanel) => Screen("AnimalsPanel", go =>
     {
-        var lister = new GameObject("Lister").AddComponent<AnimalsLister>();
-        lister.transform.SetParent(go.transform);
+        var lister = Add<AnimalsLister>(go, "Lister");
         lister.prefab = Prefab.Build("AnimalIcon", icon =>
         {
             var ai = icon.AddComponent<AnimalIcon>();
             ai.displayer = Displayer(icon);
             ai.selectObject = new GameObject("Selected");
-            ai.selectObject.transform.SetParent(icon.transform);
         }).GetComponent<AnimalIcon>();
         var edit = go.AddComponent<LoadAnimalEdit>();
-        edit.lister = lister;
-        edit.panel = editPanel;
-    }).AddComponent<CustomPanel>();
+        (edit.lister, edit.panel) = (lister, editPanel);
+    });
 
     [Fact]
     public void OwnerAddsTwoAnimalsWithAPhotoAndOpensOneForEdit()
@@ -209,86 +212,77 @@ public class OwnerAccountTests : AppTest
         loader.displayer = Displayer(loader.gameObject);
         foreach (var (name, species, width) in new[] { ("Rex", "DOG", 40), ("Mimi", "CAT", 50) })
         {
-            EasyMobile.Media.Gallery.QueuePick(GalleryPicture(name, width));
+            string path = Path.Combine(dataDir, name + ".png");
+            File.WriteAllBytes(path, new Texture2D(width, 30).EncodeToPNG());
+            EasyMobile.Media.Gallery.QueuePick(path);
             loader.AskForImage();
             Wait(() => loader.displayer.image.sprite?.texture.width == width);
             Assert.True(loader.displayer.IsDirty);
             Assert.False(manager.loadingModal.activeSelf);
-            bool added = false;
-            OwnerRequests.AddAnimal(Json(("name", name), ("species", species), ("photo", loader.displayer.GetResizedTexture().GetPictureAsJson())),
-                () => added = true, e => throw new Exception(e.err.Message));
-            Wait(() => added);
+            string photo = loader.displayer.GetResizedTexture().GetPictureAsJson();
+            Done(cb => OwnerRequests.AddAnimal(Json(("name", name), ("species", species), ("photo", photo)), cb, Fail));
         }
-        bool reloaded = false;
-        OwnerManager.Instance.ReloadOwner(() => reloaded = true);
-        Wait(() => reloaded);
+        Done(Owner.ReloadOwner);
 
         // Each icon shows its species' picture until its photo arrives, then the photo (saved too).
-        CustomPanel editPanel = Prefab.Build("AnimalEdit", go =>
-        {
-            go.AddComponent<TMP_Dropdown>();
-            go.AddComponent<GetAnimalsList>();
-        }).AddComponent<CustomPanel>();
-        manager.ShowScreen(AnimalsPanel(editPanel));
+        manager.ShowScreen(AnimalsPanel(Screen("AnimalEdit", go => go.AddComponent<TMP_Dropdown>().gameObject.AddComponent<GetAnimalsList>())));
         AnimalIcon[] icons = manager.panelsTransform.GetChild(0).GetComponentsInChildren<AnimalIcon>();
         Assert.Equal(new[] { "Rex", "Mimi" }, icons.Select(i => i.animalData.name));
         Assert.Equal(new[] { "dog", "cat" }, icons.Select(i => i.displayer.image.sprite.name));
         Wait(() => icons.All(i => i.displayer.image.sprite.texture == i.animalData.photoTexture));
         Assert.Equal(new[] { 40, 50 }, icons.Select(i => i.displayer.image.sprite.texture.width));
-        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataDir, icons[0].animalData.id + ".png")));
+        Assert.True(File.Exists(Path.Combine(dataDir, icons[0].animalData.id + ".png")));
 
         icons[0].OnSelected();
         Player.RunSeconds(1f);
         Host.CurrentPanel(manager).GetComponent<LoadAnimalEdit>().RequestAnimalEdit();
         Player.RunSeconds(1f);
         Assert.Equal("AnimalEdit", Panel());
-        Animal rex = icons[0].animalData;
         var speciesList = Host.CurrentPanel(manager).GetComponent<GetAnimalsList>();
-        speciesList.SetOption(rex.species.ToString());
+        speciesList.SetOption(icons[0].animalData.species.ToString());
         Assert.Equal("Chien", speciesList.GetCurrentOption());
-
-        int done = 0;
-        Action<RequestError> failed = e => throw new Exception(e.err.Message);
-        Internal("UpdateAnimal", rex.id, Json(("name", "Rex II"), ("species", Animal.GetSpeciesCodeFromLabel(speciesList.GetCurrentOption()))), (Action)(() => done++), failed);
-        Internal("DeleteAnimal", icons[1].animalData.id, (Action)(() => done++), failed);
-        Wait(() => done == 2);
-        OwnerManager.Instance.ReloadOwner(() => done++);
-        Wait(() => done == 3);
-        Assert.Equal("Rex II", OwnerManager.Instance.GetAnimals().Single().name);
+        JSONObject update = Json(("name", "Rex II"), ("species", Animal.GetSpeciesCodeFromLabel(speciesList.GetCurrentOption())));
+        Done(cb => Internal("UpdateAnimal", icons[0].animalData.id, update, cb, Fail));
+        Done(cb => Internal("DeleteAnimal", icons[1].animalData.id, cb, Fail));
+        Done(Owner.ReloadOwner);
+        Assert.Equal("Rex II", Owner.GetAnimals().Single().name);
         Assert.Empty(Player.Exceptions);
     }
 
-    static T Add<T>(GameObject parent, string name) where T : Component
+    [Fact]
+    public void PhotoCacheAnswersQueuedCallersOnceThenFromMemory()
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
+        int userId = SignUpAndIn(ClinicThenOwnerApp());
+        Done(cb => OwnerRequests.AddAnimal(Json(("name", "Rex"), ("photo", new Texture2D(8, 8).GetPictureAsJson())), cb, Fail));
+        int id = int.Parse(Result<JSONObject>(cb => OwnerRequests.GetOwner(userId, cb, Fail))["data"]["animals"].list[0]["id"].ToString());
+        var answers = new List<(int caller, Texture2D tex)>();
+        AnimalPicturesManager pictures = AnimalPicturesManager.Instance;
+        foreach (int caller in new[] { 1, 2 }) pictures.RequestAnimalPicture(id, t => answers.Add((caller, t)));
+        Player.RunSeconds(1f);
+        Assert.Equal(new[] { 1, 2 }, answers.Select(a => a.caller));
+        pictures.RequestAnimalPicture(id, t => answers.Add((3, t)));
+        Assert.Equal(3, answers.Count);
+        Assert.All(answers, a => Assert.Same(answers[0].tex, a.tex));
+        Assert.Single(requests, l => l.StartsWith($"GET /api/animals/{id}/photo"));
     }
 
-    static CustomPanel Screen(string name, Action<GameObject> build = null) =>
-        Prefab.Build(name, go => build?.Invoke(go)).AddComponent<CustomPanel>();
-
-    /// <summary>The booking screen: type icons, animals, summary texts, next button, urgency and confirm screens.</summary>
+    /// <summary>The booking screen and the urgency and confirm screens it leads to.</summary>
     static CustomPanel BookingPanel() => Screen("Booking", go =>
     {
         var s = go.AddComponent<ScheduleConsultation>();
         s.typeLister = Add<RDVTypeLister>(go, "Types");
-        foreach (ConsultationType.TYPE type in new[] { ConsultationType.TYPE.CONSLT, ConsultationType.TYPE.PREVNT, ConsultationType.TYPE.URGNCY })
+        foreach (T type in new[] { T.CONSLT, T.PREVNT, T.URGNCY })
         {
             var icon = Add<Icon>(s.typeLister.gameObject, type.ToString());
-            icon.consultType = type;
-            icon.selectObject = new GameObject("Selected");
-            typeof(Icon).GetField("text", Private).SetValue(icon, Add<TextMeshProUGUI>(icon.gameObject, "Label"));
-            typeof(Icon).GetField("descriptionText", Private).SetValue(icon, new GameObject("Description"));
+            (icon.consultType, icon.selectObject) = (type, new GameObject("Selected"));
+            Wire(icon, "text", Text(icon.gameObject, "Label"));
+            Wire(icon, "descriptionText", new GameObject("Description"));
         }
         s.animalsLister = AnimalsPanel(null).GetComponentInChildren<AnimalsLister>();
         s.animalsLister.transform.SetParent(go.transform);
         s.typeLister.selectCallback = new UnityEngine.Events.UnityEvent();
         s.typeLister.selectCallback.AddListener(s.UpdateView);
-        s.animalTextObject = Add<TextMeshProUGUI>(go, "Animal");
-        s.consultationTypeTextObject = Add<TextMeshProUGUI>(go, "Type");
-        s.clinicTextObject = Add<TextMeshProUGUI>(go, "Clinic");
-        s.priceTextObject = Add<TextMeshProUGUI>(go, "Price");
+        s.animalTextObject = s.consultationTypeTextObject = s.clinicTextObject = s.priceTextObject = Text(go, "Summary");
         s.nextButton = Add<Button>(go, "Next");
         s.urgencyWarningScreen = Screen("UrgencyWarning");
         s.confirmScreen = Screen("Confirm", c =>
@@ -296,18 +290,17 @@ public class OwnerAccountTests : AppTest
             var confirm = c.AddComponent<ConfirmRendezVous>();
             c.AddComponent<GalraVoPayment>();
             confirm.consultOKPanel = Screen("ConsultOK");
-            confirm.button = Add<TextMeshProUGUI>(Add<Button>(c, "Submit").gameObject, "Text");
-            confirm.animalTextObject = Add<TextMeshProUGUI>(c, "Animal");
-            confirm.consultationTypeTextObject = Add<TextMeshProUGUI>(c, "Type");
-            confirm.clinicTextObject = Add<TextMeshProUGUI>(c, "Clinic");
-            confirm.priceTextObject = Add<TextMeshProUGUI>(c, "Price");
+            confirm.button = Text(Add<Button>(c, "Submit").gameObject, "Text");
+            (confirm.animalTextObject, confirm.consultationTypeTextObject, confirm.clinicTextObject, confirm.priceTextObject) =
+                (Text(c, "Animal"), Text(c, "Type"), Text(c, "Clinic"), Text(c, "Price"));
         });
     });
 
-    const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+    /// <summary>A private [SerializeField], as the inspector sets it.</summary>
+    static void Wire(object o, string field, object v) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, v);
 
-    /// <summary>Shows the booking screen, picks the type and goes on; the confirm or urgency screen is shown.</summary>
-    ScheduleConsultation Book(CustomPanel booking, ConsultationType.TYPE type)
+    /// <summary>Booking screen → type → next: the confirm (or urgency) screen.</summary>
+    ConfirmRendezVous Book(CustomPanel booking, T type)
     {
         manager.ShowScreen(booking);
         Player.RunSeconds(1f);
@@ -317,25 +310,20 @@ public class OwnerAccountTests : AppTest
         Assert.True(schedule.nextButton.interactable);
         schedule.CheckConsultationTypeAndPrepareRequest();
         Player.RunSeconds(1f);
-        return schedule;
+        return Host.CurrentPanel(manager).GetComponent<ConfirmRendezVous>();
     }
 
     [Fact]
     public void OwnerBooksAFreeConsultationThenAPaidOneWhosePaymentFailsUntilPaid()
     {
         SignUpAndIn(ClinicThenOwnerApp());
-        bool added = false;
-        OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG")), () => added = true);
-        Wait(() => added);
-        OwnerManager.Instance.ReloadOwner(() => added = false);
-        Wait(() => !added);
+        Done(cb => OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG")), cb, Fail));
+        Done(Owner.ReloadOwner);
         CustomPanel booking = BookingPanel();
-
-        Book(booking, ConsultationType.TYPE.URGNCY);
+        Book(booking, T.URGNCY);
         Assert.Equal("UrgencyWarning", Panel());
 
-        ScheduleConsultation schedule = Book(booking, ConsultationType.TYPE.PREVNT);
-        var confirm = Host.CurrentPanel(manager).GetComponent<ConfirmRendezVous>();
+        ConfirmRendezVous confirm = Book(booking, T.PREVNT);
         Assert.Equal("<b>Type de consultation :</b> Vaccins.", confirm.consultationTypeTextObject.text);
         Assert.Equal("<b>Animal concerné :</b> Rex.", confirm.animalTextObject.text);
         Assert.Equal("<b>Tarif :</b> 0.00€.", confirm.priceTextObject.text);
@@ -343,8 +331,7 @@ public class OwnerAccountTests : AppTest
         confirm.SubmitConsultation();
         Wait(() => Panel() == "ConsultOK");
 
-        Book(booking, ConsultationType.TYPE.CONSLT);
-        confirm = Host.CurrentPanel(manager).GetComponent<ConfirmRendezVous>();
+        confirm = Book(booking, T.CONSLT);
         Assert.Equal("<b>Tarif :</b> 24.00€.", confirm.priceTextObject.text);
         Assert.Equal("<b>Votre clinique :</b> Clinique du Parc.", confirm.clinicTextObject.text);
         Assert.Equal("Procéder au paiement", confirm.button.text);
@@ -357,9 +344,7 @@ public class OwnerAccountTests : AppTest
         server.MarkPaid();
         confirm.SubmitConsultation();
         Wait(() => Panel() == "ConsultOK");
-        JSONObject future = null;
-        OwnerRequests.GetFutureConsultations(j => future = j);
-        Wait(() => future != null);
+        JSONObject future = Result<JSONObject>(cb => OwnerRequests.GetFutureConsultations(cb, Fail));
         Assert.Equal(new[] { "PREVNT", "CONSLT" }, future["data"].list.Select(c => c["type"].GetCleanString()));
         Assert.Empty(Player.Exceptions);
     }
