@@ -79,19 +79,8 @@ namespace UnityEngine
                 Guard(entry.action);
             }
 
-            // Objects made during Start get their own Start in the same frame, before any Update.
-            List<MonoBehaviour> live = LiveBehaviours(), starting;
-            while ((starting = live.Where(mb => !mb.started && mb.isActiveAndEnabled && !mb.destroyed).ToList()).Count > 0)
-            {
-                foreach (MonoBehaviour mb in starting)
-                {
-                    if (mb.started || mb.destroyed) continue;
-                    mb.started = true;
-                    object r = Call(mb, "Start");
-                    if (r is IEnumerator e) mb.StartCoroutine(e);
-                }
-                live = LiveBehaviours();
-            }
+            List<MonoBehaviour> live = LiveBehaviours();
+            StartNew(live);
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "Update");
 
@@ -112,6 +101,8 @@ namespace UnityEngine
             }
             FrameUpdate?.Invoke();
 
+            // Objects made during the frame start before its end, as Unity documents.
+            StartNew(LiveBehaviours());
             foreach (MonoBehaviour mb in live)
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
             foreach (MonoBehaviour mb in live)
@@ -129,6 +120,23 @@ namespace UnityEngine
             }
             Input.EndFrame();
             Time.Advance();
+        }
+
+        /// <summary>Starts what is not started yet; objects made during Start get theirs in the same pass.</summary>
+        static void StartNew(List<MonoBehaviour> behaviours)
+        {
+            List<MonoBehaviour> starting;
+            while ((starting = behaviours.Where(mb => !mb.started && mb.isActiveAndEnabled && !mb.destroyed).ToList()).Count > 0)
+            {
+                foreach (MonoBehaviour mb in starting)
+                {
+                    if (mb.started || mb.destroyed) continue;
+                    mb.started = true;
+                    object r = Call(mb, "Start");
+                    if (r is IEnumerator e) mb.StartCoroutine(e);
+                }
+                behaviours = LiveBehaviours();
+            }
         }
 
         /// <summary>Hooks run each frame after coroutines (tweens, calls, video playback).</summary>
