@@ -47,6 +47,7 @@ public class CallManager : MonoBehaviour, IPayloadReceiver
             return;
         }
         startCallTime = DateTime.Now;
+        consultation.startedAt = startCallTime;
         GalraVoRequests.LiveCall(consultation.id, x =>
         {
             callStarted?.Invoke();
@@ -78,6 +79,7 @@ public class CallManager : MonoBehaviour, IPayloadReceiver
         GalraVoRequests.LiveHangUp(consultation.id, x =>
         {
             hangUpCallTime = DateTime.Now;
+            consultation.hungUpAt = hangUpCallTime;
             callApp.Leave();
             hangUpPopUp.Hide();
             if (endCallView != null)

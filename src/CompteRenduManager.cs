@@ -262,7 +262,7 @@ public class CompteRenduManager : MonoBehaviour
                 string docPath = Application.persistentDataPath + "/prescription.pdf";
                 File.WriteAllBytes(docPath, response.Data);
                 // Opens the PDF with the system's default viewer.
-                Process.Start(docPath);
+                Process.Start(new ProcessStartInfo(docPath) { UseShellExecute = true });
             }, InterfaceManager.Instance.ShowError);
         }
     }
@@ -276,7 +276,7 @@ public class CompteRenduManager : MonoBehaviour
             {
                 string docPath = Application.persistentDataPath + "/report.pdf";
                 File.WriteAllBytes(docPath, response.Data);
-                Process.Start(docPath);
+                Process.Start(new ProcessStartInfo(docPath) { UseShellExecute = true });
             }, InterfaceManager.Instance.ShowError);
         }
     }
@@ -298,9 +298,9 @@ public class CompteRenduManager : MonoBehaviour
         // The payment is rounded to cents.
         consultation.paymentAmount = (float)System.Math.Round(discountFreeValue * 100f) / 100.0f;
 
-        // The discount is sent in cents as the difference, e.g. (24.00 - 21.60) * 100 = 240; the
-        // int cast truncates any float error.
-        int amountCents = (int)((initialValue - consultation.paymentAmount) * 100f);
+        // The discount is sent in cents as the difference, e.g. (24.00 - 21.60) * 100 = 240,
+        // rounded so a float error does not lose a cent.
+        int amountCents = (int)System.Math.Round((initialValue - consultation.paymentAmount) * 100f);
         JSONObject jsonObject = GetConsultationJSON(true);
         jsonObject.AddField("discount", amountCents);
         if (consultation != null)
@@ -362,7 +362,7 @@ public class CompteRenduManager : MonoBehaviour
             if (videos.ContainsKey(label))
             {
                 CATString += label + "|" + videos[entry.label.Trim().Replace("\r", "")];
-                CATString += entry.label + "\n";
+                CATString += "\n";
             }
         }
 

@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Text;
+using GalraVoExample;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,7 +13,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.ProceduralImage;
 using UnityEngine.Video;
-using GalraVoExample;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -18,14 +20,14 @@ using Object = UnityEngine.Object;
 public class LiveConsultationTests : AppTest
 {
     const string Walk = "Limiter l'exercice pendant une semaine";
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-    /// <summary>Sets serialized fields as the inspector does (private ones of base classes too).</summary>
+    // Sets serialized fields as the inspector does.
     static T Wire<T>(T c, params (string name, object value)[] fields)
     {
         foreach (var (name, value) in fields)
             for (Type t = c.GetType(); t != null; t = t.BaseType)
-                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
-                { f.SetValue(c, value); break; }
+                if (t.GetField(name, Fields) is FieldInfo f) { f.SetValue(c, value); break; }
         return c;
     }
 
@@ -37,188 +39,196 @@ public class LiveConsultationTests : AppTest
         return go;
     }
 
-    /// <summary>Gives every TMP_Text field of the component a text child.</summary>
+    static T Add<T>(GameObject parent, string name, bool active = true) where T : Component => Child(parent, name, active).AddComponent<T>();
+
+    // Gives every TMP_Text field of the component a text child named after it.
     static T Texts<T>(T c) where T : Component
     {
-        foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(TMP_Text)))
-            f.SetValue(c, Child(c.gameObject, f.Name).AddComponent<TextMeshProUGUI>());
+        foreach (FieldInfo f in typeof(T).GetFields(Fields).Where(f => f.FieldType == typeof(TMP_Text)))
+            f.SetValue(c, Label(c.gameObject, f.Name));
         return c;
     }
 
+    static string Text(Component c, string name) => c.GetComponentsInChildren<TMP_Text>().Single(t => t.name == name).text;
+
+    static TMP_Text Label(GameObject parent, string name) => Add<TextMeshProUGUI>(parent, name);
+
     static DisplayedList List(GameObject parent, string name)
     {
-        GameObject entry = Prefab.Build("Entry", e => { Child(e, "Remove").AddComponent<Button>(); Child(e, "Label").AddComponent<TextMeshProUGUI>(); e.AddComponent<SelectedEntry>(); });
-        var list = Child(parent, name).AddComponent<DisplayedList>();
+        var list = Add<DisplayedList>(parent, name);
         list.expandedList = Child(list.gameObject, "Expanded");
-        list.expansionStatusIndicator = Child(list.gameObject, "Indicator").AddComponent<TextMeshProUGUI>();
-        list.templatePrefab = entry;
+        list.expansionStatusIndicator = Label(list.gameObject, "Indicator");
+        list.templatePrefab = Prefab.Build("Entry", e => { Add<Button>(e, "Remove"); Label(e, "Label"); e.AddComponent<SelectedEntry>(); });
         return list;
     }
 
     static readonly VideoDataLibrary Library = Wire(ScriptableObject.CreateInstance<VideoDataLibrary>(), ("library", new[] { "cat", "dog-1", "dog-2" }
-        .Select(c => new VideoData { title = c, clipPath = c + ".mp4", species = c == "cat" ? Animal.SPECIES.CAT : Animal.SPECIES.DOG }).ToList()));
+        .Select(c => new VideoData { clipPath = c + ".mp4", species = c == "cat" ? Animal.SPECIES.CAT : Animal.SPECIES.DOG }).ToList()));
 
-    /// <summary>The live panel of the clinic (scene PC) or of the phone (scene Mobile).</summary>
-    static GameObject LivePanel(bool phone) => Prefab.Build(phone ? "PhoneLivePanel" : "LivePanel", root =>
+    // The live panel of the clinic (scene PC) or the phone (scene Mobile).
+    static GameObject LivePanel(bool phone) => Prefab.Build("LivePanel", root =>
     {
         root.AddComponent<CustomPanel>();
         CallManager call = root.AddComponent<CallManager>();
         CallApp app = phone ? root.AddComponent<CallApp>() : root.AddComponent<GalraVoCallApp>();
         app.callManager = call;
-        CameraGalraVo cam = root.AddComponent<CameraGalraVo>();
-        CallStateHandler state = Wire(root.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", cam), ("callApp", app), ("callManager", call));
-        var hangUp = Texts(Child(root, "HangUp", false).AddComponent<HangUpPopUp>());
-        Wire(hangUp, ("refreshButton", Child(hangUp.gameObject, "Refresh").AddComponent<Button>()), ("pauseObject", Child(hangUp.gameObject, "Pause", false)));
+        var state = Wire(root.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", root.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", call));
+        var hangUp = Texts(Add<HangUpPopUp>(root, "HangUp", false));
+        Wire(hangUp, ("refreshButton", Add<Button>(hangUp.gameObject, "Refresh")));
 
-        var roaster = Child(root, "Pictures").AddComponent<PicturesRoaster>();
+        var roaster = Add<PicturesRoaster>(root, "Pictures");
         roaster.picturesTransform = roaster.transform;
-        roaster.picturePrefab = Prefab.Build("Picture", p => { var t = p.AddComponent<TakenPicture>(); t.rawImage = Child(p, "Raw").AddComponent<RawImage>(); t.contourImage = Child(p, "Contour").AddComponent<ProceduralImage>(); t.tick = Child(p, "Tick", false); t.zones = new int[4]; }).GetComponent<TakenPicture>();
-        GameObject remote = Child(root, "Remote");
-        remote.AddComponent<RawImage>();
-        var shot = Wire(remote.AddComponent<ScreenshotTaker>(), ("stateHandler", state));
-        shot.picturesRoaster = roaster;
-        shot.local = !phone;
-        shot.callApp = app;
+        roaster.picturePrefab = Prefab.Build("Picture", p => { var t = p.AddComponent<TakenPicture>(); (t.rawImage, t.tick, t.zones) = (p.AddComponent<RawImage>(), Child(p, "Tick", false), new int[4]); }).GetComponent<TakenPicture>();
+        var shot = Wire(Add<RawImage>(root, "Remote").gameObject.AddComponent<ScreenshotTaker>(), ("stateHandler", state));
+        (shot.picturesRoaster, shot.local, shot.callApp) = (roaster, !phone, app);
 
-        GameObject videos = Child(root, "Videos");
-        var library = videos.AddComponent<VideoLibrary>();
-        library.local = !phone;
-        library.callApp = app;
-        library.libraryData = Library;
-        library.videoPlayer = Child(root, "Player", false).AddComponent<VideoPlayer>();
-        library.videoPlayer.source = VideoSource.Url;
-        library.button = Child(videos, "Play").AddComponent<Button>();
-        library.button.onClick.AddListener(library.PlayCurrent);
-        library.thumbnailTransform = Child(videos, "Thumbnails").transform;
-        library.noVideoGameObject = Child(videos, "NoVideo");
-        GameObject species = Child(videos, "Species");
-        species.AddComponent<TMP_Dropdown>();
-        library.animalsList = species.AddComponent<GetAnimalsList>();
-        library.thumbnailPrefab = Prefab.Build("Thumbnail", p => { var t = p.AddComponent<VideoThumbnail>(); t.rawImage = p.AddComponent<RawImage>(); t.text = Child(p, "Title").AddComponent<TextMeshProUGUI>(); t.contourImage = Child(p, "Contour").AddComponent<ProceduralImage>(); t.obscur = Child(p, "Obscur"); }).GetComponent<VideoThumbnail>();
-        Wire(app, ("screenshotTaker", shot), ("videoLibrary", library));
+        var lib = Add<VideoLibrary>(root, "Videos");
+        (lib.local, lib.callApp, lib.libraryData) = (!phone, app, Library);
+        lib.videoPlayer = Add<VideoPlayer>(root, "Player", false);
+        lib.videoPlayer.source = VideoSource.Url;
+        lib.button = Add<Button>(lib.gameObject, "Play");
+        lib.button.onClick.AddListener(lib.PlayCurrent);
+        lib.thumbnailTransform = Child(lib.gameObject, "Thumbnails").transform;
+        lib.noVideoGameObject = Child(lib.gameObject, "NoVideo");
+        lib.animalsList = Add<TMP_Dropdown>(lib.gameObject, "Species").gameObject.AddComponent<GetAnimalsList>();
+        lib.thumbnailPrefab = Prefab.Build("Thumbnail", p => { var t = p.AddComponent<VideoThumbnail>(); (t.rawImage, t.text, t.contourImage, t.obscur) = (p.AddComponent<RawImage>(), Label(p, "Title"), Add<ProceduralImage>(p, "Contour"), Child(p, "Obscur")); }).GetComponent<VideoThumbnail>();
+        Wire(app, ("screenshotTaker", shot), ("videoLibrary", lib));
         root.AddComponent<LiveToolbar>().qualityObject = Child(root, "Quality", false);
 
-        var report = root.AddComponent<CompteRenduManager>();
-        report.roaster = roaster.transform;
-        report.picturesRoaster = roaster;
-        (report.motifs, report.diasgnostics, report.CAT, report.medicine) = (List(root, "Motifs"), List(root, "Hypotheses"), List(root, "CAT"), List(root, "Medicine"));
-        report.examen = Child(root, "Examen").AddComponent<TMP_InputField>();
-        report.recommandations = Child(root, "Recommandations").AddComponent<TMP_InputField>();
-        (report.namesCATChien, report.videosCATChien, report.namesCATChat, report.videosCATChat) = (new() { Walk }, new() { "walk.mp4" }, new(), new());
-        var search = Child(root, "CATSearch", false).AddComponent<CATAutocomplete>();
-        (search.chatTextAsset, search.chienTextAsset, search.displayedList) = (Resources.Load<TextAsset>("chat"), Resources.Load<TextAsset>("chien"), report.CAT);
-        search.inputField = Child(search.gameObject, "Field").AddComponent<TMP_InputField>();
-        search.suggestionsTransform = Child(search.gameObject, "Suggestions").transform;
-        search.suggestionPrefab = Prefab.Build("Suggestion", p => Child(p, "Text").AddComponent<TextMeshProUGUI>()).AddComponent<Button>();
+        var crm = root.AddComponent<CompteRenduManager>();
+        (crm.roaster, crm.picturesRoaster) = (roaster.transform, roaster);
+        (crm.motifs, crm.diasgnostics, crm.CAT, crm.medicine) = (List(root, "Motifs"), List(root, "Hypotheses"), List(root, "CAT"), List(root, "Medicine"));
+        (crm.examen, crm.recommandations) = (Add<TMP_InputField>(root, "Examen"), Add<TMP_InputField>(root, "Recommandations"));
+        (crm.namesCATChien, crm.videosCATChien, crm.namesCATChat, crm.videosCATChat) = (new() { Walk }, new() { "walk.mp4" }, new(), new());
+        var search = Add<CATAutocomplete>(root, "CATSearch", false);
+        (search.chatTextAsset, search.chienTextAsset, search.displayedList) = (Resources.Load<TextAsset>("chat"), Resources.Load<TextAsset>("chien"), crm.CAT);
+        (search.inputField, search.suggestionsTransform) = (Add<TMP_InputField>(search.gameObject, "Field"), Child(search.gameObject, "Suggestions").transform);
+        search.suggestionPrefab = Prefab.Build("Suggestion", p => Label(p, "Text")).AddComponent<Button>();
 
-        var end = Texts(Child(root, "EndCall", false).AddComponent<FindCompteRenduManager>());
-        end.field = Child(end.gameObject, "Field").AddComponent<TMP_InputField>();
+        var end = Texts(Add<FindCompteRenduManager>(root, "EndCall", false));
+        (end.field, end.slider) = (Add<TMP_InputField>(end.gameObject, "Field"), Add<Slider>(end.gameObject, "Slider"));
         end.field.onValueChanged.AddListener(end.TextFieldChanged);
-        end.slider = Child(end.gameObject, "Slider").AddComponent<Slider>();
         (end.slider.maxValue, end.slider.wholeNumbers) = (20, true);
         end.slider.onValueChanged.AddListener(end.SliderChanged);
         Wire(call, ("callApp", app), ("hangUpPopUp", hangUp), ("endCallView", end.gameObject));
     });
 
+    // The main panel's end-of-consultation pop-up.
+    static void EndPopUp(InterfaceManager m) =>
+        m.truePanel.gameObject.AddComponent<AddFirstVet>().endPopUp = Texts(Add<EndConsultPopUp>(m.truePanel.gameObject, "EndConsult", false));
+
     JSONObject Req(Action<Action<JSONObject>, Action<RequestError>> call)
     {
-        JSONObject reply = null;
-        string error = null;
-        bool done = false;
+        (JSONObject reply, string error, bool done) = (null, null, false);
         call(j => (reply, done) = (j, true), e => (error, done) = (e.err.Message, true));
         Wait(() => done);
-        Assert.True(error == null, error + string.Join("\n", requests));
+        Assert.Null(error);
         return reply;
     }
 
     static int Id(JSONObject j) => int.Parse(j["data"]["id"].ToString());
 
-    /// <summary>A signed-in clinic with a vet; its owner's dog with a consultation the owner asked for and the clinic scheduled now.</summary>
-    Consultation Book(string price)
+    // The clinic app; its client's dog with a consultation asked for, paid and scheduled now.
+    Consultation Book()
     {
+        Start(owner: false, EndPopUp);
         int clinicUser = SignInClinic();
         string code = ClinicManager.Instance.GetClinicField("clinicCode");
-        Req((ok, ko) => GalraVoRequests.EditTarif(clinicUser, Json(("password", "motdepasse1"), ("priceConsultation", price)), ok, ko));
+        Req((ok, ko) => GalraVoRequests.EditTarif(clinicUser, Json(("password", "motdepasse1"), ("priceConsultation", "20")), ok, ko));
         int vet = Id(Req((ok, ko) => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), ok, ko)));
-        var owner = Json(("email", "jean@example.org"), ("password", "motdepasse1"));
-        Req((ok, ko) => OwnerRequests.Inscription(Json(("email", "jean@example.org"), ("password", "motdepasse1"), ("firstname", "Jean"), ("lastname", "Dupont"), ("phone", "+33-612345678"), ("clinicCode", code)), () => ok(null), ko));
+        var owner = Json(("email", "jean@example.org"), ("password", "motdepasse1"), ("firstname", "Jean"), ("lastname", "Dupont"), ("phone", "+33-612345678"), ("clinicCode", code));
+        Req((ok, ko) => OwnerRequests.Inscription(owner, () => ok(null), ko));
         int ownerUser = Id(Req((ok, ko) => OwnerRequests.Connexion(owner, ok, ko)));
-        Req((ok, ko) => OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG"), ("breed", "Beagle"), ("sex", "1"), ("birthDate", "2020-05-01")), () => ok(null), ko));
+        Req((ok, ko) => OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG")), () => ok(null), ko));
         string animal = Req((ok, ko) => OwnerRequests.GetOwner(ownerUser, ok, ko))["data"]["animals"].list[0]["id"].ToString();
         int id = Id(Req((ok, ko) => OwnerRequests.ScheduleConsultation(Json(("type", "CONSLT"), ("animalId", animal)), ok, ko)));
-        if (price != "0")
-        {
-            // The owner pays on the billing page, which answers paid for this consultation only.
-            server.MarkPaid(id);
-            var href = Req((ok, ko) => OwnerRequests.GetRequest($"consultations/{id}/newPayment", ok, ko))["data"]["href"];
-            new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(JSONUtilities.GetCleanString(href)).Wait();
-        }
+        server.MarkPaid(id);
+        var href = Req((ok, ko) => OwnerRequests.GetRequest($"consultations/{id}/newPayment", ok, ko))["data"]["href"];
+        new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(href.GetCleanString()).Wait();
         Req((ok, ko) => GalraVoRequests.Connexion(Json(("email", "clinique@example.org"), ("password", "motdepasse1")), ok, ko));
-        var data = Req((ok, ko) => GalraVoRequests.AssignConsultation(id, Json(("vetId", vet.ToString()), ("scheduldedAt", DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss"))), ok, ko));
+        var data = Req((ok, ko) => GalraVoRequests.AssignConsultation(id, Json(("vetId", vet.ToString()), ("scheduldedAt", DateTime.Now.ToString("s"))), ok, ko));
         return Consultation.FromJSONbject(data["data"], id);
     }
 
-    /// <summary>The consultation's card: its button connects, then opens the live panel.</summary>
-    static Button Card(Consultation consultation, GameObject livePanel)
-    {
-        var go = new GameObject("Card");
-        go.AddComponent<Image>();
-        var button = go.AddComponent<Button>();
-        var connect = go.AddComponent<Connect>();
-        (connect.consultCard = go.AddComponent<RDVCard>()).FeedConsultation(consultation);
-        var start = go.AddComponent<StartConsultCustomButton>();
-        (start.panelPrefab, start.bypass) = (livePanel.GetComponent<CustomPanel>(), true);
-        connect.success = new UnityEvent();
-        connect.success.AddListener(start.LoadScreen);
-        button.onClick.AddListener(connect.PrepareRequest);
-        return button;
-    }
-
+    // Presses the consultation's card, which connects, then opens the live panel.
     CallManager OpenLive(Consultation consultation)
     {
-        Card(consultation, LivePanel(false)).Click();
+        var card = new GameObject("Card");
+        var connect = card.AddComponent<Connect>();
+        (connect.consultCard = card.AddComponent<RDVCard>()).FeedConsultation(consultation);
+        var start = card.AddComponent<StartConsultCustomButton>();
+        GameObject live = LivePanel(false);
+        Wire(live.GetComponent<CompteRenduManager>(), ("dashboard", manager.truePanel));
+        (start.panelPrefab, start.bypass, connect.success) = (live.GetComponent<CustomPanel>(), true, new UnityEvent());
+        connect.success.AddListener(start.LoadScreen);
+        card.AddComponent<Button>().onClick.AddListener(connect.PrepareRequest);
+        card.GetComponent<Button>().Click();
         Wait(() => Panel() == "LivePanel");
         return Host.CurrentPanel(manager).GetComponent<CallManager>();
+    }
+
+    // The phone joins; the clinic's call starts.
+    CallManager Join(CallManager clinic)
+    {
+        bool started = false;
+        clinic.callStarted += () => started = true;
+        CallManager phone = Object.Instantiate(LivePanel(true)).GetComponent<CallManager>();
+        phone.ReceivedPayload(clinic.consultation);
+        Wait(() => started);
+        return phone;
+    }
+
+    // Hangs up, sets the discount, finishes; returns the consultation from the server.
+    JSONObject Finish(CallManager clinic, Action<FindCompteRenduManager> discount)
+    {
+        clinic.HangUp();
+        Wait(() => clinic.hangUpCallTime != DateTime.MinValue);
+        discount(clinic.GetComponentInChildren<FindCompteRenduManager>());
+        clinic.GetComponent<CompteRenduManager>().FinishCall();
+        Wait(() => Panel() == "MainPanel");
+        return Req((ok, ko) => OwnerRequests.GetRequest("consultations", ok, ko))["data"][clinic.consultation.id.ToString()];
+    }
+
+    string Data(string file) => Path.Combine(dataDir, file);
+
+    // A clinic live panel on a consultation, with no call.
+    static CallManager Offline()
+    {
+        var clinic = Object.Instantiate(LivePanel(false)).GetComponent<CallManager>();
+        clinic.consultation = new Consultation { id = 2, animal = new Animal() };
+        Player.Frame();
+        return clinic;
     }
 
     [Fact]
     public void ClinicCallsThePhoneThatSeesItsScreenshotsAndVideos()
     {
-        Start(owner: false);
-        Consultation consultation = Book("0");
-        CallManager clinic = OpenLive(consultation);
-        Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/connect/{consultation.id}"));
-        CallManager phone = Object.Instantiate(LivePanel(true)).GetComponent<CallManager>();
-        phone.ReceivedPayload(consultation);
-        bool started = false;
-        clinic.callStarted += () => started = true;
-        Wait(() => started);
-        Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/call/{consultation.id}"));
-        Assert.NotEqual(DateTime.MinValue, clinic.startCallTime);
+        Consultation k = Book();
+        CallManager clinic = OpenLive(k);
+        CallManager phone = Join(clinic);
 
         // States cross every 0.1 s: the phone learns that the clinic shows its display.
         Player.RunSeconds(0.3f);
         Assert.True(phone.GetComponent<CallStateHandler>().GetPCState().isShowing);
-        Assert.True(clinic.GetComponent<CallStateHandler>().GetMobileState().isFrontFacing);
 
-        clinic.GetComponentInChildren<ScreenshotTaker>().GetComponent<RawImage>().texture = new Texture2D(4, 2);
-        phone.GetComponentInChildren<ScreenshotTaker>().GetComponent<RawImage>().texture = new Texture2D(4, 2);
+        foreach (var side in new[] { clinic, phone })
+            side.GetComponentInChildren<RawImage>().texture = new Texture2D(4, 2);
         clinic.GetComponentInChildren<ScreenshotTaker>().Screenshot();
         Player.RunFrames(2);
         Assert.Single(clinic.GetComponentsInChildren<TakenPicture>());
         Assert.Single(phone.GetComponentInChildren<PicturesRoaster>().GetPictures());
-        Assert.True(File.Exists(Path.Combine(dataDir, consultation.id + "-0.png")));
+        Assert.True(File.Exists(Data(k.id + "-0.png")));
 
-        // The clinic picks the second dog video; the phone plays it too.
+        // The clinic plays the second dog video; the phone plays it too.
         VideoLibrary library = clinic.GetComponentInChildren<VideoLibrary>();
         ExecuteEvents.Click(library.thumbnailTransform.GetChild(1).gameObject);
         library.button.Click();
-        Player.RunFrames(2);
-        VideoPlayer phonePlayer = phone.GetComponentInChildren<VideoLibrary>().videoPlayer;
-        Assert.True(phonePlayer.isPlaying);
-        Assert.EndsWith("/dog-2.mp4", phonePlayer.url);
-
         ((GalraVoCallApp)clinic.GetComponent<CallApp>()).SendPointer(Vector2.zero);
+        Player.RunFrames(2);
+        var player = phone.GetComponentInChildren<VideoPlayer>();
+        Assert.True(player.isPlaying);
+        Assert.EndsWith("/dog-2.mp4", player.url);
+
         LiveToolbar toolbar = clinic.GetComponent<LiveToolbar>();
         toolbar.ToggleQuality();
         Assert.True(toolbar.qualityObject.activeSelf);
@@ -226,12 +236,107 @@ public class LiveConsultationTests : AppTest
         // The clinic hangs up; the phone may join again after 15 s.
         clinic.HangUp();
         Wait(() => clinic.hangUpCallTime != DateTime.MinValue);
-        Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/hangup/{consultation.id}"));
-        HangUpPopUp popUp = phone.GetComponentInChildren<HangUpPopUp>(true);
-        Player.RunFrames(2);
-        Assert.True(popUp.gameObject.activeSelf);
+        Assert.All(new[] { "connect", "call", "hangup" }, s => Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/{s}/{k.id} -> 200")));
         Player.RunSeconds(15.5f);
-        Assert.Equal("Vous pouvez actualiser l'appel.", popUp.GetComponentsInChildren<TMP_Text>().First(t => t.name == "message").text);
+        Assert.Equal("Vous pouvez actualiser l'appel.", Text(phone.GetComponentInChildren<HangUpPopUp>(), "message"));
         Assert.Empty(Player.Exceptions);
+    }
+
+    [Fact]
+    public void ReportIsAutosavedRestoredPreviewedAndFinishedWithADiscount()
+    {
+        Consultation k = Book();
+        var report = OpenLive(k).GetComponent<CompteRenduManager>();
+        report.motifs.AddEntry("Boiterie");
+        report.examen.text = "Patte avant\ndroite";
+        var search = report.GetComponentInChildren<CATAutocomplete>(true);
+        search.gameObject.SetActive(true);
+        search.inputField.text = "exercice";
+        search.suggestionsTransform.GetChild(0).GetComponent<Button>().Click();
+        report.medicine.AddEntry("Metacam\n1 fois par jour");
+        report.recommandations.text = "Repos";
+        Player.RunSeconds(10.5f);
+        string draft = Data(k.id + "report.sav");
+        Assert.Equal(Walk + "|walk.mp4", JObject.Parse(File.ReadAllText(draft))["reportTakeActions"].ToString());
+
+        Restart(owner: false, EndPopUp);
+        CallManager clinic = OpenLive(k);
+        report = clinic.GetComponent<CompteRenduManager>();
+        Assert.Equal(new[] { "Boiterie", "Patte avant\r\ndroite", Walk, "Metacam\r\n1 fois par jour", "Repos" },
+            new[] { report.motifs.entries[0].label, report.examen.text, report.CAT.entries[0].label, report.medicine.entries[0].label, report.recommandations.text });
+
+        Join(clinic);
+        report.PreviewCR();
+        report.PreviewOrdonnance();
+        Wait(() => File.Exists(Data("report.pdf")) && File.Exists(Data("prescription.pdf")));
+        Assert.Contains("(  Repos) Tj", File.ReadAllText(Data("prescription.pdf")));
+
+        System.Threading.Thread.Sleep(1000);
+        JSONObject stored = Finish(clinic, end => end.slider.value = 3);
+        Assert.Equal(("360", "20.4"), (stored["discount"].ToString(), stored["paymentAmount"].ToString()));
+        Assert.False(File.Exists(draft));
+        var popUp = Host.CurrentPanel(manager).GetComponentInChildren<EndConsultPopUp>();
+        Assert.Equal(("20.4€", "0min 1sec", "0612345678"), (Text(popUp, "priceTextObject"), Text(popUp, "durationTextObject"), Text(popUp, "clientPhone")));
+        byte[] pdf = null;
+        GalraVoRequests.GetReport(k.id, r => pdf = r.Data);
+        Wait(() => pdf != null);
+        Assert.Contains("(  Boiterie) Tj", Encoding.Latin1.GetString(pdf));
+        Assert.Empty(Player.Exceptions);
+    }
+
+    [Theory]
+    [InlineData("10", "240", "21.6")]
+    [InlineData("12.5", "300", "21")]
+    public void TheDiscountIsSentInCents(string percent, string cents, string amount)
+    {
+        CallManager clinic = OpenLive(Book());
+        Join(clinic);
+        JSONObject stored = Finish(clinic, end => end.field.text = percent);
+        Assert.Equal((cents, amount), (stored["discount"].ToString(), stored["paymentAmount"].ToString()));
+    }
+
+    [Theory]
+    [InlineData(false, "False:False:False:False", "True:True:False:True")]
+    [InlineData(true, "True:False:True:False", "False:False:False:True")]
+    public void EachSideSendsItsStateAndKeepsTheOthers(bool phone, string own, string received)
+    {
+        var handler = Object.Instantiate(LivePanel(phone)).GetComponent<CallStateHandler>();
+        Assert.Equal(own, handler.SerializeState());
+        handler.ReceiveStateAsString(received);
+        var other = handler.GetOtherState();
+        Assert.Equal(received, $"{!phone}:{other.isAndroid}:{other.isFrontFacing}:{other.isShowing}");
+        handler.ReceiveStateAsString(own);
+        Assert.Same(other, handler.GetOtherState());
+    }
+
+    // A shot of the phone's camera is turned, then mirrored unless front-facing.
+    [Theory]
+    [InlineData(3, "True:True:True:True", 1, 0)]
+    [InlineData(3, "True:True:False:True", 1, 2)]
+    [InlineData(3, "True:False:True:True", 0, 2)]
+    [InlineData(2, "True:True:False:True", 0, 2)]
+    public void ScreenshotsAreTurnedAndMirrored(int width, string phoneState, int x, int y)
+    {
+        CallManager clinic = Offline();
+        clinic.GetComponent<CallStateHandler>().ReceiveStateAsString(phoneState);
+        var frame = new Texture2D(width, 5 - width);
+        frame.SetPixel(0, 0, Color.red);
+        clinic.GetComponentInChildren<RawImage>().texture = frame;
+        clinic.GetComponentInChildren<ScreenshotTaker>().Screenshot();
+        Texture2D shot = clinic.GetComponentInChildren<PicturesRoaster>().GetPictures()[0];
+        Assert.Equal((2, 3), (shot.width, shot.height));
+        Assert.Equal(Color.red, shot.GetPixel(x, y));
+    }
+
+    // The draft is JSON of the cleaned text: trimmed, control characters out, CRLF line breaks.
+    [Theory]
+    [InlineData(" Fièvre\n\tToux\u0001 ", "Fièvre\r\nToux")]
+    [InlineData("Patte \"avant\" C:\\", "Patte \"avant\" C:\\")]
+    public void DraftsHoldTheEscapedReport(string typed, string saved)
+    {
+        var report = Offline().GetComponent<CompteRenduManager>();
+        report.examen.text = typed;
+        report.SaveDocuments();
+        Assert.Equal(saved, JObject.Parse(File.ReadAllText(Data("2report.sav")))["reportExamination"].ToString());
     }
 }
