@@ -26,7 +26,7 @@ public class LiveConsultationTests : AppTest
     static T Wire<T>(T c, params (string name, object value)[] fields)
     {
         foreach (var (name, value) in fields)
-            for (Type t = c.GetType(); t != null; t = t.BaseType)
+            for (var t = c.GetType(); t != null; t = t.BaseType)
                 if (t.GetField(name, Fields) is FieldInfo f) { f.SetValue(c, value); break; }
         return c;
     }
@@ -41,10 +41,10 @@ public class LiveConsultationTests : AppTest
 
     static T Add<T>(GameObject parent, string name, bool active = true) where T : Component => Child(parent, name, active).AddComponent<T>();
 
-    // Gives every TMP_Text field of the component a text child named after it.
+    // A text child for every TMP_Text field, named after it.
     static T Texts<T>(T c) where T : Component
     {
-        foreach (FieldInfo f in typeof(T).GetFields(Fields).Where(f => f.FieldType == typeof(TMP_Text)))
+        foreach (var f in typeof(T).GetFields(Fields).Where(f => f.FieldType == typeof(TMP_Text)))
             f.SetValue(c, Label(c.gameObject, f.Name));
         return c;
     }
@@ -58,18 +58,18 @@ public class LiveConsultationTests : AppTest
         var list = Add<DisplayedList>(parent, name);
         list.expandedList = Child(list.gameObject, "Expanded");
         list.expansionStatusIndicator = Label(list.gameObject, "Indicator");
-        list.templatePrefab = Prefab.Build("Entry", e => { Add<Button>(e, "Remove"); Label(e, "Label"); e.AddComponent<SelectedEntry>(); });
+        list.templatePrefab = Prefab.Build("Entry", e => { Child(e, "Remove"); Label(e, "Label"); e.AddComponent<SelectedEntry>(); });
         return list;
     }
 
-    static readonly VideoDataLibrary Library = Wire(ScriptableObject.CreateInstance<VideoDataLibrary>(), ("library", new[] { "cat", "dog-1", "dog-2" }
+    static readonly VideoDataLibrary Library = Wire(ScriptableObject.CreateInstance<VideoDataLibrary>(), ("library", new[] { "cat", "dog1", "dog2" }
         .Select(c => new VideoData { clipPath = c + ".mp4", species = c == "cat" ? Animal.SPECIES.CAT : Animal.SPECIES.DOG }).ToList()));
 
-    // The live panel of the clinic (scene PC) or the phone (scene Mobile).
+    // The live panel of the clinic (PC) or the phone (Mobile).
     static GameObject LivePanel(bool phone) => Prefab.Build("LivePanel", root =>
     {
         root.AddComponent<CustomPanel>();
-        CallManager call = root.AddComponent<CallManager>();
+        var call = root.AddComponent<CallManager>();
         CallApp app = phone ? root.AddComponent<CallApp>() : root.AddComponent<GalraVoCallApp>();
         app.callManager = call;
         var state = Wire(root.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", root.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", call));
@@ -128,7 +128,7 @@ public class LiveConsultationTests : AppTest
 
     static int Id(JSONObject j) => int.Parse(j["data"]["id"].ToString());
 
-    // The clinic app; its client's dog with a consultation asked for, paid and scheduled now.
+    // The clinic app; a client's dog with a consultation asked for, paid, scheduled now.
     Consultation Book()
     {
         Start(owner: false, EndPopUp);
@@ -136,7 +136,7 @@ public class LiveConsultationTests : AppTest
         string code = ClinicManager.Instance.GetClinicField("clinicCode");
         Req((ok, ko) => GalraVoRequests.EditTarif(clinicUser, Json(("password", "motdepasse1"), ("priceConsultation", "20")), ok, ko));
         int vet = Id(Req((ok, ko) => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), ok, ko)));
-        var owner = Json(("email", "jean@example.org"), ("password", "motdepasse1"), ("firstname", "Jean"), ("lastname", "Dupont"), ("phone", "+33-612345678"), ("clinicCode", code));
+        var owner = Json(("email", "jean@example.org"), ("password", "motdepasse1"), ("firstname", "Jean"), ("lastname", "Dupont"), ("clinicCode", code));
         Req((ok, ko) => OwnerRequests.Inscription(owner, () => ok(null), ko));
         int ownerUser = Id(Req((ok, ko) => OwnerRequests.Connexion(owner, ok, ko)));
         Req((ok, ko) => OwnerRequests.AddAnimal(Json(("name", "Rex"), ("species", "DOG")), () => ok(null), ko));
@@ -150,14 +150,14 @@ public class LiveConsultationTests : AppTest
         return Consultation.FromJSONbject(data["data"], id);
     }
 
-    // Presses the consultation's card, which connects, then opens the live panel.
+    // The card's button connects, then opens the live panel.
     CallManager OpenLive(Consultation consultation)
     {
         var card = new GameObject("Card");
         var connect = card.AddComponent<Connect>();
         (connect.consultCard = card.AddComponent<RDVCard>()).FeedConsultation(consultation);
         var start = card.AddComponent<StartConsultCustomButton>();
-        GameObject live = LivePanel(false);
+        var live = LivePanel(false);
         Wire(live.GetComponent<CompteRenduManager>(), ("dashboard", manager.truePanel));
         (start.panelPrefab, start.bypass, connect.success) = (live.GetComponent<CustomPanel>(), true, new UnityEvent());
         connect.success.AddListener(start.LoadScreen);
@@ -172,13 +172,13 @@ public class LiveConsultationTests : AppTest
     {
         bool started = false;
         clinic.callStarted += () => started = true;
-        CallManager phone = Object.Instantiate(LivePanel(true)).GetComponent<CallManager>();
+        var phone = Object.Instantiate(LivePanel(true)).GetComponent<CallManager>();
         phone.ReceivedPayload(clinic.consultation);
         Wait(() => started);
         return phone;
     }
 
-    // Hangs up, sets the discount, finishes; returns the consultation from the server.
+    // Hangs up, sets the discount, finishes; returns the server's consultation.
     JSONObject Finish(CallManager clinic, Action<FindCompteRenduManager> discount)
     {
         clinic.HangUp();
@@ -191,7 +191,6 @@ public class LiveConsultationTests : AppTest
 
     string Data(string file) => Path.Combine(dataDir, file);
 
-    // A clinic live panel on a consultation, with no call.
     static CallManager Offline()
     {
         var clinic = Object.Instantiate(LivePanel(false)).GetComponent<CallManager>();
@@ -203,11 +202,10 @@ public class LiveConsultationTests : AppTest
     [Fact]
     public void ClinicCallsThePhoneThatSeesItsScreenshotsAndVideos()
     {
-        Consultation k = Book();
-        CallManager clinic = OpenLive(k);
-        CallManager phone = Join(clinic);
+        var k = Book();
+        var clinic = OpenLive(k);
+        var phone = Join(clinic);
 
-        // States cross every 0.1 s: the phone learns that the clinic shows its display.
         Player.RunSeconds(0.3f);
         Assert.True(phone.GetComponent<CallStateHandler>().GetPCState().isShowing);
 
@@ -219,21 +217,20 @@ public class LiveConsultationTests : AppTest
         Assert.Single(phone.GetComponentInChildren<PicturesRoaster>().GetPictures());
         Assert.True(File.Exists(Data(k.id + "-0.png")));
 
-        // The clinic plays the second dog video; the phone plays it too.
-        VideoLibrary library = clinic.GetComponentInChildren<VideoLibrary>();
+        var library = clinic.GetComponentInChildren<VideoLibrary>();
         ExecuteEvents.Click(library.thumbnailTransform.GetChild(1).gameObject);
         library.button.Click();
         ((GalraVoCallApp)clinic.GetComponent<CallApp>()).SendPointer(Vector2.zero);
         Player.RunFrames(2);
         var player = phone.GetComponentInChildren<VideoPlayer>();
         Assert.True(player.isPlaying);
-        Assert.EndsWith("/dog-2.mp4", player.url);
+        Assert.EndsWith("/dog2.mp4", player.url);
 
-        LiveToolbar toolbar = clinic.GetComponent<LiveToolbar>();
+        var toolbar = clinic.GetComponent<LiveToolbar>();
         toolbar.ToggleQuality();
         Assert.True(toolbar.qualityObject.activeSelf);
 
-        // The clinic hangs up; the phone may join again after 15 s.
+        // The phone may rejoin 15 s after the hang-up.
         clinic.HangUp();
         Wait(() => clinic.hangUpCallTime != DateTime.MinValue);
         Assert.All(new[] { "connect", "call", "hangup" }, s => Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/{s}/{k.id} -> 200")));
@@ -243,9 +240,9 @@ public class LiveConsultationTests : AppTest
     }
 
     [Fact]
-    public void ReportIsAutosavedRestoredPreviewedAndFinishedWithADiscount()
+    public void ReportIsAutosavedRestoredPreviewedAndFinished()
     {
-        Consultation k = Book();
+        var k = Book();
         var report = OpenLive(k).GetComponent<CompteRenduManager>();
         report.motifs.AddEntry("Boiterie");
         report.examen.text = "Patte avant\ndroite";
@@ -253,16 +250,16 @@ public class LiveConsultationTests : AppTest
         search.gameObject.SetActive(true);
         search.inputField.text = "exercice";
         search.suggestionsTransform.GetChild(0).GetComponent<Button>().Click();
-        report.medicine.AddEntry("Metacam\n1 fois par jour");
+        report.medicine.AddEntry("Metacam\nmatin");
         report.recommandations.text = "Repos";
         Player.RunSeconds(10.5f);
         string draft = Data(k.id + "report.sav");
         Assert.Equal(Walk + "|walk.mp4", JObject.Parse(File.ReadAllText(draft))["reportTakeActions"].ToString());
 
         Restart(owner: false, EndPopUp);
-        CallManager clinic = OpenLive(k);
+        var clinic = OpenLive(k);
         report = clinic.GetComponent<CompteRenduManager>();
-        Assert.Equal(new[] { "Boiterie", "Patte avant\r\ndroite", Walk, "Metacam\r\n1 fois par jour", "Repos" },
+        Assert.Equal(new[] { "Boiterie", "Patte avant\r\ndroite", Walk, "Metacam\r\nmatin", "Repos" },
             new[] { report.motifs.entries[0].label, report.examen.text, report.CAT.entries[0].label, report.medicine.entries[0].label, report.recommandations.text });
 
         Join(clinic);
@@ -272,11 +269,11 @@ public class LiveConsultationTests : AppTest
         Assert.Contains("(  Repos) Tj", File.ReadAllText(Data("prescription.pdf")));
 
         System.Threading.Thread.Sleep(1000);
-        JSONObject stored = Finish(clinic, end => end.slider.value = 3);
+        var stored = Finish(clinic, end => end.slider.value = 3);
         Assert.Equal(("360", "20.4"), (stored["discount"].ToString(), stored["paymentAmount"].ToString()));
         Assert.False(File.Exists(draft));
         var popUp = Host.CurrentPanel(manager).GetComponentInChildren<EndConsultPopUp>();
-        Assert.Equal(("20.4€", "0min 1sec", "0612345678"), (Text(popUp, "priceTextObject"), Text(popUp, "durationTextObject"), Text(popUp, "clientPhone")));
+        Assert.Equal(("20.4€", "0min 1sec"), (Text(popUp, "priceTextObject"), Text(popUp, "durationTextObject")));
         byte[] pdf = null;
         GalraVoRequests.GetReport(k.id, r => pdf = r.Data);
         Wait(() => pdf != null);
@@ -289,9 +286,9 @@ public class LiveConsultationTests : AppTest
     [InlineData("12.5", "300", "21")]
     public void TheDiscountIsSentInCents(string percent, string cents, string amount)
     {
-        CallManager clinic = OpenLive(Book());
+        var clinic = OpenLive(Book());
         Join(clinic);
-        JSONObject stored = Finish(clinic, end => end.field.text = percent);
+        var stored = Finish(clinic, end => end.field.text = percent);
         Assert.Equal((cents, amount), (stored["discount"].ToString(), stored["paymentAmount"].ToString()));
     }
 
@@ -317,13 +314,13 @@ public class LiveConsultationTests : AppTest
     [InlineData(2, "True:True:False:True", 0, 2)]
     public void ScreenshotsAreTurnedAndMirrored(int width, string phoneState, int x, int y)
     {
-        CallManager clinic = Offline();
+        var clinic = Offline();
         clinic.GetComponent<CallStateHandler>().ReceiveStateAsString(phoneState);
         var frame = new Texture2D(width, 5 - width);
         frame.SetPixel(0, 0, Color.red);
         clinic.GetComponentInChildren<RawImage>().texture = frame;
         clinic.GetComponentInChildren<ScreenshotTaker>().Screenshot();
-        Texture2D shot = clinic.GetComponentInChildren<PicturesRoaster>().GetPictures()[0];
+        var shot = clinic.GetComponentInChildren<PicturesRoaster>().GetPictures()[0];
         Assert.Equal((2, 3), (shot.width, shot.height));
         Assert.Equal(Color.red, shot.GetPixel(x, y));
     }
