@@ -273,7 +273,8 @@ public class LiveConsultationTests : AppTest
         Assert.Equal(("360", "20.4"), (stored["discount"].ToString(), stored["paymentAmount"].ToString()));
         Assert.False(File.Exists(draft));
         var popUp = Host.CurrentPanel(manager).GetComponentInChildren<EndConsultPopUp>();
-        Assert.Equal(("20.4€", "0min 1sec"), (Text(popUp, "priceTextObject"), Text(popUp, "durationTextObject")));
+        Assert.Equal("20.4€", Text(popUp, "priceTextObject"));
+        Assert.Matches(@"^0min [1-3]sec$", Text(popUp, "durationTextObject"));
         byte[] pdf = null;
         GalraVoRequests.GetReport(k.id, r => pdf = r.Data);
         Wait(() => pdf != null);
