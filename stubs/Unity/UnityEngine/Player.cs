@@ -159,7 +159,9 @@ namespace UnityEngine
         /// <summary>Destroys every object, clears the loop and starts a new empty scene (for a fresh start in one process).</summary>
         public static void Reset(string sceneName = "")
         {
-            foreach (GameObject go in GameObject.all.ToList()) if (!go.destroyed) DestroyNow(go);
+            // OnDestroy may make new objects (e.g. a singleton's getter): they go too.
+            while (GameObject.all.Any(go => !go.destroyed))
+                foreach (GameObject go in GameObject.all.ToList()) if (!go.destroyed) DestroyNow(go);
             GameObject.all.Clear();
             destroyQueue.Clear();
             scheduled.Clear();
