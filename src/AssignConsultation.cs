@@ -18,9 +18,12 @@ public class AssignConsultation : MonoBehaviour
     public TMP_Text contactEmailTextObject;
     Dictionary<string, int> veterinariesDico;
     Consultation curConsult;
+    string contactNameTemplate, contactPhoneTemplate;
 
     void Awake()
     {
+        contactNameTemplate = contactNameTextObject.text;
+        contactPhoneTemplate = contactPhoneTextObject.text;
         veterinariesDico = new Dictionary<string, int>();
         var vetList = ClinicManager.Instance.GetVets();
         List<TMP_Dropdown.OptionData> optionsList = new List<TMP_Dropdown.OptionData>();
@@ -40,10 +43,9 @@ public class AssignConsultation : MonoBehaviour
         card.FeedConsultation(consultation);
         gameObject.SetActive(true);
 
-        // Replaces "{0}" in the current text, so a second call finds no placeholder and keeps the
-        // first owner's details.
-        contactNameTextObject.text = contactNameTextObject.text.Replace("{0}", consultation.owner.GetFormattedName());
-        contactPhoneTextObject.text = contactPhoneTextObject.text.Replace("{0}", consultation.owner.phone);
+        // Fills "{0}" of the texts as the scene holds them (kept in Awake), so each call shows its own owner.
+        contactNameTextObject.text = contactNameTemplate.Replace("{0}", consultation.owner.GetFormattedName());
+        contactPhoneTextObject.text = contactPhoneTemplate.Replace("{0}", consultation.owner.phone);
         contactEmailTextObject.text = consultation.owner.email;
     }
 

@@ -212,27 +212,31 @@ public class ClinicConsultationTests : AppTest
     public void ClinicAssignsAnOwnersRequestToAVetAndADateThenCancelsIt()
     {
         Clinic();
+        Owner("Martin", true, "Tom");
         Owner("Dupont", true, "Rex");
         Dashboard();
         tabs[1].Callback();
         Player.RunSeconds(30);
-        Wait(() => lister.RDVrequestTransform.childCount == 1);
-        RDVCard request = Cards(lister.RDVrequestTransform)[0];
-        Assert.Equal("À planifier", request.dateTextObject.text);
+        Wait(() => lister.RDVrequestTransform.childCount == 2);
         Assert.Equal(0, lister.futureRDVTransform.childCount);
-
-        request.RequestScreen();
         AssignConsultation assign = lister.assignConsultation;
-        Assert.True(assign.gameObject.activeSelf);
-        Assert.Equal("Dupont Jean", assign.contactNameTextObject.text);
+        RDVCard[] asked = Cards(lister.RDVrequestTransform);
+        foreach (RDVCard r in asked)
+        {
+            Assert.Equal("À planifier", r.dateTextObject.text);
+            r.RequestScreen();
+            Assert.True(assign.gameObject.activeSelf);
+            Assert.Equal(r.consultationData.owner.lastname + " Jean", assign.contactNameTextObject.text);
+        }
         DateTime day = DateTime.Today.AddDays(2);
         assign.calendar.SelectDay(day.Year, day.Month, day.Day);
         assign.hours.value = 9;
         assign.minutes.value = 1;
         assign.AssignConsult();
         Assert.False(assign.gameObject.activeSelf);
-        Wait(() => lister.RDVrequestTransform.childCount == 0 && lister.futureRDVTransform.childCount == 1);
+        Wait(() => lister.RDVrequestTransform.childCount == 1 && lister.futureRDVTransform.childCount == 1);
         RDVCard card = Cards(lister.futureRDVTransform)[0];
+        Assert.Equal(asked[1].consultationData.id, card.consultationData.id);
         Assert.Equal(day.ToString("dd/MM/yyyy") + " 09:15", card.dateTextObject.text);
         Assert.Equal("Dr Marie Curie", card.vetTextObject.text);
 
