@@ -176,10 +176,6 @@ public class OwnerAccountTests : AppTest
         Assert.Null(a.photoTexture);
     }
 
-    /// <summary>An internal entry (Unity builds all scripts into one assembly; tests are another).</summary>
-    static void Internal(string name, params object[] args) =>
-        typeof(OwnerRequests).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
-
     static ImageDisplayer Displayer(GameObject go)
     {
         var displayer = go.AddComponent<ImageDisplayer>();
@@ -242,8 +238,8 @@ public class OwnerAccountTests : AppTest
         speciesList.SetOption(icons[0].animalData.species.ToString());
         Assert.Equal("Chien", speciesList.GetCurrentOption());
         JSONObject update = Json(("name", "Rex II"), ("species", Animal.GetSpeciesCodeFromLabel(speciesList.GetCurrentOption())));
-        Done(cb => Internal("UpdateAnimal", icons[0].animalData.id, update, cb, Fail));
-        Done(cb => Internal("DeleteAnimal", icons[1].animalData.id, cb, Fail));
+        Done(cb => OwnerRequests.UpdateAnimal(icons[0].animalData.id, update, cb, Fail));
+        Done(cb => OwnerRequests.DeleteAnimal(icons[1].animalData.id, cb, Fail));
         Done(Owner.ReloadOwner);
         Assert.Equal("Rex II", Owner.GetAnimals().Single().name);
         Assert.Empty(Player.Exceptions);
