@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using GalraVoExample;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Jobs 20-23: the owner's upcoming consultations, history, chats and the phone side of a call.</summary>
+public class OwnerConsultationTests : AppTest
+{
+    const string Pw = "motdepasse1", OwnerEmail = "jean@example.org";
+    int clinicUserId, vetId, animalId;
+
+    // ---------------------------------------------------------------- set-up helpers
+
+    static T Await<T>(Action<Action<T>> call)
+    {
+        T result = default; bool done = false;
+        call(x => { result = x; done = true; });
+        Wait(() => done);
+        return result;
+    }
+
+    static void Fail(RequestError e) => throw new Exception(e.err.Message + e.err.Response);
+
+    static int Id(JSONObject j) => int.Parse(j["data"]["id"].ToString());
+
+    static int Login(string email, bool owner) => Id(Await<JSONObject>(done =>
+    {
+        if (owner) OwnerRequests.Connexion(Json(("email", email), ("password", Pw)), done, Fail);
+        else GalraVoRequests.Connexion(Json(("email", email), ("password", Pw)), done, Fail);
+    }));
+
+    /// <summary>
+    /// A clinic (consultation 20 € HT, a vet) and an owner with a cat; clinicSide runs with the
+    /// clinic's session, then the owner's app starts on its main panel (prepare builds it).
+    /// </summary>
+    void SetUp(Action clinicSide, Action<InterfaceManager> prepare = null)
+    {
+        Start(owner: false);
+        clinicUserId = SignInClinic();
+        string code = ClinicManager.Instance.GetClinicCode();
+        Await<JSONObject>(done => GalraVoRequests.EditTarif(clinicUserId, Json(("password", Pw), ("priceConsultation", "20")), done, Fail));
+        vetId = Id(Await<JSONObject>(done => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), done, Fail)));
+        Await<bool>(done => OwnerRequests.Inscription(Json(("email", OwnerEmail), ("password", Pw), ("firstname", "Jean"),
+            ("lastname", "Dupont"), ("civility", "1"), ("clinicCode", code)), () => done(true), Fail));
+        int ownerUserId = Login(OwnerEmail, owner: true);
+        Await<bool>(done => OwnerRequests.AddAnimal(Json(("name", "Minou"), ("species", "CAT")), () => done(true), Fail));
+        animalId = int.Parse(Await<JSONObject>(done => OwnerRequests.GetOwner(ownerUserId, done, Fail))["data"]["animals"].list[0]["id"].ToString());
+        Login("clinique@example.org", owner: false);
+        clinicSide?.Invoke();
+        Login(OwnerEmail, owner: true);
+        PlayerPrefs.SetInt("ownerId", ownerUserId);
+        Assert.Equal("MainPanel", Restart(owner: true, prepare));
+    }
+
+    /// <summary>The clinic books a consultation for the owner's cat (GalraVoRequests, as the clinic app does).</summary>
+    int Book(string type, double minutesFromNow)
+    {
+        JSONObject j = JSONObject.Create();
+        j.AddField("scheduldedAt", DateTime.Now.AddMinutes(minutesFromNow).ToString("yyyy-MM-ddTHH:mm:sszzz"));
+        j.AddField("vetId", vetId);
+        j.AddField("animalId", animalId);
+        j.AddField("type", type);
+        return int.Parse(Await<JSONObject>(done => GalraVoRequests.CreateConsultation(j, done, Fail))["data"]["consultationId"].ToString());
+    }
+
+    // ---------------------------------------------------------------- scene building (what the inspector wires)
+
+    static T Wire<T>(T target, params (string field, object value)[] fields)
+    {
+        foreach (var (field, value) in fields)
+            for (Type t = target.GetType(); ; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); break; }
+            }
+        return target;
+    }
+
+    static GameObject Child(Transform parent, string name, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        return go;
+    }
+
+    static TMP_Text Text(Transform parent, string text = "") { var t = Child(parent, "Text").AddComponent<TextMeshProUGUI>(); t.text = text; return t; }
+
+    static Button Btn(Transform parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<Image>();
+        Text(go.transform);
+        return go.AddComponent<Button>();
+    }
+
+    static RDVCard Card(GameObject go)
+    {
+        RDVCard c = go.AddComponent<RDVCard>();
+        c.dateTextObject = Text(go.transform); c.typeTextObject = Text(go.transform); c.animalTextObject = Text(go.transform);
+        c.vetTextObject = Text(go.transform); c.priceTextObject = Text(go.transform);
+        return c;
+    }
+
+    static RDVCard CardPrefab() => Prefab.Build("RDVCard", go => Card(go)).GetComponent<RDVCard>();
+
+    static CustomPanel Panel(string name, Action<GameObject> build) => Prefab.Build(name, go =>
+    {
+        go.AddComponent<RectTransform>();
+        go.AddComponent<Image>();
+        go.AddComponent<CustomPanel>();
+        build(go);
+    }).GetComponent<CustomPanel>();
+
+    /// <summary>The main panel's appointments tab: list, next card, start and pay buttons, pop-ups.</summary>
+    static void RdvTab(GameObject panel, CustomPanel payScreen)
+    {
+        Transform p = panel.transform;
+        GameObject soon = Child(p, "SoonPopUp", false), resume = Child(p, "ReprisePopUp", false);
+        GameObject end = Child(p, "EndPopUp", false), start = Child(p, "StartPopUp");
+        var lister = Child(p, "RDVList").AddComponent<ConsultationLister>();
+        lister.prefab = CardPrefab();
+        lister.nextConsult = Card(Child(p, "NextRDV"));
+        lister.startConsultButton = Btn(p, "Start");
+        lister.payConsultButton = Btn(p, "Pay");
+        lister.payConsultButton.gameObject.SetActive(false);
+        Wire(lister.payConsultButton.gameObject.AddComponent<Paiement>(), ("paiementScreen", payScreen), ("consultCard", lister.nextConsult));
+        Wire(lister, ("soonPopUp", Wire(soon.AddComponent<StartingSoonPopUp>(), ("infosText", Text(soon.transform, "{TYPE} pour {ANIMAL}")))),
+            ("reprisePopUp", Wire(resume.AddComponent<StartingSoonPopUp>(), ("infosText", Text(resume.transform, "{ANIMAL}")))),
+            ("endPopUp", end), ("noRDVText", Child(p, "NoRDV")));
+        Wire(panel.AddComponent<CheckEndConsultation>(), ("endConsultPopUp", end), ("startConsultPopUp", start));
+    }
+
+    static CustomPanel PayScreen(CustomPanel okPanel) => Panel("PaymentPanel", go =>
+    {
+        var pay = go.AddComponent<PaymentRendezVous>();
+        go.AddComponent<GalraVoPayment>();
+        pay.consultOKPanel = okPanel;
+        pay.button = Text(go.transform); pay.animalTextObject = Text(go.transform); pay.consultationTypeTextObject = Text(go.transform);
+        pay.clinicTextObject = Text(go.transform); pay.priceTextObject = Text(go.transform); pay.dateTextObject = Text(go.transform);
+    });
+
+    T Shown<T>() where T : Component => Host.CurrentPanel(manager).GetComponentInChildren<T>(true);
+    GameObject Shown(string name) => Host.CurrentPanel(manager).GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+    string Modal() => manager.genericPopUp.gameObject.activeSelf ? manager.genericPopUp.titleTextObject.text : null;
+
+    // ---------------------------------------------------------------- job 20
+
+    [Fact]
+    public void UpcomingListShowsTheNextConsultationCancelsOneAndPaysAPendingOne()
+    {
+        int soon = 0, later = 0;
+        SetUp(() => { soon = Book("PREVNT", 10); later = Book("CONSLT", 60 * 48); }, m => RdvTab(m.truePanel.gameObject, PayScreen(Panel("ConsultOKPanel", _ => { }))));
+        var lister = Shown<ConsultationLister>();
+        Wait(() => lister.transform.childCount == 2);
+        Assert.Equal("Conseil", lister.nextConsult.typeTextObject.text);
+        Assert.Equal("Dr Anne Martin", lister.nextConsult.vetTextObject.text);
+        Assert.True(lister.startConsultButton.interactable);
+        Assert.Equal("Conseil pour Minou", Shown("SoonPopUp").GetComponentInChildren<TMP_Text>().text);
+
+        // Cancelling the free one, after confirmation: the paid one (booked by the clinic, pending) comes next.
+        RDVCard first = lister.GetComponentsInChildren<RDVCard>().First(c => c.consultationData.id == soon);
+        first.CancelAppointment();
+        Assert.Equal("Confirmer l'annulation de la consultation ?", Modal());
+        manager.genericPopUp.ValidModal();
+        Wait(() => lister.transform.childCount == 1 && lister.nextConsult.consultationData.id == later);
+        Assert.Contains(requests, l => l.StartsWith($"DELETE /api/consultations/{soon} -> 200"));
+        Assert.True(lister.payConsultButton.gameObject.activeSelf);
+        Assert.False(lister.startConsultButton.gameObject.activeSelf);
+
+        // Paying: the billing stand-in answers unpaid, then paid once the test says so.
+        lister.payConsultButton.GetComponent<Paiement>().ShowScreen();
+        Wait(() => Panel() == "PaymentPanel");
+        var pay = Shown<PaymentRendezVous>();
+        Assert.Equal("<b>Tarif :</b> 24.00€.", pay.priceTextObject.text);
+        pay.SubmitConsultation();
+        Wait(() => Modal() != null);
+        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", Modal());
+        manager.genericPopUp.CloseModal();
+        server.MarkPaid(later);
+        pay.SubmitConsultation();
+        Wait(() => Panel() == "ConsultOKPanel");
+        Assert.Empty(Player.Exceptions);
+    }
+}
