@@ -187,4 +187,64 @@ public class OwnerConsultationTests : AppTest
         Wait(() => Panel() == "ConsultOKPanel");
         Assert.Empty(Player.Exceptions);
     }
+
+    [Theory]
+    [InlineData("PREVNT", 10, false, false, "start soon")]
+    [InlineData("PREVNT", 30, false, false, "")]
+    [InlineData("PREVNT", -5, true, false, "start resume")]
+    [InlineData("CONSLT", 10, false, false, "pay")]
+    [InlineData("PREVNT", 10, false, true, "start end")]
+    public void NextConsultationOpensFifteenMinutesBeforeAndSwapsToPayWhilePending(string type, int minutes, bool started, bool callEnded, string expected)
+    {
+        SetUp(() =>
+        {
+            int id = Book(type, minutes);
+            if (started) Await<JSONObject>(done => GalraVoRequests.LiveCall(id, done, Fail));
+        }, m => RdvTab(m.truePanel.gameObject, null));
+        var lister = Shown<ConsultationLister>();
+        Wait(() => lister.nextConsult.consultationData != null);
+        if (callEnded)
+        {
+            // The call's end panel holds the same tab and gets the consultation (CheckEndConsultation).
+            manager.ShowScreen(Panel("EndPanel", go => RdvTab(go, null)), lister.nextConsult.consultationData);
+            Wait(() => Panel() == "EndPanel");
+            lister = Shown<ConsultationLister>();
+            Wait(() => lister.nextConsult.consultationData != null);
+            Assert.False(Shown("StartPopUp").activeSelf);
+        }
+        Button start = lister.startConsultButton;
+        string shown = string.Join(" ", new[] { start.gameObject.activeSelf && start.interactable ? "start" : null,
+            Shown("SoonPopUp").activeSelf ? "soon" : null, Shown("ReprisePopUp").activeSelf ? "resume" : null,
+            lister.payConsultButton.gameObject.activeSelf ? "pay" : null, Shown("EndPopUp").activeSelf ? "end" : null }.Where(s => s != null));
+        Assert.Equal(expected, shown);
+        Assert.Equal(started ? "Reprendre la consultation" : "", start.GetComponentInChildren<TMP_Text>(true).text);
+    }
+
+    // ---------------------------------------------------------------- job 21
+
+    [Fact]
+    public void HistoryListsHungUpConsultationsAsPastAndTheOthersAsFuture()
+    {
+        SetUp(() =>
+        {
+            int done = Book("PREVNT", -30);
+            Await<JSONObject>(d => GalraVoRequests.LiveCall(done, d, Fail));
+            Await<JSONObject>(d => GalraVoRequests.LiveHangUp(done, d, Fail));
+            Book("CONSLT", 60 * 24);
+        }, m => Prefab.Build("History", go =>
+        {
+            go.transform.SetParent(m.truePanel.transform);
+            var history = go.AddComponent<ConsultationsHistory>();
+            history.pastConsultations = Child(go.transform, "Past").transform;
+            history.futureConsultations = Child(go.transform, "Future").transform;
+            history.pastConsultationPrefab = history.futureConsultationPrefab = CardPrefab();
+            Wire(history, ("noRDVText", Child(go.transform, "NoRDV")));
+        }));
+        var history = Shown<ConsultationsHistory>();
+        Wait(() => history.pastConsultations.childCount + history.futureConsultations.childCount == 2);
+        Assert.Equal("Conseil", history.pastConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
+        Assert.Equal("Consultation", history.futureConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
+        Assert.False(Shown("NoRDV").activeSelf);
+        Assert.Empty(Player.Exceptions);
+    }
 }
