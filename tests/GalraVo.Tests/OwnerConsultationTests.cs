@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using GalraVoExample;
+using Proyecto26;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -246,5 +249,120 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal("Consultation", history.futureConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
         Assert.False(Shown("NoRDV").activeSelf);
         Assert.Empty(Player.Exceptions);
+    }
+
+    // ---------------------------------------------------------------- job 22
+
+    /// <summary>The clinic opens a chat (created daysAgo, 3 days long); its id.</summary>
+    int NewTchat(string price, int daysAgo = 0)
+    {
+        server.Clock = () => DateTime.Now.AddDays(-daysAgo);
+        var r = Await<ResponseHelper>(done => GalraVoRequests.CreateTchat(Json(("animalId", animalId + ""), ("vetId", vetId + ""), ("nbDays", "3"), ("price", price)), done, Fail));
+        server.Clock = () => DateTime.Now;
+        return int.Parse(new JSONObject(r.Text)["data"]["tchatId"].ToString());
+    }
+
+    /// <summary>The clinic writes in the chat over HTTP, as its app does, with its own session.</summary>
+    void ClinicWrites(int tchat, string body)
+    {
+        using var http = new HttpClient();
+        var login = http.PostAsync(server.Url + "/api/auth/login", new StringContent("{\"data\":{\"email\":\"clinique@example.org\",\"password\":\"" + Pw + "\"}}")).Result;
+        http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", login.Headers.GetValues("Authorization").First());
+        http.PostAsync(server.Url + "/api/talks/messages", new StringContent($"{{\"data\":{{\"tchatId\":{tchat},\"body\":\"{body}\"}}}}")).Result.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>The chat list poller on the canvas, the main panel's chats tab and the screens a chat opens.</summary>
+    static void ChatsTab(InterfaceManager m)
+    {
+        Child(m.transform, "TchatsLister").AddComponent<TchatsLister>();
+        CustomPanel paid = Panel("TchatPaidPanel", _ => { });
+        CustomPanel pay = Panel("TchatPayPanel", go =>
+        {
+            go.AddComponent<GalraVoPayment>();
+            var p = Wire(go.AddComponent<PaymentTchat>(), ("tchatPaidPanel", paid));
+            p.animalTextObject = Text(go.transform); p.clinicTextObject = Text(go.transform); p.priceTextObject = Text(go.transform); p.durationTextObject = Text(go.transform);
+        });
+        var row = Prefab.Build("Message", r => Wire(r.AddComponent<RectTransform>().gameObject.AddComponent<TchatMessage>(), ("layoutGroup", r.AddComponent<VerticalLayoutGroup>()),
+            ("text", Text(r.transform)), ("dateName", Text(r.transform)), ("backgroundImage", Child(r.transform, "Bg").AddComponent<Image>()),
+            ("attachmentText", Text(r.transform)), ("attachmentsTransform", Child(r.transform, "Atts").transform), ("attachmentParent", Child(r.transform, "AttsBox").transform),
+            ("attachmentPrefab", Prefab.Build("Thumb", t => t.AddComponent<ImageDisplayer>().image = t.AddComponent<Image>()).GetComponent<ImageDisplayer>())));
+        var holder = Prefab.Build("Piece", h => Wire(h.AddComponent<PieceJointeHolder>(), ("text", Text(h.transform))));
+        CustomPanel chat = Panel("TchatPanel", go => Wire(go.AddComponent<MobilePieceJointeJoiner>(), ("manager", Wire(go.AddComponent<MobileTchatLister>(),
+            ("tchatMessagesTransform", Child(go.transform, "Rows").transform), ("tchatMessagePrefab", row.GetComponent<TchatMessage>()),
+            ("tchatInputField", Child(go.transform, "Input").AddComponent<TMP_InputField>()), ("sendMessagePreventer", Child(go.transform, "Preventer", false)),
+            ("closedTchatObject", Child(go.transform, "Closed", false)), ("sendMessageButton", Btn(go.transform, "Send")), ("sendFileButton", Btn(go.transform, "File")),
+            ("piecesJointesTransform", Child(go.transform, "Pieces").transform), ("pieceJointeHolderPrefab", holder.GetComponent<PieceJointeHolder>()),
+            ("scrollRect", Child(go.transform, "Scroll").AddComponent<ScrollRect>()), ("expirationDate", Text(go.transform))))));
+        var capsule = Prefab.Build("Capsule", c => Wire(c.AddComponent<TchatCapsule>(), ("newMessagesNotification", Child(c.transform, "New")),
+            ("expirationDate", Text(c.transform)), ("status", Text(c.transform)), ("pastilleNotif", Child(c.transform, "Dot").AddComponent<Image>())));
+        Prefab.Build("Tchats", go =>
+        {
+            go.transform.SetParent(m.truePanel.transform);
+            Wire(go.AddComponent<TchatsManager>(), ("isMobile", true), ("tchatCapsulesTransform", Child(go.transform, "Capsules").transform),
+                ("tchatCapsulePrefab", capsule.GetComponent<TchatCapsule>()), ("tchatScreen", chat), ("tchatPaymentScreen", pay));
+        });
+    }
+
+    TchatCapsule Capsule(string status)
+    {
+        TchatCapsule c = null;
+        Wait(() => (c = Shown<TchatsManager>()?.GetComponentInChildren<TchatCapsule>()) != null && c.GetComponentsInChildren<TMP_Text>()[1].text == status, 40f);
+        return c;
+    }
+
+    [Fact]
+    public void ChatIsPaidThenWrittenInWithAGalleryImageAndRefetchedOnTheClinicsReply()
+    {
+        int tchat = 0;
+        SetUp(() => tchat = NewTchat("12"), ChatsTab);
+        Capsule("En attente").Select();
+        Wait(() => Panel() == "TchatPayPanel");
+        var pay = Shown<PaymentTchat>();
+        Assert.Equal("<b>Tarif :</b> 14.4 €.", pay.priceTextObject.text);
+        pay.SubmitConsultation();
+        Wait(() => Modal() != null);
+        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", Modal());
+        manager.genericPopUp.CloseModal();
+        server.MarkTchatPaid(tchat);
+        pay.SubmitConsultation();
+        Wait(() => Panel() == "TchatPaidPanel");
+
+        // Back on the chats tab, the next poll shows it paid; it opens the messages screen.
+        manager.ShowScreen(manager.truePanel);
+        Capsule("Actif").Select();
+        Wait(() => Panel() == "TchatPanel");
+        var chat = Shown<MobileTchatLister>();
+        Assert.StartsWith("Ce tchat expirera le : ", chat.GetComponentsInChildren<TMP_Text>().Last().text);
+
+        string picture = Path.Combine(dataDir, "chat.png");
+        File.WriteAllBytes(picture, new Texture2D(8, 8).EncodeToPNG());
+        EasyMobile.Media.Gallery.QueuePick(picture);
+        chat.GetComponent<MobilePieceJointeJoiner>().AskForImage();
+        Transform rows = Shown("Rows").transform;
+        Wait(() => Shown("Pieces").transform.childCount == 1);
+        Shown<TMP_InputField>().text = "Bonjour";
+        chat.SendTchatMessage();
+        Wait(() => rows.childCount == 1 && requests.Any(l => l.Contains("/attachments -> 201")));
+        Assert.True(Shown("Preventer").activeSelf);
+
+        // The clinic answers: the chat list flags it unread and the screen fetches the messages again.
+        ClinicWrites(tchat, "Bonsoir");
+        Wait(() => rows.childCount == 2, 40f);
+        Assert.Equal(new[] { "Bonjour", "Bonsoir" }, rows.GetComponentsInChildren<TchatMessage>().Select(r => r.GetComponentInChildren<TMP_Text>().text));
+        Assert.NotNull(rows.GetChild(0).GetComponentInChildren<ImageDisplayer>().image.sprite);
+        Assert.False(Shown("Preventer").activeSelf);
+    }
+
+    [Theory]
+    [InlineData(0, "Actif", "Ce tchat expirera le : ")]
+    [InlineData(10, "Expiré", "Ce tchat a expiré le : ")]
+    public void ChatOpensWithItsExpiryState(int daysAgo, string status, string expiry)
+    {
+        SetUp(() => NewTchat("0", daysAgo), ChatsTab);
+        Capsule(status).Select();
+        Wait(() => Panel() == "TchatPanel");
+        Assert.StartsWith(expiry, Shown<MobileTchatLister>().GetComponentsInChildren<TMP_Text>().Last().text);
+        Assert.Equal(daysAgo > 0, Shown("Closed").activeSelf);
+        Assert.Equal(daysAgo == 0, Shown("Send").GetComponent<Button>().interactable);
     }
 }
