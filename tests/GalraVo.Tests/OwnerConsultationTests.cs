@@ -365,4 +365,40 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal(daysAgo > 0, Shown("Closed").activeSelf);
         Assert.Equal(daysAgo == 0, Shown("Send").GetComponent<Button>().interactable);
     }
+
+    // ---------------------------------------------------------------- job 23
+
+    /// <summary>One side of the live call (CallApp, CallManager, CallStateHandler, camera) and the image its state flips.</summary>
+    (CallStateHandler, Transform) LiveSide(bool phone, Consultation c)
+    {
+        GameObject go = Child(Host.CurrentPanel(manager).transform, phone ? "Phone" : "Clinic", false);
+        var app = go.AddComponent<CallApp>();
+        app.callManager = Wire(go.AddComponent<CallManager>(), ("callApp", app), ("hangUpPopUp", Child(go.transform, "HangUp", false).AddComponent<HangUpPopUp>()));
+        var state = Wire(go.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", go.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", app.callManager));
+        GameObject image = Child(go.transform, "Image");
+        Wire<MonoBehaviour>(phone ? image.AddComponent<IOSAdjust>() : image.AddComponent<ImageAdjusterGalraVo>(), ("stateHandler", state));
+        go.SetActive(true);
+        app.callManager.ReceivedPayload(c);
+        return (state, image.transform);
+    }
+
+    [Fact]
+    public void PhoneStartsOnTheFrontCameraAndSwitchingFlipsBothSidesImages()
+    {
+        SetUp(() => Book("PREVNT", 5));
+        Consultation c = Await<System.Collections.Generic.List<Consultation>>(done => OwnerManager.Instance.consultationsManager.GetAllConsultations(done, "finishedAt=%00"))[0];
+        var (phone, selfView) = LiveSide(true, c);
+        var (clinic, phoneView) = LiveSide(false, c);
+        CameraGalraVo cam = phone.GetComponent<CameraGalraVo>();
+        Assert.Equal("Front Camera", cam.GetTexture().deviceName);
+        Wait(() => clinic.GetMobileState()?.isShowing == true);
+        Assert.Equal((new Vector3(-1, -1, 1), new Vector3(1, 1, 1)), (selfView.localScale, phoneView.localScale));
+
+        cam.NextCamera();
+        Assert.Equal(new Vector3(-1, 1, 1), selfView.localScale);
+        Wait(() => !clinic.GetMobileState().isFrontFacing);
+        Assert.Equal(new Vector3(1, -1, 1), phoneView.localScale);
+        Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/call/{c.id} -> 200"));
+        Assert.Empty(Player.Exceptions);
+    }
 }
