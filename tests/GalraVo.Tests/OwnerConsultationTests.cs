@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -13,10 +14,8 @@ using Xunit;
 /// <summary>Jobs 20-23: the owner's upcoming consultations, history, chats and the phone side of a call.</summary>
 public class OwnerConsultationTests : AppTest
 {
-    const string Pw = "motdepasse1", OwnerEmail = "jean@example.org";
-    int clinicUserId, vetId, animalId;
-
-    // ---------------------------------------------------------------- set-up helpers
+    const string Pw = "motdepasse1", OwnerEmail = "jean@example.org", ClinicEmail = "clinique@example.org";
+    int vetId, animalId;
 
     static T Await<T>(Action<Action<T>> call)
     {
@@ -27,8 +26,7 @@ public class OwnerConsultationTests : AppTest
     }
 
     static void Fail(RequestError e) => throw new Exception(e.err.Message + e.err.Response);
-
-    static int Id(JSONObject j) => int.Parse(j["data"]["id"].ToString());
+    static int Id(JSONObject j, string key = "id") => int.Parse(j["data"][key].ToString());
 
     static int Login(string email, bool owner) => Id(Await<JSONObject>(done =>
     {
@@ -43,44 +41,49 @@ public class OwnerConsultationTests : AppTest
     void SetUp(Action clinicSide, Action<InterfaceManager> prepare = null)
     {
         Start(owner: false);
-        clinicUserId = SignInClinic();
+        int clinicUser = SignInClinic();
         string code = ClinicManager.Instance.GetClinicCode();
-        Await<JSONObject>(done => GalraVoRequests.EditTarif(clinicUserId, Json(("password", Pw), ("priceConsultation", "20")), done, Fail));
-        vetId = Id(Await<JSONObject>(done => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), done, Fail)));
-        Await<bool>(done => OwnerRequests.Inscription(Json(("email", OwnerEmail), ("password", Pw), ("firstname", "Jean"),
-            ("lastname", "Dupont"), ("civility", "1"), ("clinicCode", code)), () => done(true), Fail));
-        int ownerUserId = Login(OwnerEmail, owner: true);
-        Await<bool>(done => OwnerRequests.AddAnimal(Json(("name", "Minou"), ("species", "CAT")), () => done(true), Fail));
-        animalId = int.Parse(Await<JSONObject>(done => OwnerRequests.GetOwner(ownerUserId, done, Fail))["data"]["animals"].list[0]["id"].ToString());
-        Login("clinique@example.org", owner: false);
-        clinicSide?.Invoke();
-        Login(OwnerEmail, owner: true);
-        PlayerPrefs.SetInt("ownerId", ownerUserId);
+        Await<JSONObject>(d => GalraVoRequests.EditTarif(clinicUser, Json(("password", Pw), ("priceConsultation", "20")), d, Fail));
+        vetId = Id(Await<JSONObject>(d => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), d, Fail)));
+        Await<bool>(d => OwnerRequests.Inscription(Json(("email", OwnerEmail), ("password", Pw), ("firstname", "Jean"),
+            ("lastname", "Dupont"), ("civility", "1"), ("clinicCode", code)), () => d(true), Fail));
+        int ownerUser = Login(OwnerEmail, true);
+        Await<bool>(d => OwnerRequests.AddAnimal(Json(("name", "Minou"), ("species", "CAT")), () => d(true), Fail));
+        animalId = int.Parse(Await<JSONObject>(d => OwnerRequests.GetOwner(ownerUser, d, Fail))["data"]["animals"].list[0]["id"].ToString());
+        Login(ClinicEmail, false);
+        clinicSide();
+        Login(OwnerEmail, true);
+        PlayerPrefs.SetInt("ownerId", ownerUser);
         Assert.Equal("MainPanel", Restart(owner: true, prepare));
     }
 
-    /// <summary>The clinic books a consultation for the owner's cat (GalraVoRequests, as the clinic app does).</summary>
-    int Book(string type, double minutesFromNow)
-    {
-        JSONObject j = JSONObject.Create();
-        j.AddField("scheduldedAt", DateTime.Now.AddMinutes(minutesFromNow).ToString("yyyy-MM-ddTHH:mm:sszzz"));
-        j.AddField("vetId", vetId);
-        j.AddField("animalId", animalId);
-        j.AddField("type", type);
-        return int.Parse(Await<JSONObject>(done => GalraVoRequests.CreateConsultation(j, done, Fail))["data"]["consultationId"].ToString());
-    }
+    /// <summary>The clinic books a consultation for the cat (GalraVoRequests, as the clinic app does).</summary>
+    int Book(string type, double minutes) => Id(Await<JSONObject>(d => GalraVoRequests.CreateConsultation(Json(("type", type), ("vetId", vetId + ""),
+        ("animalId", animalId + ""), ("scheduldedAt", DateTime.Now.AddMinutes(minutes).ToString("yyyy-MM-ddTHH:mm:sszzz"))), d, Fail)));
 
-    // ---------------------------------------------------------------- scene building (what the inspector wires)
+    static readonly Type[] UiTypes = { typeof(GameObject), typeof(Transform), typeof(RectTransform), typeof(TMP_Text), typeof(Button),
+        typeof(Image), typeof(TMP_InputField), typeof(ScrollRect), typeof(VerticalLayoutGroup) };
 
-    static T Wire<T>(T target, params (string field, object value)[] fields)
+    /// <summary>
+    /// Wires a component as the inspector does: the given fields, then each unset serialized UI
+    /// field gets a child object named after it.
+    /// </summary>
+    static T Ui<T>(T c, params (string field, object value)[] given) where T : Component
     {
-        foreach (var (field, value) in fields)
-            for (Type t = target.GetType(); ; t = t.BaseType)
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(all).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
             {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (f != null) { f.SetValue(target, value); break; }
+                if (given.FirstOrDefault(g => g.field == f.Name) is { field: not null } g) f.SetValue(c, g.value);
+                else if (UiTypes.Contains(f.FieldType) && f.GetValue(c) == null)
+                {
+                    GameObject go = Child(c.transform, f.Name);
+                    if (f.FieldType == typeof(Button)) Child(go.transform, "Text").AddComponent<TextMeshProUGUI>();
+                    f.SetValue(c, f.FieldType == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(f.FieldType) ? go.transform
+                        : go.AddComponent(f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType));
+                }
             }
-        return target;
+        return c;
     }
 
     static GameObject Child(Transform parent, string name, bool active = true)
@@ -92,102 +95,75 @@ public class OwnerConsultationTests : AppTest
         return go;
     }
 
-    static TMP_Text Text(Transform parent, string text = "") { var t = Child(parent, "Text").AddComponent<TextMeshProUGUI>(); t.text = text; return t; }
+    static GameObject Build(string name, Action<GameObject> build) => Prefab.Build(name, go => { go.AddComponent<RectTransform>(); build(go); });
 
-    static Button Btn(Transform parent, string name)
+    static RDVCard CardPrefab() => Build("RDVCard", go => Ui(go.AddComponent<RDVCard>())).GetComponent<RDVCard>();
+
+    static CustomPanel Panel(string name, Action<GameObject> build) => Build(name, go =>
     {
-        GameObject go = Child(parent, name);
-        go.AddComponent<Image>();
-        Text(go.transform);
-        return go.AddComponent<Button>();
-    }
-
-    static RDVCard Card(GameObject go)
-    {
-        RDVCard c = go.AddComponent<RDVCard>();
-        c.dateTextObject = Text(go.transform); c.typeTextObject = Text(go.transform); c.animalTextObject = Text(go.transform);
-        c.vetTextObject = Text(go.transform); c.priceTextObject = Text(go.transform);
-        return c;
-    }
-
-    static RDVCard CardPrefab() => Prefab.Build("RDVCard", go => Card(go)).GetComponent<RDVCard>();
-
-    static CustomPanel Panel(string name, Action<GameObject> build) => Prefab.Build(name, go =>
-    {
-        go.AddComponent<RectTransform>();
         go.AddComponent<Image>();
         go.AddComponent<CustomPanel>();
         build(go);
     }).GetComponent<CustomPanel>();
 
     /// <summary>The main panel's appointments tab: list, next card, start and pay buttons, pop-ups.</summary>
-    static void RdvTab(GameObject panel, CustomPanel payScreen)
+    static void RdvTab(GameObject panel)
     {
         Transform p = panel.transform;
-        GameObject soon = Child(p, "SoonPopUp", false), resume = Child(p, "ReprisePopUp", false);
-        GameObject end = Child(p, "EndPopUp", false), start = Child(p, "StartPopUp");
-        var lister = Child(p, "RDVList").AddComponent<ConsultationLister>();
-        lister.prefab = CardPrefab();
-        lister.nextConsult = Card(Child(p, "NextRDV"));
-        lister.startConsultButton = Btn(p, "Start");
-        lister.payConsultButton = Btn(p, "Pay");
+        GameObject soon = Child(p, "SoonPopUp", false), resume = Child(p, "ReprisePopUp", false), end = Child(p, "EndPopUp", false);
+        CustomPanel ok = Panel("ConsultOKPanel", _ => { }), pay = Panel("PaymentPanel",
+            go => Ui(go.AddComponent<GalraVoPayment>().gameObject.AddComponent<PaymentRendezVous>(), ("consultOKPanel", ok)));
+        var lister = Ui(Child(p, "RDVList").AddComponent<ConsultationLister>(), ("prefab", CardPrefab()),
+            ("nextConsult", Ui(Child(p, "NextRDV").AddComponent<RDVCard>())), ("endPopUp", end),
+            ("soonPopUp", Ui(soon.AddComponent<StartingSoonPopUp>())), ("reprisePopUp", Ui(resume.AddComponent<StartingSoonPopUp>())));
+        // Its buttons and empty text sit beside the list, whose children are the cards.
+        foreach (Transform t in lister.transform.Cast<Transform>().ToList()) t.SetParent(p, false);
+        soon.GetComponentInChildren<TMP_Text>(true).text = "{TYPE} pour {ANIMAL}";
         lister.payConsultButton.gameObject.SetActive(false);
-        Wire(lister.payConsultButton.gameObject.AddComponent<Paiement>(), ("paiementScreen", payScreen), ("consultCard", lister.nextConsult));
-        Wire(lister, ("soonPopUp", Wire(soon.AddComponent<StartingSoonPopUp>(), ("infosText", Text(soon.transform, "{TYPE} pour {ANIMAL}")))),
-            ("reprisePopUp", Wire(resume.AddComponent<StartingSoonPopUp>(), ("infosText", Text(resume.transform, "{ANIMAL}")))),
-            ("endPopUp", end), ("noRDVText", Child(p, "NoRDV")));
-        Wire(panel.AddComponent<CheckEndConsultation>(), ("endConsultPopUp", end), ("startConsultPopUp", start));
+        Ui(lister.payConsultButton.gameObject.AddComponent<Paiement>(), ("paiementScreen", pay), ("consultCard", lister.nextConsult));
+        Ui(panel.AddComponent<CheckEndConsultation>(), ("endConsultPopUp", end));
     }
-
-    static CustomPanel PayScreen(CustomPanel okPanel) => Panel("PaymentPanel", go =>
-    {
-        var pay = go.AddComponent<PaymentRendezVous>();
-        go.AddComponent<GalraVoPayment>();
-        pay.consultOKPanel = okPanel;
-        pay.button = Text(go.transform); pay.animalTextObject = Text(go.transform); pay.consultationTypeTextObject = Text(go.transform);
-        pay.clinicTextObject = Text(go.transform); pay.priceTextObject = Text(go.transform); pay.dateTextObject = Text(go.transform);
-    });
 
     T Shown<T>() where T : Component => Host.CurrentPanel(manager).GetComponentInChildren<T>(true);
     GameObject Shown(string name) => Host.CurrentPanel(manager).GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
     string Modal() => manager.genericPopUp.gameObject.activeSelf ? manager.genericPopUp.titleTextObject.text : null;
 
-    // ---------------------------------------------------------------- job 20
+    void PayRefusedThenPaid(Action submit, Action markPaid, string paidPanel)
+    {
+        submit();
+        Wait(() => Modal() != null);
+        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", Modal());
+        manager.genericPopUp.CloseModal();
+        markPaid();
+        submit();
+        Wait(() => Panel() == paidPanel);
+    }
 
     [Fact]
-    public void UpcomingListShowsTheNextConsultationCancelsOneAndPaysAPendingOne()
+    public void UpcomingListCancelsOneAndPaysThePendingOne()
     {
         int soon = 0, later = 0;
-        SetUp(() => { soon = Book("PREVNT", 10); later = Book("CONSLT", 60 * 48); }, m => RdvTab(m.truePanel.gameObject, PayScreen(Panel("ConsultOKPanel", _ => { }))));
+        SetUp(() => { soon = Book("PREVNT", 10); later = Book("CONSLT", 60 * 48); }, m => RdvTab(m.truePanel.gameObject));
         var lister = Shown<ConsultationLister>();
         Wait(() => lister.transform.childCount == 2);
-        Assert.Equal("Conseil", lister.nextConsult.typeTextObject.text);
-        Assert.Equal("Dr Anne Martin", lister.nextConsult.vetTextObject.text);
-        Assert.True(lister.startConsultButton.interactable);
+        Consultation next = lister.nextConsult.consultationData;
+        Assert.Equal((soon, Consultation.STATUS.SCHEDULED, true, 0f, "Clinique du Parc"), (next.id, next.status, next.requestedByClinic, next.price, next.clinicName));
+        Assert.Equal(("Conseil", "Dr Anne Martin"), (lister.nextConsult.typeTextObject.text, lister.nextConsult.vetTextObject.text));
         Assert.Equal("Conseil pour Minou", Shown("SoonPopUp").GetComponentInChildren<TMP_Text>().text);
 
-        // Cancelling the free one, after confirmation: the paid one (booked by the clinic, pending) comes next.
-        RDVCard first = lister.GetComponentsInChildren<RDVCard>().First(c => c.consultationData.id == soon);
-        first.CancelAppointment();
+        // Cancelled after confirmation: the paid one (booked by the clinic, so pending) comes next.
+        lister.GetComponentsInChildren<RDVCard>().First(c => c.consultationData.id == soon).CancelAppointment();
         Assert.Equal("Confirmer l'annulation de la consultation ?", Modal());
         manager.genericPopUp.ValidModal();
         Wait(() => lister.transform.childCount == 1 && lister.nextConsult.consultationData.id == later);
         Assert.Contains(requests, l => l.StartsWith($"DELETE /api/consultations/{soon} -> 200"));
-        Assert.True(lister.payConsultButton.gameObject.activeSelf);
-        Assert.False(lister.startConsultButton.gameObject.activeSelf);
+        Assert.Equal((false, true), (lister.startConsultButton.gameObject.activeSelf, lister.payConsultButton.gameObject.activeSelf));
 
-        // Paying: the billing stand-in answers unpaid, then paid once the test says so.
         lister.payConsultButton.GetComponent<Paiement>().ShowScreen();
         Wait(() => Panel() == "PaymentPanel");
         var pay = Shown<PaymentRendezVous>();
         Assert.Equal("<b>Tarif :</b> 24.00€.", pay.priceTextObject.text);
-        pay.SubmitConsultation();
-        Wait(() => Modal() != null);
-        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", Modal());
-        manager.genericPopUp.CloseModal();
-        server.MarkPaid(later);
-        pay.SubmitConsultation();
-        Wait(() => Panel() == "ConsultOKPanel");
+        PayRefusedThenPaid(pay.SubmitConsultation, () => server.MarkPaid(later), "ConsultOKPanel");
         Assert.Empty(Player.Exceptions);
     }
 
@@ -197,23 +173,23 @@ public class OwnerConsultationTests : AppTest
     [InlineData("PREVNT", -5, true, false, "start resume")]
     [InlineData("CONSLT", 10, false, false, "pay")]
     [InlineData("PREVNT", 10, false, true, "start end")]
-    public void NextConsultationOpensFifteenMinutesBeforeAndSwapsToPayWhilePending(string type, int minutes, bool started, bool callEnded, string expected)
+    public void NextConsultationOpens15MinutesBeforeOrAsksForPayment(string type, int minutes, bool started, bool callEnded, string expected)
     {
         SetUp(() =>
         {
             int id = Book(type, minutes);
-            if (started) Await<JSONObject>(done => GalraVoRequests.LiveCall(id, done, Fail));
-        }, m => RdvTab(m.truePanel.gameObject, null));
+            if (started) Await<JSONObject>(d => GalraVoRequests.LiveCall(id, d, Fail));
+        }, m => RdvTab(m.truePanel.gameObject));
         var lister = Shown<ConsultationLister>();
         Wait(() => lister.nextConsult.consultationData != null);
         if (callEnded)
         {
             // The call's end panel holds the same tab and gets the consultation (CheckEndConsultation).
-            manager.ShowScreen(Panel("EndPanel", go => RdvTab(go, null)), lister.nextConsult.consultationData);
+            manager.ShowScreen(Panel("EndPanel", RdvTab), lister.nextConsult.consultationData);
             Wait(() => Panel() == "EndPanel");
             lister = Shown<ConsultationLister>();
             Wait(() => lister.nextConsult.consultationData != null);
-            Assert.False(Shown("StartPopUp").activeSelf);
+            Assert.False(Shown("startConsultPopUp").activeSelf);
         }
         Button start = lister.startConsultButton;
         string shown = string.Join(" ", new[] { start.gameObject.activeSelf && start.interactable ? "start" : null,
@@ -223,10 +199,8 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal(started ? "Reprendre la consultation" : "", start.GetComponentInChildren<TMP_Text>(true).text);
     }
 
-    // ---------------------------------------------------------------- job 21
-
     [Fact]
-    public void HistoryListsHungUpConsultationsAsPastAndTheOthersAsFuture()
+    public void HistoryShowsHungUpConsultationsAsPast()
     {
         SetUp(() =>
         {
@@ -234,123 +208,91 @@ public class OwnerConsultationTests : AppTest
             Await<JSONObject>(d => GalraVoRequests.LiveCall(done, d, Fail));
             Await<JSONObject>(d => GalraVoRequests.LiveHangUp(done, d, Fail));
             Book("CONSLT", 60 * 24);
-        }, m => Prefab.Build("History", go =>
-        {
-            go.transform.SetParent(m.truePanel.transform);
-            var history = go.AddComponent<ConsultationsHistory>();
-            history.pastConsultations = Child(go.transform, "Past").transform;
-            history.futureConsultations = Child(go.transform, "Future").transform;
-            history.pastConsultationPrefab = history.futureConsultationPrefab = CardPrefab();
-            Wire(history, ("noRDVText", Child(go.transform, "NoRDV")));
-        }));
+        }, m => Ui(Child(m.truePanel.transform, "History").AddComponent<ConsultationsHistory>(), ("pastConsultationPrefab", CardPrefab()), ("futureConsultationPrefab", CardPrefab())));
         var history = Shown<ConsultationsHistory>();
         Wait(() => history.pastConsultations.childCount + history.futureConsultations.childCount == 2);
-        Assert.Equal("Conseil", history.pastConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
+        RDVCard past = history.pastConsultations.GetComponentInChildren<RDVCard>();
+        Assert.Equal(("Conseil", Consultation.STATUS.HANGED), (past.typeTextObject.text, past.consultationData.status));
         Assert.Equal("Consultation", history.futureConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
-        Assert.False(Shown("NoRDV").activeSelf);
+        Assert.False(Shown("noRDVText").activeSelf);
         Assert.Empty(Player.Exceptions);
     }
 
-    // ---------------------------------------------------------------- job 22
-
-    /// <summary>The clinic opens a chat (created daysAgo, 3 days long); its id.</summary>
+    /// <summary>The clinic opens a 3-day chat (created daysAgo); its id.</summary>
     int NewTchat(string price, int daysAgo = 0)
     {
         server.Clock = () => DateTime.Now.AddDays(-daysAgo);
-        var r = Await<ResponseHelper>(done => GalraVoRequests.CreateTchat(Json(("animalId", animalId + ""), ("vetId", vetId + ""), ("nbDays", "3"), ("price", price)), done, Fail));
+        var r = Await<ResponseHelper>(d => GalraVoRequests.CreateTchat(Json(("animalId", animalId + ""), ("vetId", vetId + ""), ("nbDays", "3"), ("price", price)), d, Fail));
         server.Clock = () => DateTime.Now;
-        return int.Parse(new JSONObject(r.Text)["data"]["tchatId"].ToString());
+        return Id(new JSONObject(r.Text), "tchatId");
     }
 
-    /// <summary>The clinic writes in the chat over HTTP, as its app does, with its own session.</summary>
+    /// <summary>The clinic writes in the chat over HTTP with its own session, as its app does.</summary>
     void ClinicWrites(int tchat, string body)
     {
         using var http = new HttpClient();
-        var login = http.PostAsync(server.Url + "/api/auth/login", new StringContent("{\"data\":{\"email\":\"clinique@example.org\",\"password\":\"" + Pw + "\"}}")).Result;
-        http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", login.Headers.GetValues("Authorization").First());
-        http.PostAsync(server.Url + "/api/talks/messages", new StringContent($"{{\"data\":{{\"tchatId\":{tchat},\"body\":\"{body}\"}}}}")).Result.EnsureSuccessStatusCode();
+        StringContent Data(string json) => new StringContent("{\"data\":{" + json + "}}");
+        var login = http.PostAsync(server.Url + "/api/auth/login", Data($"\"email\":\"{ClinicEmail}\",\"password\":\"{Pw}\"")).Result;
+        http.DefaultRequestHeaders.Add("Authorization", login.Headers.GetValues("Authorization"));
+        http.PostAsync(server.Url + "/api/talks/messages", Data($"\"tchatId\":{tchat},\"body\":\"{body}\"")).Result.EnsureSuccessStatusCode();
     }
 
     /// <summary>The chat list poller on the canvas, the main panel's chats tab and the screens a chat opens.</summary>
     static void ChatsTab(InterfaceManager m)
     {
         Child(m.transform, "TchatsLister").AddComponent<TchatsLister>();
-        CustomPanel paid = Panel("TchatPaidPanel", _ => { });
-        CustomPanel pay = Panel("TchatPayPanel", go =>
-        {
-            go.AddComponent<GalraVoPayment>();
-            var p = Wire(go.AddComponent<PaymentTchat>(), ("tchatPaidPanel", paid));
-            p.animalTextObject = Text(go.transform); p.clinicTextObject = Text(go.transform); p.priceTextObject = Text(go.transform); p.durationTextObject = Text(go.transform);
-        });
-        var row = Prefab.Build("Message", r => Wire(r.AddComponent<RectTransform>().gameObject.AddComponent<TchatMessage>(), ("layoutGroup", r.AddComponent<VerticalLayoutGroup>()),
-            ("text", Text(r.transform)), ("dateName", Text(r.transform)), ("backgroundImage", Child(r.transform, "Bg").AddComponent<Image>()),
-            ("attachmentText", Text(r.transform)), ("attachmentsTransform", Child(r.transform, "Atts").transform), ("attachmentParent", Child(r.transform, "AttsBox").transform),
-            ("attachmentPrefab", Prefab.Build("Thumb", t => t.AddComponent<ImageDisplayer>().image = t.AddComponent<Image>()).GetComponent<ImageDisplayer>())));
-        var holder = Prefab.Build("Piece", h => Wire(h.AddComponent<PieceJointeHolder>(), ("text", Text(h.transform))));
-        CustomPanel chat = Panel("TchatPanel", go => Wire(go.AddComponent<MobilePieceJointeJoiner>(), ("manager", Wire(go.AddComponent<MobileTchatLister>(),
-            ("tchatMessagesTransform", Child(go.transform, "Rows").transform), ("tchatMessagePrefab", row.GetComponent<TchatMessage>()),
-            ("tchatInputField", Child(go.transform, "Input").AddComponent<TMP_InputField>()), ("sendMessagePreventer", Child(go.transform, "Preventer", false)),
-            ("closedTchatObject", Child(go.transform, "Closed", false)), ("sendMessageButton", Btn(go.transform, "Send")), ("sendFileButton", Btn(go.transform, "File")),
-            ("piecesJointesTransform", Child(go.transform, "Pieces").transform), ("pieceJointeHolderPrefab", holder.GetComponent<PieceJointeHolder>()),
-            ("scrollRect", Child(go.transform, "Scroll").AddComponent<ScrollRect>()), ("expirationDate", Text(go.transform))))));
-        var capsule = Prefab.Build("Capsule", c => Wire(c.AddComponent<TchatCapsule>(), ("newMessagesNotification", Child(c.transform, "New")),
-            ("expirationDate", Text(c.transform)), ("status", Text(c.transform)), ("pastilleNotif", Child(c.transform, "Dot").AddComponent<Image>())));
-        Prefab.Build("Tchats", go =>
-        {
-            go.transform.SetParent(m.truePanel.transform);
-            Wire(go.AddComponent<TchatsManager>(), ("isMobile", true), ("tchatCapsulesTransform", Child(go.transform, "Capsules").transform),
-                ("tchatCapsulePrefab", capsule.GetComponent<TchatCapsule>()), ("tchatScreen", chat), ("tchatPaymentScreen", pay));
-        });
+        CustomPanel paid = Panel("TchatPaidPanel", _ => { }), pay = Panel("TchatPayPanel",
+            go => Ui(go.AddComponent<GalraVoPayment>().gameObject.AddComponent<PaymentTchat>(), ("tchatPaidPanel", paid)));
+        var row = Build("Message", r => Ui(r.AddComponent<TchatMessage>(), ("attachmentPrefab", Build("Thumb", t => Ui(t.AddComponent<ImageDisplayer>())).GetComponent<ImageDisplayer>())));
+        var chat = Panel("TchatPanel", go => Ui(go.AddComponent<MobilePieceJointeJoiner>(), ("manager", Ui(go.AddComponent<MobileTchatLister>(),
+            ("tchatMessagePrefab", row.GetComponent<TchatMessage>()), ("pieceJointeHolderPrefab", Build("Piece", h => Ui(h.AddComponent<PieceJointeHolder>())).GetComponent<PieceJointeHolder>())))));
+        Ui(Child(m.truePanel.transform, "Tchats").AddComponent<TchatsManager>(), ("isMobile", true), ("tchatScreen", chat), ("tchatPaymentScreen", pay),
+            ("tchatCapsulePrefab", Build("Capsule", c => Ui(c.AddComponent<TchatCapsule>())).GetComponent<TchatCapsule>()));
     }
 
-    TchatCapsule Capsule(string status)
+    /// <summary>Selects the chat's capsule once it shows this status; then the chat's screen is awaited.</summary>
+    void OpenChat(string status, string screen)
     {
         TchatCapsule c = null;
-        Wait(() => (c = Shown<TchatsManager>()?.GetComponentInChildren<TchatCapsule>()) != null && c.GetComponentsInChildren<TMP_Text>()[1].text == status, 40f);
-        return c;
+        Wait(() => (c = Shown<TchatsManager>()?.GetComponentInChildren<TchatCapsule>()) != null && c.GetComponentsInChildren<TMP_Text>().First(t => t.name == "status").text == status, 40f);
+        c.Select();
+        Wait(() => Panel() == screen);
     }
 
+    string Expiry() => Shown("expirationDate").GetComponent<TMP_Text>().text;
+
     [Fact]
-    public void ChatIsPaidThenWrittenInWithAGalleryImageAndRefetchedOnTheClinicsReply()
+    public void ChatIsPaidThenWrittenInWithAGalleryImage()
     {
         int tchat = 0;
         SetUp(() => tchat = NewTchat("12"), ChatsTab);
-        Capsule("En attente").Select();
-        Wait(() => Panel() == "TchatPayPanel");
+        OpenChat("En attente", "TchatPayPanel");
         var pay = Shown<PaymentTchat>();
         Assert.Equal("<b>Tarif :</b> 14.4 €.", pay.priceTextObject.text);
-        pay.SubmitConsultation();
-        Wait(() => Modal() != null);
-        Assert.Equal("Paiement échoué pour raison : 402 - Paiement refusé", Modal());
-        manager.genericPopUp.CloseModal();
-        server.MarkTchatPaid(tchat);
-        pay.SubmitConsultation();
-        Wait(() => Panel() == "TchatPaidPanel");
+        PayRefusedThenPaid(pay.SubmitConsultation, () => server.MarkTchatPaid(tchat), "TchatPaidPanel");
 
         // Back on the chats tab, the next poll shows it paid; it opens the messages screen.
         manager.ShowScreen(manager.truePanel);
-        Capsule("Actif").Select();
-        Wait(() => Panel() == "TchatPanel");
+        OpenChat("Actif", "TchatPanel");
         var chat = Shown<MobileTchatLister>();
-        Assert.StartsWith("Ce tchat expirera le : ", chat.GetComponentsInChildren<TMP_Text>().Last().text);
-
+        Assert.StartsWith("Ce tchat expirera le : ", Expiry());
         string picture = Path.Combine(dataDir, "chat.png");
         File.WriteAllBytes(picture, new Texture2D(8, 8).EncodeToPNG());
         EasyMobile.Media.Gallery.QueuePick(picture);
         chat.GetComponent<MobilePieceJointeJoiner>().AskForImage();
-        Transform rows = Shown("Rows").transform;
-        Wait(() => Shown("Pieces").transform.childCount == 1);
+        Wait(() => Shown("piecesJointesTransform").transform.childCount == 1);
         Shown<TMP_InputField>().text = "Bonjour";
         chat.SendTchatMessage();
+        Transform rows = Shown("tchatMessagesTransform").transform;
         Wait(() => rows.childCount == 1 && requests.Any(l => l.Contains("/attachments -> 201")));
-        Assert.True(Shown("Preventer").activeSelf);
+        Assert.True(Shown("sendMessagePreventer").activeSelf);
 
         // The clinic answers: the chat list flags it unread and the screen fetches the messages again.
         ClinicWrites(tchat, "Bonsoir");
         Wait(() => rows.childCount == 2, 40f);
         Assert.Equal(new[] { "Bonjour", "Bonsoir" }, rows.GetComponentsInChildren<TchatMessage>().Select(r => r.GetComponentInChildren<TMP_Text>().text));
         Assert.NotNull(rows.GetChild(0).GetComponentInChildren<ImageDisplayer>().image.sprite);
-        Assert.False(Shown("Preventer").activeSelf);
+        Assert.False(Shown("sendMessagePreventer").activeSelf);
     }
 
     [Theory]
@@ -359,34 +301,29 @@ public class OwnerConsultationTests : AppTest
     public void ChatOpensWithItsExpiryState(int daysAgo, string status, string expiry)
     {
         SetUp(() => NewTchat("0", daysAgo), ChatsTab);
-        Capsule(status).Select();
-        Wait(() => Panel() == "TchatPanel");
-        Assert.StartsWith(expiry, Shown<MobileTchatLister>().GetComponentsInChildren<TMP_Text>().Last().text);
-        Assert.Equal(daysAgo > 0, Shown("Closed").activeSelf);
-        Assert.Equal(daysAgo == 0, Shown("Send").GetComponent<Button>().interactable);
+        OpenChat(status, "TchatPanel");
+        Assert.StartsWith(expiry, Expiry());
+        Assert.Equal((daysAgo > 0, daysAgo == 0), (Shown("closedTchatObject").activeSelf, Shown("sendMessageButton").GetComponent<Button>().interactable));
     }
-
-    // ---------------------------------------------------------------- job 23
 
     /// <summary>One side of the live call (CallApp, CallManager, CallStateHandler, camera) and the image its state flips.</summary>
     (CallStateHandler, Transform) LiveSide(bool phone, Consultation c)
     {
-        GameObject go = Child(Host.CurrentPanel(manager).transform, phone ? "Phone" : "Clinic", false);
+        GameObject go = Child(Host.CurrentPanel(manager).transform, phone ? "Phone" : "Clinic", false), image = Child(go.transform, "Image");
         var app = go.AddComponent<CallApp>();
-        app.callManager = Wire(go.AddComponent<CallManager>(), ("callApp", app), ("hangUpPopUp", Child(go.transform, "HangUp", false).AddComponent<HangUpPopUp>()));
-        var state = Wire(go.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", go.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", app.callManager));
-        GameObject image = Child(go.transform, "Image");
-        Wire<MonoBehaviour>(phone ? image.AddComponent<IOSAdjust>() : image.AddComponent<ImageAdjusterGalraVo>(), ("stateHandler", state));
+        app.callManager = Ui(go.AddComponent<CallManager>(), ("callApp", app), ("hangUpPopUp", Ui(Child(go.transform, "HangUp", false).AddComponent<HangUpPopUp>())));
+        var state = Ui(go.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", go.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", app.callManager));
+        Ui<MonoBehaviour>(phone ? image.AddComponent<IOSAdjust>() : image.AddComponent<ImageAdjusterGalraVo>(), ("stateHandler", state));
         go.SetActive(true);
         app.callManager.ReceivedPayload(c);
         return (state, image.transform);
     }
 
     [Fact]
-    public void PhoneStartsOnTheFrontCameraAndSwitchingFlipsBothSidesImages()
+    public void PhoneStartsOnTheFrontCameraAndSwitchingFlipsBothImages()
     {
         SetUp(() => Book("PREVNT", 5));
-        Consultation c = Await<System.Collections.Generic.List<Consultation>>(done => OwnerManager.Instance.consultationsManager.GetAllConsultations(done, "finishedAt=%00"))[0];
+        Consultation c = Await<List<Consultation>>(d => OwnerManager.Instance.consultationsManager.GetAllConsultations(d, "finishedAt=%00"))[0];
         var (phone, selfView) = LiveSide(true, c);
         var (clinic, phoneView) = LiveSide(false, c);
         CameraGalraVo cam = phone.GetComponent<CameraGalraVo>();
