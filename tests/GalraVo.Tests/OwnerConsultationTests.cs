@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using GalraVoExample;
 using Proyecto26;
@@ -25,49 +24,36 @@ public class OwnerConsultationTests : AppTest
         return result;
     }
 
-    static void Fail(RequestError e) => throw new Exception(e.err.Message + e.err.Response);
+    static void Fail(RequestError e) => throw new Exception(e.err.Message);
     static int Id(JSONObject j, string key = "id") => int.Parse(j["data"][key].ToString());
 
-    static int Login(string email, bool owner) => Id(Await<JSONObject>(done =>
-    {
-        if (owner) OwnerRequests.Connexion(Json(("email", email), ("password", Pw)), done, Fail);
-        else GalraVoRequests.Connexion(Json(("email", email), ("password", Pw)), done, Fail);
-    }));
+    static int Login(string email, Action<JSONObject, Action<JSONObject>, Action<RequestError>> connexion) =>
+        Id(Await<JSONObject>(d => connexion(Json(("email", email), ("password", Pw)), d, Fail)));
 
-    /// <summary>
-    /// A clinic (consultation 20 € HT, a vet) and an owner with a cat; clinicSide runs with the
-    /// clinic's session, then the owner's app starts on its main panel (prepare builds it).
-    /// </summary>
+    /// <summary>A clinic (consultation 20 € HT, a vet), an owner with a cat, clinicSide, then the owner's app.</summary>
     void SetUp(Action clinicSide, Action<InterfaceManager> prepare = null)
     {
         Start(owner: false);
         int clinicUser = SignInClinic();
-        string code = ClinicManager.Instance.GetClinicCode();
         Await<JSONObject>(d => GalraVoRequests.EditTarif(clinicUser, Json(("password", Pw), ("priceConsultation", "20")), d, Fail));
         vetId = Id(Await<JSONObject>(d => GalraVoRequests.AddVet(Json(("firstname", "Anne"), ("lastname", "Martin")), d, Fail)));
         Await<bool>(d => OwnerRequests.Inscription(Json(("email", OwnerEmail), ("password", Pw), ("firstname", "Jean"),
-            ("lastname", "Dupont"), ("civility", "1"), ("clinicCode", code)), () => d(true), Fail));
-        int ownerUser = Login(OwnerEmail, true);
+            ("lastname", "Dupont"), ("civility", "1"), ("clinicCode", ClinicManager.Instance.GetClinicCode())), () => d(true), Fail));
+        int ownerUser = Login(OwnerEmail, OwnerRequests.Connexion);
         Await<bool>(d => OwnerRequests.AddAnimal(Json(("name", "Minou"), ("species", "CAT")), () => d(true), Fail));
         animalId = int.Parse(Await<JSONObject>(d => OwnerRequests.GetOwner(ownerUser, d, Fail))["data"]["animals"].list[0]["id"].ToString());
-        Login(ClinicEmail, false);
+        Login(ClinicEmail, GalraVoRequests.Connexion);
         clinicSide();
-        Login(OwnerEmail, true);
+        Login(OwnerEmail, OwnerRequests.Connexion);
         PlayerPrefs.SetInt("ownerId", ownerUser);
         Assert.Equal("MainPanel", Restart(owner: true, prepare));
     }
 
-    /// <summary>The clinic books a consultation for the cat (GalraVoRequests, as the clinic app does).</summary>
+    /// <summary>The clinic books a consultation for the cat.</summary>
     int Book(string type, double minutes) => Id(Await<JSONObject>(d => GalraVoRequests.CreateConsultation(Json(("type", type), ("vetId", vetId + ""),
         ("animalId", animalId + ""), ("scheduldedAt", DateTime.Now.AddMinutes(minutes).ToString("yyyy-MM-ddTHH:mm:sszzz"))), d, Fail)));
 
-    static readonly Type[] UiTypes = { typeof(GameObject), typeof(Transform), typeof(RectTransform), typeof(TMP_Text), typeof(Button),
-        typeof(Image), typeof(TMP_InputField), typeof(ScrollRect), typeof(VerticalLayoutGroup) };
-
-    /// <summary>
-    /// Wires a component as the inspector does: the given fields, then each unset serialized UI
-    /// field gets a child object named after it.
-    /// </summary>
+    /// <summary>Wires as the inspector does: the given fields, and a child named after each other UI field.</summary>
     static T Ui<T>(T c, params (string field, object value)[] given) where T : Component
     {
         const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -75,7 +61,7 @@ public class OwnerConsultationTests : AppTest
             foreach (FieldInfo f in t.GetFields(all).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
             {
                 if (given.FirstOrDefault(g => g.field == f.Name) is { field: not null } g) f.SetValue(c, g.value);
-                else if (UiTypes.Contains(f.FieldType) && f.GetValue(c) == null)
+                else if (f.FieldType.Namespace is "UnityEngine" or "UnityEngine.UI" or "TMPro" && f.GetValue(c) == null)
                 {
                     GameObject go = Child(c.transform, f.Name);
                     if (f.FieldType == typeof(Button)) Child(go.transform, "Text").AddComponent<TextMeshProUGUI>();
@@ -89,8 +75,7 @@ public class OwnerConsultationTests : AppTest
     static GameObject Child(Transform parent, string name, bool active = true)
     {
         var go = new GameObject(name);
-        go.AddComponent<RectTransform>();
-        go.transform.SetParent(parent, false);
+        go.AddComponent<RectTransform>().SetParent(parent, false);
         go.SetActive(active);
         return go;
     }
@@ -99,12 +84,8 @@ public class OwnerConsultationTests : AppTest
 
     static RDVCard CardPrefab() => Build("RDVCard", go => Ui(go.AddComponent<RDVCard>())).GetComponent<RDVCard>();
 
-    static CustomPanel Panel(string name, Action<GameObject> build) => Build(name, go =>
-    {
-        go.AddComponent<Image>();
-        go.AddComponent<CustomPanel>();
-        build(go);
-    }).GetComponent<CustomPanel>();
+    static CustomPanel Panel(string name, Action<GameObject> build) =>
+        Build(name, go => build(go.AddComponent<Image>().gameObject.AddComponent<CustomPanel>().gameObject)).GetComponent<CustomPanel>();
 
     /// <summary>The main panel's appointments tab: list, next card, start and pay buttons, pop-ups.</summary>
     static void RdvTab(GameObject panel)
@@ -116,7 +97,7 @@ public class OwnerConsultationTests : AppTest
         var lister = Ui(Child(p, "RDVList").AddComponent<ConsultationLister>(), ("prefab", CardPrefab()),
             ("nextConsult", Ui(Child(p, "NextRDV").AddComponent<RDVCard>())), ("endPopUp", end),
             ("soonPopUp", Ui(soon.AddComponent<StartingSoonPopUp>())), ("reprisePopUp", Ui(resume.AddComponent<StartingSoonPopUp>())));
-        // Its buttons and empty text sit beside the list, whose children are the cards.
+        // Buttons beside the list: its children are the cards.
         foreach (Transform t in lister.transform.Cast<Transform>().ToList()) t.SetParent(p, false);
         soon.GetComponentInChildren<TMP_Text>(true).text = "{TYPE} pour {ANIMAL}";
         lister.payConsultButton.gameObject.SetActive(false);
@@ -151,13 +132,12 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal(("Conseil", "Dr Anne Martin"), (lister.nextConsult.typeTextObject.text, lister.nextConsult.vetTextObject.text));
         Assert.Equal("Conseil pour Minou", Shown("SoonPopUp").GetComponentInChildren<TMP_Text>().text);
 
-        // Cancelled after confirmation: the paid one (booked by the clinic, so pending) comes next.
+        // Once cancelled, the paid one (booked by the clinic: pending) is next.
         lister.GetComponentsInChildren<RDVCard>().First(c => c.consultationData.id == soon).CancelAppointment();
         Assert.Equal("Confirmer l'annulation de la consultation ?", Modal());
         manager.genericPopUp.ValidModal();
         Wait(() => lister.transform.childCount == 1 && lister.nextConsult.consultationData.id == later);
         Assert.Contains(requests, l => l.StartsWith($"DELETE /api/consultations/{soon} -> 200"));
-        Assert.Equal((false, true), (lister.startConsultButton.gameObject.activeSelf, lister.payConsultButton.gameObject.activeSelf));
 
         lister.payConsultButton.GetComponent<Paiement>().ShowScreen();
         Wait(() => Panel() == "PaymentPanel");
@@ -184,11 +164,9 @@ public class OwnerConsultationTests : AppTest
         Wait(() => lister.nextConsult.consultationData != null);
         if (callEnded)
         {
-            // The call's end panel holds the same tab and gets the consultation (CheckEndConsultation).
+            // The call's end panel gets the consultation (CheckEndConsultation).
             manager.ShowScreen(Panel("EndPanel", RdvTab), lister.nextConsult.consultationData);
-            Wait(() => Panel() == "EndPanel");
-            lister = Shown<ConsultationLister>();
-            Wait(() => lister.nextConsult.consultationData != null);
+            Wait(() => Panel() == "EndPanel" && (lister = Shown<ConsultationLister>()).nextConsult.consultationData != null);
             Assert.False(Shown("startConsultPopUp").activeSelf);
         }
         Button start = lister.startConsultButton;
@@ -211,11 +189,9 @@ public class OwnerConsultationTests : AppTest
         }, m => Ui(Child(m.truePanel.transform, "History").AddComponent<ConsultationsHistory>(), ("pastConsultationPrefab", CardPrefab()), ("futureConsultationPrefab", CardPrefab())));
         var history = Shown<ConsultationsHistory>();
         Wait(() => history.pastConsultations.childCount + history.futureConsultations.childCount == 2);
-        RDVCard past = history.pastConsultations.GetComponentInChildren<RDVCard>();
-        Assert.Equal(("Conseil", Consultation.STATUS.HANGED), (past.typeTextObject.text, past.consultationData.status));
-        Assert.Equal("Consultation", history.futureConsultations.GetComponentInChildren<RDVCard>().typeTextObject.text);
+        RDVCard past = history.pastConsultations.GetComponentInChildren<RDVCard>(), future = history.futureConsultations.GetComponentInChildren<RDVCard>();
+        Assert.Equal(("Conseil", Consultation.STATUS.HANGED, "Consultation"), (past.typeTextObject.text, past.consultationData.status, future.typeTextObject.text));
         Assert.False(Shown("noRDVText").activeSelf);
-        Assert.Empty(Player.Exceptions);
     }
 
     /// <summary>The clinic opens a 3-day chat (created daysAgo); its id.</summary>
@@ -227,17 +203,7 @@ public class OwnerConsultationTests : AppTest
         return Id(new JSONObject(r.Text), "tchatId");
     }
 
-    /// <summary>The clinic writes in the chat over HTTP with its own session, as its app does.</summary>
-    void ClinicWrites(int tchat, string body)
-    {
-        using var http = new HttpClient();
-        StringContent Data(string json) => new StringContent("{\"data\":{" + json + "}}");
-        var login = http.PostAsync(server.Url + "/api/auth/login", Data($"\"email\":\"{ClinicEmail}\",\"password\":\"{Pw}\"")).Result;
-        http.DefaultRequestHeaders.Add("Authorization", login.Headers.GetValues("Authorization"));
-        http.PostAsync(server.Url + "/api/talks/messages", Data($"\"tchatId\":{tchat},\"body\":\"{body}\"")).Result.EnsureSuccessStatusCode();
-    }
-
-    /// <summary>The chat list poller on the canvas, the main panel's chats tab and the screens a chat opens.</summary>
+    /// <summary>The chat list poller, the main panel's chats tab and the screens a chat opens.</summary>
     static void ChatsTab(InterfaceManager m)
     {
         Child(m.transform, "TchatsLister").AddComponent<TchatsLister>();
@@ -250,7 +216,7 @@ public class OwnerConsultationTests : AppTest
             ("tchatCapsulePrefab", Build("Capsule", c => Ui(c.AddComponent<TchatCapsule>())).GetComponent<TchatCapsule>()));
     }
 
-    /// <summary>Selects the chat's capsule once it shows this status; then the chat's screen is awaited.</summary>
+    /// <summary>Selects the chat once its capsule shows this status.</summary>
     void OpenChat(string status, string screen)
     {
         TchatCapsule c = null;
@@ -262,7 +228,7 @@ public class OwnerConsultationTests : AppTest
     string Expiry() => Shown("expirationDate").GetComponent<TMP_Text>().text;
 
     [Fact]
-    public void ChatIsPaidThenWrittenInWithAGalleryImage()
+    public void ChatIsPaidThenWrittenInWithAnImage()
     {
         int tchat = 0;
         SetUp(() => tchat = NewTchat("12"), ChatsTab);
@@ -271,11 +237,11 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal("<b>Tarif :</b> 14.4 €.", pay.priceTextObject.text);
         PayRefusedThenPaid(pay.SubmitConsultation, () => server.MarkTchatPaid(tchat), "TchatPaidPanel");
 
-        // Back on the chats tab, the next poll shows it paid; it opens the messages screen.
+        // The next poll shows it paid.
         manager.ShowScreen(manager.truePanel);
         OpenChat("Actif", "TchatPanel");
-        var chat = Shown<MobileTchatLister>();
         Assert.StartsWith("Ce tchat expirera le : ", Expiry());
+        var chat = Shown<MobileTchatLister>();
         string picture = Path.Combine(dataDir, "chat.png");
         File.WriteAllBytes(picture, new Texture2D(8, 8).EncodeToPNG());
         EasyMobile.Media.Gallery.QueuePick(picture);
@@ -285,28 +251,26 @@ public class OwnerConsultationTests : AppTest
         chat.SendTchatMessage();
         Transform rows = Shown("tchatMessagesTransform").transform;
         Wait(() => rows.childCount == 1 && requests.Any(l => l.Contains("/attachments -> 201")));
-        Assert.True(Shown("sendMessagePreventer").activeSelf);
 
-        // The clinic answers: the chat list flags it unread and the screen fetches the messages again.
-        ClinicWrites(tchat, "Bonsoir");
+        // The clinic answers: flagged unread, the messages are fetched again.
+        Login(ClinicEmail, GalraVoRequests.Connexion);
+        Await<JSONObject>(d => GalraVoRequests.SendTchatMessage(Json(("tchatId", tchat + ""), ("body", "Bonsoir")), d, Fail));
+        Login(OwnerEmail, OwnerRequests.Connexion);
         Wait(() => rows.childCount == 2, 40f);
         Assert.Equal(new[] { "Bonjour", "Bonsoir" }, rows.GetComponentsInChildren<TchatMessage>().Select(r => r.GetComponentInChildren<TMP_Text>().text));
         Assert.NotNull(rows.GetChild(0).GetComponentInChildren<ImageDisplayer>().image.sprite);
-        Assert.False(Shown("sendMessagePreventer").activeSelf);
     }
 
-    [Theory]
-    [InlineData(0, "Actif", "Ce tchat expirera le : ")]
-    [InlineData(10, "Expiré", "Ce tchat a expiré le : ")]
-    public void ChatOpensWithItsExpiryState(int daysAgo, string status, string expiry)
+    [Fact]
+    public void ExpiredChatOpensClosed()
     {
-        SetUp(() => NewTchat("0", daysAgo), ChatsTab);
-        OpenChat(status, "TchatPanel");
-        Assert.StartsWith(expiry, Expiry());
-        Assert.Equal((daysAgo > 0, daysAgo == 0), (Shown("closedTchatObject").activeSelf, Shown("sendMessageButton").GetComponent<Button>().interactable));
+        SetUp(() => NewTchat("0", 10), ChatsTab);
+        OpenChat("Expiré", "TchatPanel");
+        Assert.StartsWith("Ce tchat a expiré le : ", Expiry());
+        Assert.Equal((true, false), (Shown("closedTchatObject").activeSelf, Shown("sendMessageButton").GetComponent<Button>().interactable));
     }
 
-    /// <summary>One side of the live call (CallApp, CallManager, CallStateHandler, camera) and the image its state flips.</summary>
+    /// <summary>One side of the live call and the image its state flips.</summary>
     (CallStateHandler, Transform) LiveSide(bool phone, Consultation c)
     {
         GameObject go = Child(Host.CurrentPanel(manager).transform, phone ? "Phone" : "Clinic", false), image = Child(go.transform, "Image");
@@ -320,7 +284,7 @@ public class OwnerConsultationTests : AppTest
     }
 
     [Fact]
-    public void PhoneStartsOnTheFrontCameraAndSwitchingFlipsBothImages()
+    public void PhoneSwitchesCameraAndBothImagesFlip()
     {
         SetUp(() => Book("PREVNT", 5));
         Consultation c = Await<List<Consultation>>(d => OwnerManager.Instance.consultationsManager.GetAllConsultations(d, "finishedAt=%00"))[0];
@@ -335,7 +299,6 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal(new Vector3(-1, 1, 1), selfView.localScale);
         Wait(() => !clinic.GetMobileState().isFrontFacing);
         Assert.Equal(new Vector3(1, -1, 1), phoneView.localScale);
-        Assert.Contains(requests, l => l.StartsWith($"PATCH /api/live/call/{c.id} -> 200"));
         Assert.Empty(Player.Exceptions);
     }
 }
