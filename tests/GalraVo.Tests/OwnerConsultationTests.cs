@@ -10,11 +10,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 20-23: the owner's upcoming consultations, history, chats and the phone side of a call.</summary>
+/// <summary>Jobs 20-23: owner's consultations, history, chats, phone side of a call.</summary>
 public class OwnerConsultationTests : AppTest
 {
     const string Pw = "motdepasse1", OwnerEmail = "jean@example.org", ClinicEmail = "clinique@example.org";
     int vetId, animalId;
+
+    public override void Dispose() { WebCamTexture.Installed.Sort((a, b) => b.isFrontFacing.CompareTo(a.isFrontFacing)); base.Dispose(); }
 
     static T Await<T>(Action<Action<T>> call)
     {
@@ -97,7 +99,7 @@ public class OwnerConsultationTests : AppTest
         var lister = Ui(Child(p, "RDVList").AddComponent<ConsultationLister>(), ("prefab", CardPrefab()),
             ("nextConsult", Ui(Child(p, "NextRDV").AddComponent<RDVCard>())), ("endPopUp", end),
             ("soonPopUp", Ui(soon.AddComponent<StartingSoonPopUp>())), ("reprisePopUp", Ui(resume.AddComponent<StartingSoonPopUp>())));
-        // Buttons beside the list: its children are the cards.
+        // The list's children are the cards.
         foreach (Transform t in lister.transform.Cast<Transform>().ToList()) t.SetParent(p, false);
         soon.GetComponentInChildren<TMP_Text>(true).text = "{TYPE} pour {ANIMAL}";
         lister.payConsultButton.gameObject.SetActive(false);
@@ -127,9 +129,10 @@ public class OwnerConsultationTests : AppTest
         SetUp(() => { soon = Book("PREVNT", 10); later = Book("CONSLT", 60 * 48); }, m => RdvTab(m.truePanel.gameObject));
         var lister = Shown<ConsultationLister>();
         Wait(() => lister.transform.childCount == 2);
-        Consultation next = lister.nextConsult.consultationData;
+        RDVCard card = lister.nextConsult;
+        Consultation next = card.consultationData;
         Assert.Equal((soon, Consultation.STATUS.SCHEDULED, true, 0f, "Clinique du Parc"), (next.id, next.status, next.requestedByClinic, next.price, next.clinicName));
-        Assert.Equal(("Conseil", "Dr Anne Martin"), (lister.nextConsult.typeTextObject.text, lister.nextConsult.vetTextObject.text));
+        Assert.Equal(("Conseil", "Dr Anne Martin"), (card.typeTextObject.text, card.vetTextObject.text));
         Assert.Equal("Conseil pour Minou", Shown("SoonPopUp").GetComponentInChildren<TMP_Text>().text);
 
         // Once cancelled, the paid one (booked by the clinic: pending) is next.
@@ -153,7 +156,7 @@ public class OwnerConsultationTests : AppTest
     [InlineData("PREVNT", -5, true, false, "start resume")]
     [InlineData("CONSLT", 10, false, false, "pay")]
     [InlineData("PREVNT", 10, false, true, "start end")]
-    public void NextConsultationOpens15MinutesBeforeOrAsksForPayment(string type, int minutes, bool started, bool callEnded, string expected)
+    public void NextConsultationOpens15MinutesBeforeOrAsksForPayment(string type, int minutes, bool started, bool ended, string expected)
     {
         SetUp(() =>
         {
@@ -162,7 +165,7 @@ public class OwnerConsultationTests : AppTest
         }, m => RdvTab(m.truePanel.gameObject));
         var lister = Shown<ConsultationLister>();
         Wait(() => lister.nextConsult.consultationData != null);
-        if (callEnded)
+        if (ended)
         {
             // The call's end panel gets the consultation (CheckEndConsultation).
             manager.ShowScreen(Panel("EndPanel", RdvTab), lister.nextConsult.consultationData);
@@ -203,7 +206,7 @@ public class OwnerConsultationTests : AppTest
         return Id(new JSONObject(r.Text), "tchatId");
     }
 
-    /// <summary>The chat list poller, the main panel's chats tab and the screens a chat opens.</summary>
+    /// <summary>Chat list poller, chats tab and the screens a chat opens.</summary>
     static void ChatsTab(InterfaceManager m)
     {
         Child(m.transform, "TchatsLister").AddComponent<TchatsLister>();
@@ -216,11 +219,11 @@ public class OwnerConsultationTests : AppTest
             ("tchatCapsulePrefab", Build("Capsule", c => Ui(c.AddComponent<TchatCapsule>())).GetComponent<TchatCapsule>()));
     }
 
-    /// <summary>Selects the chat once its capsule shows this status.</summary>
+    /// <summary>Opens the chat once its status shows.</summary>
     void OpenChat(string status, string screen)
     {
         TchatCapsule c = null;
-        Wait(() => (c = Shown<TchatsManager>()?.GetComponentInChildren<TchatCapsule>()) != null && c.GetComponentsInChildren<TMP_Text>().First(t => t.name == "status").text == status, 40f);
+        Wait(() => (c = Shown<TchatsManager>()?.GetComponentInChildren<TchatCapsule>()) != null && c.GetComponentsInChildren<TMP_Text>().Last().text == status, 40f);
         c.Select();
         Wait(() => Panel() == screen);
     }
@@ -287,6 +290,7 @@ public class OwnerConsultationTests : AppTest
     public void PhoneSwitchesCameraAndBothImagesFlip()
     {
         SetUp(() => Book("PREVNT", 5));
+        WebCamTexture.Installed.Reverse(); // back camera first
         Consultation c = Await<List<Consultation>>(d => OwnerManager.Instance.consultationsManager.GetAllConsultations(d, "finishedAt=%00"))[0];
         var (phone, selfView) = LiveSide(true, c);
         var (clinic, phoneView) = LiveSide(false, c);
