@@ -10,8 +10,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0 }
-
     public class Object
     {
         internal bool destroyed;
@@ -19,8 +17,6 @@ namespace UnityEngine
         string _name;
 
         public virtual string name { get => _name; set => _name = value; }
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -129,7 +125,6 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(source.name);
             go.activeSelfValue = source.activeSelf;
-            go.tag = source.tag;
             map[source] = go;
             map[source.transform] = go.ReplaceTransform(source.transform.GetType());
             foreach (Component c in source.components)
@@ -219,6 +214,7 @@ namespace UnityEngine
         }
     }
 
+
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
@@ -235,8 +231,6 @@ namespace UnityEngine
         internal Scene scene;
         Transform _transform;
 
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public GameObject() : this("New Game Object") { }
 
@@ -272,7 +266,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && !prefab && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
 
         internal void Attach(Component c)
         {
@@ -342,8 +335,6 @@ namespace UnityEngine
             return false;
         }
 
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -373,25 +364,8 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var result = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent) result.AddRange(t.gameObject.GetComponents<T>());
-            return result.ToArray();
-        }
-
-        public bool CompareTag(string tag) => this.tag == tag;
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (Component c in components.ToList())
-                if (c is MonoBehaviour mb) Player.Call(mb, methodName, value);
-        }
-
         public static GameObject Find(string name) =>
             AllLive().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-
-        public static GameObject FindWithTag(string tag) => AllLive().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
     }
 
     public class Component : Object
@@ -401,19 +375,14 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectValue;
         public Transform transform => gameObjectValue?.transform;
         public override string name { get => gameObjectValue?.name; set { if (gameObjectValue != null) gameObjectValue.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public Component GetComponent(string type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -441,8 +410,6 @@ namespace UnityEngine
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Player.Invocation> invocations = new List<Player.Invocation>();
-
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -488,12 +455,6 @@ namespace UnityEngine
         public void CancelInvoke() => invocations.Clear();
 
         public void CancelInvoke(string methodName) => invocations.RemoveAll(i => i.method == methodName);
-
-        public bool IsInvoking(string methodName) => invocations.Any(i => i.method == methodName);
-
-        public bool IsInvoking() => invocations.Count > 0;
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>

@@ -8,15 +8,11 @@ using StbImageWriteSharp;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
     public partial class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public partial class Texture2D : Texture
@@ -24,8 +20,6 @@ namespace UnityEngine
         Color32[] pixels;
 
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
-        public int mipmapCount => 1;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -46,9 +40,7 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32(255, 255, 255, 255);
         }
 
-        public bool Reinitialize(int w, int h) { Init(w, h, format); return true; }
-        public bool Reinitialize(int w, int h, TextureFormat f, bool mipChain) { Init(w, h, f); return true; }
-        public bool Resize(int w, int h) => Reinitialize(w, h);
+        public bool Resize(int w, int h) { Init(w, h, format); return true; }
 
         public Color GetPixel(int x, int y)
         {
@@ -56,8 +48,6 @@ namespace UnityEngine
             y = Math.Max(0, Math.Min(y, height - 1));
             return pixels[y * width + x];
         }
-
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -72,26 +62,10 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = pixels[(y + j) * width + x + i];
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i];
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
         }
 
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
@@ -104,16 +78,6 @@ namespace UnityEngine
 
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-
-        public byte[] GetRawTextureData()
-        {
-            var data = new byte[pixels.Length * 4];
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                data[i * 4] = pixels[i].r; data[i * 4 + 1] = pixels[i].g; data[i * 4 + 2] = pixels[i].b; data[i * 4 + 3] = pixels[i].a;
-            }
-            return data;
-        }
 
         /// <summary>Decodes a PNG or JPEG into this texture; false (and unchanged) when the data is no image.</summary>
         public bool LoadImage(byte[] data)
