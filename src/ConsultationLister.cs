@@ -76,9 +76,8 @@ public class ConsultationLister : MonoBehaviour
             }
         }
 
-        // Destroy is deferred to the end of the frame, so childCount here still includes cards
-        // destroyed above; the check may not reflect only the new list.
-        noRDVText.SetActive((this.transform.childCount == 0));
+        // Destroy is deferred to the end of the frame, so the new list itself decides, not childCount.
+        noRDVText.SetActive((consultations.Count == 0));
 
         nextConsult.gameObject.SetActive(nextConsultation != null);
         startConsultButton.interactable = nextConsultation != null;
@@ -91,6 +90,11 @@ public class ConsultationLister : MonoBehaviour
             // since overdue gives a negative span.
             bool consultable = (nextConsultation.scheduledAt - DateTime.Now).CompareTo(new TimeSpan(0, 15, 0)) <= 0;
             startConsultButton.interactable = consultable;
+            // Pending payment swaps the start button for the pay button; any other status swaps
+            // them back.
+            bool pending = nextConsultation.GetPaymentStatus() == Consultation.PAYMENT_STATUS.PENDING;
+            startConsultButton.gameObject.SetActive(!pending);
+            payConsultButton.gameObject.SetActive(pending);
             // Pop-ups are skipped while payment is pending or the end pop-up is showing.
             if (consultable && soonPopUp != null && endPopUp != null &&
                  nextConsultation.GetPaymentStatus() != Consultation.PAYMENT_STATUS.PENDING &&
@@ -107,13 +111,6 @@ public class ConsultationLister : MonoBehaviour
                 {
                     soonPopUp.DisplayPopUp(nextConsultation);
                 }
-            }
-            // Pending payment swaps the start button for the pay button; nothing here swaps them
-            // back.
-            if (nextConsultation.GetPaymentStatus() == Consultation.PAYMENT_STATUS.PENDING)
-            {
-                startConsultButton.gameObject.SetActive(false);
-                payConsultButton.gameObject.SetActive(true);
             }
         }
 

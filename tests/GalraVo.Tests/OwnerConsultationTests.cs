@@ -150,6 +150,47 @@ public class OwnerConsultationTests : AppTest
         Assert.Empty(Player.Exceptions);
     }
 
+    /// <summary>Acts as the clinic, then signs the owner back in.</summary>
+    static void AsClinic(Action act)
+    {
+        Login(ClinicEmail, GalraVoRequests.Connexion);
+        act();
+        Login(OwnerEmail, OwnerRequests.Connexion);
+    }
+
+    [Fact]
+    public void EachPollSetsTheEmptyTextAndTheStartOrPayButton()
+    {
+        int only = 0, pending = 0, paid = 0;
+        SetUp(() => only = Book("PREVNT", 60), m => RdvTab(m.truePanel.gameObject));
+        var lister = Shown<ConsultationLister>();
+        Wait(() => lister.transform.childCount == 1);
+        AsClinic(() => Await<JSONObject>(d => OwnerRequests.CancelConsultation(only, d, Fail)));
+        Wait(() => lister.transform.childCount == 0, 40f);
+        Assert.True(Shown("noRDVText").activeSelf);
+
+        // The owner asks (paid), the clinic books a pending one before it and starts the asked one.
+        paid = Id(Await<JSONObject>(d => OwnerRequests.ScheduleConsultation(Json(("type", "CONSLT"), ("animalId", animalId + "")), d, Fail)));
+        server.MarkPaid(paid);
+        var href = Await<JSONObject>(d => OwnerRequests.GetRequest($"consultations/{paid}/newPayment", d, Fail))["data"]["href"];
+        new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }).GetAsync(href.GetCleanString()).Wait();
+        AsClinic(() =>
+        {
+            pending = Book("CONSLT", -10);
+            Await<JSONObject>(d => GalraVoRequests.AssignConsultation(paid, Json(("vetId", vetId + ""),
+                ("scheduldedAt", DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-ddTHH:mm:sszzz"))), d, Fail));
+            Await<JSONObject>(d => GalraVoRequests.LiveCall(paid, d, Fail));
+        });
+        Wait(() => lister.nextConsult.consultationData?.id == pending, 40f);
+        Assert.Equal((false, true), (lister.startConsultButton.gameObject.activeSelf, lister.payConsultButton.gameObject.activeSelf));
+        AsClinic(() => Await<JSONObject>(d => OwnerRequests.CancelConsultation(pending, d, Fail)));
+        Wait(() => lister.nextConsult.consultationData.id == paid, 40f);
+        Assert.Equal((true, false), (lister.startConsultButton.gameObject.activeSelf, lister.payConsultButton.gameObject.activeSelf));
+        Assert.Equal("Reprendre la consultation", lister.startConsultButton.GetComponentInChildren<TMP_Text>().text);
+        Await<JSONObject>(d => OwnerRequests.GetFutureConsultations(d, Fail));
+        Assert.Empty(Player.Exceptions);
+    }
+
     [Theory]
     [InlineData("PREVNT", 10, false, false, "start soon")]
     [InlineData("PREVNT", 30, false, false, "")]
