@@ -76,6 +76,9 @@ public abstract class AppTest : IDisposable
     /// <summary>Runs frames until the flag is set by a callback.</summary>
     protected static void Wait(Func<bool> done, float seconds = 10f) => Assert.True(Player.RunUntil(done, seconds), "timed out");
 
+    /// <summary>A camera frame's tint: its most common blue.</summary>
+    protected static byte Tint(Texture frame) => ((Texture2D)frame).GetPixels32().GroupBy(c => c.b).OrderByDescending(g => g.Count()).First().Key;
+
     protected static JSONObject Json(params (string key, string value)[] fields)
     {
         JSONObject data = JSONObject.Create();

@@ -72,14 +72,16 @@ public class LiveConsultationTests : AppTest
         var call = root.AddComponent<CallManager>();
         CallApp app = phone ? root.AddComponent<CallApp>() : root.AddComponent<GalraVoCallApp>();
         app.callManager = call;
-        var state = Wire(root.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", root.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", call));
+        var camera = phone ? root.AddComponent<CameraGalraVo>() : null;
+        var state = Wire(root.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", camera), ("callApp", app), ("callManager", call));
         var hangUp = Texts(Add<HangUpPopUp>(root, "HangUp", false));
         Wire(hangUp, ("refreshButton", Add<Button>(hangUp.gameObject, "Refresh")));
 
         var roaster = Add<PicturesRoaster>(root, "Pictures");
         roaster.picturesTransform = roaster.transform;
         roaster.picturePrefab = Prefab.Build("Picture", p => { var t = p.AddComponent<TakenPicture>(); (t.rawImage, t.tick, t.zones) = (p.AddComponent<RawImage>(), Child(p, "Tick", false), new int[4]); }).GetComponent<TakenPicture>();
-        var shot = Wire(Add<RawImage>(root, "Remote").gameObject.AddComponent<ScreenshotTaker>(), ("stateHandler", state));
+        var remote = Add<RawImage>(root, "Remote");
+        var shot = Wire(remote.gameObject.AddComponent<ScreenshotTaker>(), ("stateHandler", state));
         (shot.picturesRoaster, shot.local, shot.callApp) = (roaster, !phone, app);
 
         var lib = Add<VideoLibrary>(root, "Videos");
@@ -92,7 +94,7 @@ public class LiveConsultationTests : AppTest
         lib.noVideoGameObject = Child(lib.gameObject, "NoVideo");
         lib.animalsList = Add<TMP_Dropdown>(lib.gameObject, "Species").gameObject.AddComponent<GetAnimalsList>();
         lib.thumbnailPrefab = Prefab.Build("Thumbnail", p => { var t = p.AddComponent<VideoThumbnail>(); (t.rawImage, t.text, t.contourImage, t.obscur) = (p.AddComponent<RawImage>(), Label(p, "Title"), Add<ProceduralImage>(p, "Contour"), Child(p, "Obscur")); }).GetComponent<VideoThumbnail>();
-        Wire(app, ("screenshotTaker", shot), ("videoLibrary", lib));
+        Wire(app, ("screenshotTaker", shot), ("videoLibrary", lib), ("localCamera", camera), ("localView", Add<RawImage>(root, "Self")), ("remoteView", remote));
         root.AddComponent<LiveToolbar>().qualityObject = Child(root, "Quality", false);
 
         var crm = root.AddComponent<CompteRenduManager>();
@@ -209,11 +211,14 @@ public class LiveConsultationTests : AppTest
         Player.RunSeconds(0.3f);
         Assert.True(phone.GetComponent<CallStateHandler>().GetPCState().isShowing);
 
-        foreach (var side in new[] { clinic, phone })
-            side.GetComponentInChildren<RawImage>().texture = new Texture2D(4, 2);
+        // The clinic sees the phone's front camera; a shot of it is turned upright.
+        var seen = clinic.GetComponentInChildren<ScreenshotTaker>().GetComponent<RawImage>().texture;
+        Assert.Equal((640, 480, 200), (seen.width, seen.height, Tint(seen)));
         clinic.GetComponentInChildren<ScreenshotTaker>().Screenshot();
         Player.RunFrames(2);
         Assert.Single(clinic.GetComponentsInChildren<TakenPicture>());
+        var shot = clinic.GetComponentInChildren<PicturesRoaster>().GetPictures()[0];
+        Assert.Equal((480, 640, 200), (shot.width, shot.height, Tint(shot)));
         Assert.Single(phone.GetComponentInChildren<PicturesRoaster>().GetPictures());
         Assert.True(File.Exists(Data(k.id + "-0.png")));
 

@@ -314,13 +314,15 @@ public class OwnerConsultationTests : AppTest
         Assert.Equal((true, false), (Shown("closedTchatObject").activeSelf, Shown("sendMessageButton").GetComponent<Button>().interactable));
     }
 
-    /// <summary>One side of the live call and the image its state flips.</summary>
+    /// <summary>One side of the live call and the image its state flips: the phone's self view, the clinic's view of the phone.</summary>
     (CallStateHandler, Transform) LiveSide(bool phone, Consultation c)
     {
         GameObject go = Child(Host.CurrentPanel(manager).transform, phone ? "Phone" : "Clinic", false), image = Child(go.transform, "Image");
-        var app = go.AddComponent<CallApp>();
+        var camera = phone ? go.AddComponent<CameraGalraVo>() : null;
+        var (view, other) = (image.AddComponent<RawImage>(), Child(go.transform, "Other").AddComponent<RawImage>());
+        var app = Ui(go.AddComponent<CallApp>(), ("localCamera", camera), ("localView", phone ? view : other), ("remoteView", phone ? other : view));
         app.callManager = Ui(go.AddComponent<CallManager>(), ("callApp", app), ("hangUpPopUp", Ui(Child(go.transform, "HangUp", false).AddComponent<HangUpPopUp>())));
-        var state = Ui(go.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", go.AddComponent<CameraGalraVo>()), ("callApp", app), ("callManager", app.callManager));
+        var state = Ui(go.AddComponent<CallStateHandler>(), ("isMobile", phone), ("galraVoCam", camera), ("callApp", app), ("callManager", app.callManager));
         Ui<MonoBehaviour>(phone ? image.AddComponent<IOSAdjust>() : image.AddComponent<ImageAdjusterGalraVo>(), ("stateHandler", state));
         go.SetActive(true);
         app.callManager.ReceivedPayload(c);
@@ -335,15 +337,18 @@ public class OwnerConsultationTests : AppTest
         Consultation c = Await<List<Consultation>>(d => OwnerManager.Instance.consultationsManager.GetAllConsultations(d, "finishedAt=%00"))[0];
         var (phone, selfView) = LiveSide(true, c);
         var (clinic, phoneView) = LiveSide(false, c);
-        CameraGalraVo cam = phone.GetComponent<CameraGalraVo>();
-        Assert.Equal("Front Camera", cam.GetTexture().deviceName);
+        Assert.Equal("Front Camera", ((WebCamTexture)selfView.GetComponent<RawImage>().texture).deviceName);
         Wait(() => clinic.GetMobileState()?.isShowing == true);
         Assert.Equal((new Vector3(-1, -1, 1), new Vector3(1, 1, 1)), (selfView.localScale, phoneView.localScale));
+        Assert.Equal(200, Tint(phoneView.GetComponent<RawImage>().texture));
 
-        cam.NextCamera();
+        // The switch is made during the call: the clinic's next frames show the back camera.
+        phone.GetComponent<CameraGalraVo>().NextCamera();
         Assert.Equal(new Vector3(-1, 1, 1), selfView.localScale);
         Wait(() => !clinic.GetMobileState().isFrontFacing);
         Assert.Equal(new Vector3(1, -1, 1), phoneView.localScale);
+        Player.RunFrames(2);
+        Assert.Equal(60, Tint(phoneView.GetComponent<RawImage>().texture));
         Assert.Empty(Player.Exceptions);
     }
 }

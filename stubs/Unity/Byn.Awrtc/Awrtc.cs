@@ -1,8 +1,9 @@
 // Stand-in for the WebRTC video-call package (Byn.Awrtc): calls live in this process only. Two calls
-// on the same address are connected; messages sent by one side reach the other side on its next
-// Update, which raises them through CallEvent. No camera or network media: video is a device.
+// on the same address are connected; messages and camera frames (size and pixels) sent by one side
+// reach the other side on its next Update, which raises them through CallEvent.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Byn.Awrtc
 {
@@ -10,7 +11,8 @@ namespace Byn.Awrtc
     {
         CallAccepted,
         CallEnded,
-        Message
+        Message,
+        FrameUpdate
     }
 
     public class CallEventArgs : EventArgs
@@ -35,6 +37,21 @@ namespace Byn.Awrtc
         }
     }
 
+    public class FrameUpdateEventArgs : CallEventArgs
+    {
+        public int Width { get; }
+        public int Height { get; }
+        /// <summary>Bottom row first, as Texture2D keeps them.</summary>
+        public Color32[] Pixels { get; }
+
+        public FrameUpdateEventArgs(int width, int height, Color32[] pixels) : base(CallEventType.FrameUpdate)
+        {
+            Width = width;
+            Height = height;
+            Pixels = pixels;
+        }
+    }
+
     public delegate void CallEventHandler(object sender, CallEventArgs args);
 
     public interface ICall : IDisposable
@@ -44,6 +61,8 @@ namespace Byn.Awrtc
         void Call(string address);
         /// <summary>Sends a text message to the connected side; dropped while not connected.</summary>
         void Send(string message, bool reliable = true);
+        /// <summary>Sends a camera frame to the connected side; dropped while not connected.</summary>
+        void SendFrame(int width, int height, Color32[] pixels);
         /// <summary>Raises the events received since the last update; call it every frame.</summary>
         void Update();
     }
@@ -90,6 +109,11 @@ namespace Byn.Awrtc
         public void Send(string message, bool reliable = true)
         {
             peer?.events.Enqueue(new MessageEventArgs(message, reliable));
+        }
+
+        public void SendFrame(int width, int height, Color32[] pixels)
+        {
+            peer?.events.Enqueue(new FrameUpdateEventArgs(width, height, pixels));
         }
 
         public void Update()
