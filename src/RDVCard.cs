@@ -11,7 +11,6 @@ public class RDVCard : MonoBehaviour
     public TMP_Text dateTextObject;
     public TMP_Text typeTextObject;
     public TMP_Text animalTextObject;
-    public TMP_Text ownerTextObject;
     public TMP_Text vetTextObject;
     public TMP_Text priceTextObject;
 
@@ -35,8 +34,6 @@ public class RDVCard : MonoBehaviour
                 : consultation.label;
         if (animalTextObject != null)
             animalTextObject.text = consultation.animal.name;
-        if (ownerTextObject != null)
-            ownerTextObject.text = consultation.owner.GetFormattedName(true);
         if (vetTextObject != null)
             vetTextObject.text = consultation.scheduledAt == DateTime.MinValue
                 ? ""

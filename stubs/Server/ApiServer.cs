@@ -51,8 +51,6 @@ public sealed partial class ApiServer : IDisposable
     public void MarkPaid(int consultationId) { lock (gate) paidConsultations.Add(consultationId); }
     /// <summary>The billing stand-in answers paid for this chat's payment page.</summary>
     public void MarkTchatPaid(int tchatId) { lock (gate) paidTchats.Add(tchatId); }
-    /// <summary>Back to the default: every payment page answers unpaid.</summary>
-    public void MarkUnpaid() { lock (gate) { billingPaysAll = false; paidConsultations.Clear(); paidTchats.Clear(); } }
 
     public void Start()
     {
@@ -280,27 +278,24 @@ public sealed partial class ApiServer : IDisposable
 
     // ---------------------------------------------------------------- Main
 
-    /// <summary>dotnet run --project stubs/Server -- --port 5080 [--version X] [--versionOSX X]</summary>
+    /// <summary>dotnet run --project stubs/Server -- --port 5080</summary>
     public static int Main(string[] args)
     {
         int port = 5080;
-        string version = "1.0.0", versionOSX = "1.0.0";
         for (int i = 0; i < args.Length; i++)
         {
             string? next = i + 1 < args.Length ? args[i + 1] : null;
             switch (args[i])
             {
                 case "--port" when int.TryParse(next, out int p): port = p; i++; break;
-                case "--version" when next != null: version = next; i++; break;
-                case "--versionOSX" when next != null: versionOSX = next; i++; break;
                 default:
-                    Console.Error.WriteLine("usage: --port N [--version X] [--versionOSX X]");
+                    Console.Error.WriteLine("usage: --port N");
                     return 2;
             }
         }
-        using var server = new ApiServer(port, versionOSX, version) { Log = Console.WriteLine };
+        using var server = new ApiServer(port) { Log = Console.WriteLine };
         server.Start();
-        Console.WriteLine($"API stand-in listening on {server.Url} (version {version}, versionOSX {versionOSX})");
+        Console.WriteLine($"API stand-in listening on {server.Url} (version {server.Version}, versionOSX {server.VersionOSX})");
         var stop = new ManualResetEventSlim();
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
         AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.Set();

@@ -314,7 +314,7 @@ public sealed partial class ApiServer
     static readonly string[] OwnerFilterKeys = { "firstname", "lastname", "phone", "email", "civility" };
     static readonly Dictionary<string, string> AnimalFilterKeys = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["name"] = "name", ["animal"] = "name", ["animalName"] = "name", ["species"] = "species", ["breed"] = "breed",
+        ["name"] = "name", ["species"] = "species", ["breed"] = "breed",
         ["coatColour"] = "coatColour", ["sex"] = "sex",
     };
 
@@ -414,7 +414,7 @@ public sealed partial class ApiServer
 
     // ---------------------------------------------------------------- consultations
 
-    static readonly string[] NullableDates = { "scheduldedAt", "connectedAt", "startedAt", "hungUpAt", "finishedAt", "refusedAt", "canceledAt", "paymentPaidAt" };
+    static readonly string[] NullableDates = { "finishedAt", "refusedAt", "canceledAt" };
 
     /// <summary>
     /// GET consultations?…: the caller's own, keyed by id. "field=%00" means not set (any other
@@ -447,8 +447,6 @@ public sealed partial class ApiServer
                     .Select(v => int.TryParse(v.Trim(), out int id) ? id : throw new ApiError(400, "vets : liste d'identifiants attendue")).ToHashSet();
                 json = json.Where(p => p.k.VetId is int v && vets.Contains(v)).ToList();
             }
-            else if (key is "type" or "animalId" && value.Trim().Length > 0)
-                json = json.Where(p => string.Equals(key == "type" ? p.k.Type : p.k.AnimalId.ToString(Inv), value.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
         }
         var result = new JObject();
         foreach (var (k, j) in json) result[k.Id.ToString(Inv)] = j;

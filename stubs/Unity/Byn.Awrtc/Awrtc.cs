@@ -26,12 +26,10 @@ namespace Byn.Awrtc
     public class MessageEventArgs : CallEventArgs
     {
         public string Content { get; }
-        public bool Reliable { get; }
 
         public MessageEventArgs(string content, bool reliable) : base(CallEventType.Message)
         {
             Content = content;
-            Reliable = reliable;
         }
     }
 

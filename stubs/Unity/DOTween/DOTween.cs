@@ -14,7 +14,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad }
+    public enum Ease { Unset, OutQuad }
 
     public abstract class Tween
     {
@@ -59,9 +59,6 @@ namespace DG.Tweening
             float t = duration <= 0 ? 1f : Mathf.Clamp01(position / duration);
             switch (ease == Ease.Unset ? DOTween.defaultEaseType : ease)
             {
-                case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t);
                 default: return 1 - (1 - t) * (1 - t);
             }
         }
@@ -69,7 +66,7 @@ namespace DG.Tweening
 
     public abstract class Tweener : Tween { }
 
-    /// <summary>Tweens played on one timeline: Append puts at the end, Join beside the last one added.</summary>
+    /// <summary>Tweens played on one timeline: Join puts beside the last one added.</summary>
     public sealed class Sequence : Tween
     {
         readonly List<(float start, Tween tween)> items = new List<(float, Tween)>();
@@ -84,8 +81,6 @@ namespace DG.Tweening
             lastInsertTime = time;
             duration = Math.Max(duration, time + t.duration);
         }
-
-        internal void Append(Tween t) => Insert(duration, t);
 
         internal void Join(Tween t)
         {
@@ -154,22 +149,8 @@ namespace DG.Tweening
     public static class TweenSettingsExtensions
     {
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static Sequence Append(this Sequence s, Tween t) { s.Append(t); return s; }
         public static Sequence Join(this Sequence s, Tween t) { s.Join(t); return s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { s.AppendInterval(interval); return s; }
-    }
-
-    public static class TweenExtensions
-    {
-        /// <summary>Stops the tween; with complete, it first jumps to its end (onComplete runs).</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (t == null || t.killed) return;
-            if (complete) t.Goto(t.duration);
-            DOTween.active.Remove(t);
-            t.killed = true;
-        }
     }
 
     /// <summary>DOTween's UI shortcuts.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the EasyMobile package parts the app calls: the device gallery picker
 // (Media.Gallery.Pick) and native alerts (NativeUI.Alert). The picker is the device's own UI: it
-// answers with the files the host queued (QueuePick / QueueError), or stays open until the host
-// answers (or Cancel); the callback runs in the next frame, as the OS hands the result back.
+// answers with the files the host queued (QueuePick), or stays open until the host
+// answers; the callback runs in the next frame, as the OS hands the result back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,9 +20,6 @@ namespace EasyMobile
         readonly Queue<(string error, string[] paths)> answers = new Queue<(string, string[])>();
         Action<string, MediaResult[]> pending;
 
-        /// <summary>True while the picker is open, waiting for the user's choice.</summary>
-        public bool IsPicking => pending != null;
-
         /// <summary>Opens the gallery; the callback gets (error, picked items), (null, null) when the user cancels.</summary>
         public void Pick(Action<string, MediaResult[]> callback)
         {
@@ -38,15 +35,6 @@ namespace EasyMobile
 
         /// <summary>The user picks these files (for the open picker, or the next one).</summary>
         public void QueuePick(params string[] paths) => Enqueue((null, paths));
-
-        /// <summary>The picker fails with this error (for the open picker, or the next one).</summary>
-        public void QueueError(string error) => Enqueue((error, null));
-
-        /// <summary>The user closes the open picker without choosing.</summary>
-        public void Cancel() { if (pending != null) Answer((null, null)); }
-
-        /// <summary>Forgets queued answers and closes the picker without answering.</summary>
-        public void Clear() { answers.Clear(); pending = null; }
 
         void Enqueue((string, string[]) answer)
         {
@@ -96,13 +84,9 @@ namespace EasyMobile
 
     public static class NativeUI
     {
-        /// <summary>Every native alert shown, in order.</summary>
-        public static readonly List<(string title, string message)> Alerts = new List<(string, string)>();
-
-        /// <summary>Shows a native alert with one OK button (recorded and logged).</summary>
+        /// <summary>Shows a native alert with one OK button (logged).</summary>
         public static void Alert(string title, string message)
         {
-            Alerts.Add((title, message));
             Debug.Log("[NativeUI] Alert: " + title + " - " + message);
         }
     }

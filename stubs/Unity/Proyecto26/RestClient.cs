@@ -44,8 +44,6 @@ namespace Proyecto26
 
     public class RequestException : Exception
     {
-        public bool IsHttpError { get; }
-        public bool IsNetworkError { get; }
         public long StatusCode { get; }
         /// <summary>The body the server answered with, or null when none came.</summary>
         public string Response { get; }
@@ -53,8 +51,6 @@ namespace Proyecto26
         public RequestException(string message, bool isHttpError, bool isNetworkError, long statusCode, string response)
             : base(message)
         {
-            IsHttpError = isHttpError;
-            IsNetworkError = isNetworkError;
             StatusCode = statusCode;
             Response = response;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the StandaloneFileBrowser package (namespace SFB): the OS file dialogs. Each dialog
 // takes the next answer the host queued (QueueOpen / QueueSave); with none queued the user cancels,
-// which gives an empty array or an empty path, as the package does. Dialogs shown are recorded.
+// which gives an empty array or an empty path, as the package does. Dialogs shown are logged.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,16 +11,11 @@ namespace SFB
         static readonly Queue<string[]> opens = new Queue<string[]>();
         static readonly Queue<string> saves = new Queue<string>();
 
-        /// <summary>Every dialog shown, e.g. "Open: Title [txt]" or "Save: Title [sample.png]".</summary>
-        public static readonly List<string> Shown = new List<string>();
-
         /// <summary>The user picks these files in the next open dialog.</summary>
         public static void QueueOpen(params string[] paths) => opens.Enqueue(paths);
 
         /// <summary>The user chooses this path in the next save dialog.</summary>
         public static void QueueSave(string path) => saves.Enqueue(path);
-
-        public static void Clear() { opens.Clear(); saves.Clear(); Shown.Clear(); }
 
         /// <summary>Open dialog; a single-selection dialog gives at most the first queued path.</summary>
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
@@ -43,7 +38,6 @@ namespace SFB
 
         static void Show(string dialog)
         {
-            Shown.Add(dialog);
             Debug.Log("[StandaloneFileBrowser] " + dialog);
         }
     }

@@ -14,8 +14,6 @@ namespace Susanin.FSE
         /// <summary>The user will pick this path in the next selector read.</summary>
         public static void QueuePick(string path) => picks.Enqueue(path);
 
-        public static void ClearQueue() => picks.Clear();
-
         /// <summary>The user picks this path in this selector.</summary>
         public void Choose(string path)
         {

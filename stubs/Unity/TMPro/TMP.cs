@@ -29,17 +29,16 @@ namespace TMPro
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public float fontSize { get; set; } = 36f;
-        public bool enableWordWrapping { get; set; } = true;
 
         /// <summary>Width of the longest line, unwrapped.</summary>
         public float preferredWidth => Lines(float.PositiveInfinity).Select(l => l.Length).DefaultIfEmpty(0).Max() * CharWidth * fontSize;
 
-        /// <summary>Height of the lines, wrapped at the rect's width when word wrapping is on.</summary>
+        /// <summary>Height of the lines, wrapped at the rect's width.</summary>
         public float preferredHeight
         {
             get
             {
-                float width = enableWordWrapping && rectTransform != null ? rectTransform.rect.width : float.PositiveInfinity;
+                float width = rectTransform != null ? rectTransform.rect.width : float.PositiveInfinity;
                 return Lines(width).Count * LineHeight * fontSize;
             }
         }
@@ -138,9 +137,6 @@ namespace TMPro
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        /// <summary>The text showing the chosen option.</summary>
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
 
         /// <summary>Setting the list keeps value as it is and refreshes the caption.</summary>
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }

@@ -1,14 +1,11 @@
 // Stand-in for the UniWebView package (UniWebView, UniWebViewMessage, UniWebViewLogger): a web view
-// that loads its URL over HTTP on a worker thread (counted with Player.BeginWork), follows redirects
-// itself, and follows a page's meta refresh or script `location` change. A navigation to a scheme
-// added with AddUrlScheme (e.g. galravo://complete?message=…) raises OnMessageReceived instead of
-// loading; every event is raised inside a frame. The user's close button is the host's part: UserClose().
+// that loads its URL over HTTP on a worker thread (counted with Player.BeginWork) and follows redirects
+// itself. A navigation to a scheme added with AddUrlScheme (e.g. galravo://complete?message=…) raises
+// OnMessageReceived instead of loading; every event is raised inside a frame.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -16,14 +13,12 @@ public class UniWebView : MonoBehaviour
 {
     public delegate void PageStartedDelegate(UniWebView webView, string url);
     public delegate void PageFinishedDelegate(UniWebView webView, int statusCode, string url);
-    public delegate void PageErrorReceivedDelegate(UniWebView webView, int errorCode, string errorMessage);
     public delegate void MessageReceivedDelegate(UniWebView webView, UniWebViewMessage message);
     public delegate bool ShouldCloseDelegate(UniWebView webView);
     public delegate void WebContentProcessTerminatedDelegate(UniWebView webView);
 
     public event PageStartedDelegate OnPageStarted;
     public event PageFinishedDelegate OnPageFinished;
-    public event PageErrorReceivedDelegate OnPageErrorReceived;
     public event MessageReceivedDelegate OnMessageReceived;
     public event ShouldCloseDelegate OnShouldClose;
     /// <summary>Raised when the system kills the web content process (never, in this stand-in).</summary>
@@ -39,11 +34,7 @@ public class UniWebView : MonoBehaviour
     /// <summary>The URL of the page shown (or being loaded).</summary>
     public string Url { get; private set; }
 
-    /// <summary>True between Show and Hide.</summary>
-    public bool Visible { get; private set; }
-
     public Rect Frame { get; set; }
-    public RectTransform ReferenceRectTransform { get; set; }
 
     public void AddUrlScheme(string scheme)
     {
@@ -64,14 +55,12 @@ public class UniWebView : MonoBehaviour
 
     public bool Show(bool fade = false)
     {
-        Visible = true;
         UniWebViewLogger.Instance.Verbose("Show");
         return true;
     }
 
     public bool Hide(bool fade = false)
     {
-        Visible = false;
         UniWebViewLogger.Instance.Verbose("Hide");
         return true;
     }
@@ -83,24 +72,12 @@ public class UniWebView : MonoBehaviour
         Player.Post(() => handler?.Invoke(content));
     }
 
-    /// <summary>The user taps the close (Done / back) button: OnShouldClose decides, true destroys the view.</summary>
-    public void UserClose()
-    {
-        bool close = true;
-        if (OnShouldClose != null)
-            foreach (ShouldCloseDelegate d in OnShouldClose.GetInvocationList()) close = d(this);
-        if (!close) return;
-        Hide();
-        Destroy(this);
-    }
-
     void OnDestroy()
     {
         navigation++;
-        Visible = false;
     }
 
-    /// <summary>Goes to a URL inside a frame: a registered scheme is a message, http(s) and file are loaded.</summary>
+    /// <summary>Goes to a URL inside a frame: a registered scheme is a message, http(s) is loaded.</summary>
     void Navigate(string url)
     {
         int nav = ++navigation;
@@ -115,7 +92,7 @@ public class UniWebView : MonoBehaviour
             OnMessageReceived?.Invoke(this, new UniWebViewMessage(url));
             return;
         }
-        if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps && uri.Scheme != Uri.UriSchemeFile)
+        if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
         {
             Error(nav, -1002, "Unsupported URL: " + url);
             return;
@@ -145,12 +122,6 @@ public class UniWebView : MonoBehaviour
             for (int hop = 0; ; hop++)
             {
                 page.url = uri.AbsoluteUri;
-                if (uri.IsFile)
-                {
-                    page.status = 200;
-                    page.body = File.ReadAllText(uri.LocalPath);
-                    return page;
-                }
                 using (HttpResponseMessage response = await client.GetAsync(uri))
                 {
                     int status = (int)response.StatusCode;
@@ -170,14 +141,11 @@ public class UniWebView : MonoBehaviour
         }
         catch (Exception e)
         {
-            page.errorCode = e is TaskCanceledException ? -1001 : e is FileNotFoundException || e is DirectoryNotFoundException ? -1100 : -1004;
+            page.errorCode = e is TaskCanceledException ? -1001 : -1004;
             page.error = e.Message;
             return page;
         }
     }
-
-    static readonly Regex MetaRefresh = new Regex(@"<meta[^>]*http-equiv\s*=\s*[""']?refresh[""']?[^>]*content\s*=\s*[""']\s*(\d*)\s*;\s*url\s*=\s*([^""'>]+)", RegexOptions.IgnoreCase);
-    static readonly Regex ScriptLocation = new Regex(@"(?:window\.|document\.)?location(?:\.href)?\s*=\s*[""']([^""']+)[""']|location\.(?:replace|assign)\(\s*[""']([^""']+)[""']\s*\)");
 
     /// <summary>In a frame: raises the page's events and follows where it sends the view next.</summary>
     void Arrive(int nav, Page page)
@@ -189,30 +157,12 @@ public class UniWebView : MonoBehaviour
         html = page.body;
         UniWebViewLogger.Instance.Info("Page finished: " + page.status + " " + page.url);
         OnPageFinished?.Invoke(this, page.status, page.url);
-        if (nav != navigation || this == null || html == null) return;
-
-        Match meta = MetaRefresh.Match(html);
-        if (meta.Success)
-        {
-            string target = new Uri(new Uri(page.url), WebUtility.HtmlDecode(meta.Groups[2].Value.Trim())).OriginalString;
-            float delay = meta.Groups[1].Value.Length > 0 ? float.Parse(meta.Groups[1].Value) : 0f;
-            if (delay <= 0) Navigate(target);
-            else Player.Schedule(Time.time + delay, () => { if (nav == navigation && this != null) Navigate(target); });
-            return;
-        }
-        Match script = ScriptLocation.Match(html);
-        if (script.Success)
-        {
-            string value = script.Groups[1].Success ? script.Groups[1].Value : script.Groups[2].Value;
-            Navigate(new Uri(new Uri(page.url), value).OriginalString);
-        }
     }
 
     void Error(int nav, int code, string message)
     {
         if (nav != navigation) return;
         UniWebViewLogger.Instance.Critical("Page error " + code + ": " + message);
-        OnPageErrorReceived?.Invoke(this, code, message);
     }
 }
 
@@ -221,10 +171,8 @@ public class UniWebViewMessage
 {
     public UniWebViewMessage(string rawMessage)
     {
-        RawMessage = rawMessage;
         Args = new Dictionary<string, string>();
         int colon = rawMessage.IndexOf("://", StringComparison.Ordinal);
-        Scheme = colon < 0 ? "" : rawMessage.Substring(0, colon);
         string rest = colon < 0 ? rawMessage : rawMessage.Substring(colon + 3);
         int hash = rest.IndexOf('#');
         if (hash >= 0) rest = rest.Substring(0, hash);
@@ -242,8 +190,6 @@ public class UniWebViewMessage
 
     static string Unescape(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
 
-    public string RawMessage { get; }
-    public string Scheme { get; }
     public string Path { get; }
     public Dictionary<string, string> Args { get; }
 }

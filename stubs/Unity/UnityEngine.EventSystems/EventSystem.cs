@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI's event system): EventSystem with `current` and
 // the selected object, pointer event data, the handler interfaces, and ExecuteEvents, through which
-// the host delivers pointer events (Click, Down, Up, Enter, Exit) to an object's handlers.
+// the host delivers pointer events (Click, Down, Up) to an object's handlers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -158,22 +158,5 @@ namespace UnityEngine.EventSystems
 
         public static bool PointerUp(GameObject target) =>
             target != null && ExecuteHierarchy(target, Pointer(target), pointerUpHandler) != null;
-
-        /// <summary>The host moves the pointer over target: enter handlers from target up its parents.</summary>
-        public static bool PointerEnter(GameObject target)
-        {
-            if (!IsReachable(target)) return false;
-            bool any = false;
-            for (Transform t = target.transform; t != null; t = t.parent) any |= Execute(t.gameObject, Pointer(target), pointerEnterHandler);
-            return any;
-        }
-
-        public static bool PointerExit(GameObject target)
-        {
-            if (target == null) return false;
-            bool any = false;
-            for (Transform t = target.transform; t != null; t = t.parent) any |= Execute(t.gameObject, Pointer(target), pointerExitHandler);
-            return any;
-        }
     }
 }

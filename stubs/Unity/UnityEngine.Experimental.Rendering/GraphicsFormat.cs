@@ -8,14 +8,8 @@ namespace UnityEngine.Experimental.Rendering
 {
     public enum GraphicsFormat
     {
-        None = 0,
         R8G8B8_SRGB = 3,
         R8G8B8A8_SRGB = 4,
-        R8G8B8_UNorm = 7,
-        R8G8B8A8_UNorm = 8,
-        A8_UNorm = 54,
-        B8G8R8A8_SRGB = 58,
-        B8G8R8A8_UNorm = 59,
     }
 
     [Flags]
@@ -27,10 +21,8 @@ namespace UnityEngine.Experimental.Rendering
         {
             switch (format)
             {
-                case TextureFormat.Alpha8: return GraphicsFormat.A8_UNorm;
-                case TextureFormat.RGB24: return isSRGB ? GraphicsFormat.R8G8B8_SRGB : GraphicsFormat.R8G8B8_UNorm;
-                case TextureFormat.BGRA32: return isSRGB ? GraphicsFormat.B8G8R8A8_SRGB : GraphicsFormat.B8G8R8A8_UNorm;
-                default: return isSRGB ? GraphicsFormat.R8G8B8A8_SRGB : GraphicsFormat.R8G8B8A8_UNorm;
+                case TextureFormat.RGB24: return GraphicsFormat.R8G8B8_SRGB;
+                default: return GraphicsFormat.R8G8B8A8_SRGB;
             }
         }
 
@@ -38,12 +30,7 @@ namespace UnityEngine.Experimental.Rendering
         {
             switch (format)
             {
-                case GraphicsFormat.A8_UNorm: return TextureFormat.Alpha8;
-                case GraphicsFormat.R8G8B8_SRGB:
-                case GraphicsFormat.R8G8B8_UNorm: return TextureFormat.RGB24;
-                case GraphicsFormat.B8G8R8A8_SRGB:
-                case GraphicsFormat.B8G8R8A8_UNorm: return TextureFormat.BGRA32;
-                case GraphicsFormat.None: throw new ArgumentException("Texture2D: GraphicsFormat.None is not a texture format.");
+                case GraphicsFormat.R8G8B8_SRGB: return TextureFormat.RGB24;
                 default: return TextureFormat.RGBA32;
             }
         }

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
@@ -31,8 +30,6 @@ namespace UnityEngine.Networking
 
         public string url { get; set; }
         public string method { get; set; } = "GET";
-        /// <summary>Seconds before the request is aborted; 0 waits as long as the client allows.</summary>
-        public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public long responseCode { get; private set; }
@@ -58,10 +55,6 @@ namespace UnityEngine.Networking
             requestHeaders[name] = value;
         }
 
-        /// <summary>The named header of the response (any case), or null.</summary>
-        public string GetResponseHeader(string name) =>
-            responseHeaders != null && responseHeaders.TryGetValue(name, out string v) ? v : null;
-
         /// <summary>The headers of the response (keys in any case), or null when no response came.</summary>
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders;
 
@@ -73,12 +66,11 @@ namespace UnityEngine.Networking
             byte[] body = uploadHandler?.data;
             string bodyType = uploadHandler?.contentType;
             var headers = requestHeaders.ToList();
-            int seconds = timeout;
             Player.BeginWork();
             Task.Run(async () =>
             {
                 Result result;
-                try { result = await Run(target, verb, body, bodyType, headers, seconds); }
+                try { result = await Run(target, verb, body, bodyType, headers); }
                 catch (Exception e) { result = new Result { error = e.Message, network = true }; }
                 Player.EndWork(() =>
                 {
@@ -98,7 +90,7 @@ namespace UnityEngine.Networking
             public Dictionary<string, string> headers;
         }
 
-        static async Task<Result> Run(string target, string verb, byte[] body, string bodyType, List<KeyValuePair<string, string>> headers, int seconds)
+        static async Task<Result> Run(string target, string verb, byte[] body, string bodyType, List<KeyValuePair<string, string>> headers)
         {
             if (!Uri.TryCreate(target, UriKind.Absolute, out Uri uri))
                 return new Result { error = "Malformed URL", network = true };
@@ -117,10 +109,9 @@ namespace UnityEngine.Networking
                 message.Content.Headers.Remove(h.Key);
                 message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
             }
-            using var cancel = seconds > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(seconds)) : new CancellationTokenSource();
             try
             {
-                using HttpResponseMessage response = await client.SendAsync(message, cancel.Token);
+                using HttpResponseMessage response = await client.SendAsync(message);
                 var result = new Result { code = (int)response.StatusCode, headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
                 foreach (var h in response.Headers.Concat(response.Content.Headers))
                     result.headers[h.Key] = string.Join(", ", h.Value);

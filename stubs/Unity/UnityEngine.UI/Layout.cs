@@ -28,12 +28,9 @@ namespace UnityEngine.UI
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
 
         public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
 
         /// <summary>With PreferredSize, sets the width to the preferred width of the object's layout element.</summary>
         public virtual void SetLayoutHorizontal() => Fit(0, horizontalFit);
-
-        public virtual void SetLayoutVertical() => Fit(1, verticalFit);
 
         void Fit(int axis, FitMode mode)
         {

@@ -1,8 +1,7 @@
 // Stand-in for UnityEngine.Video (VideoPlayer, VideoClip, VideoSource): no decoding and no download;
 // a clip of known length plays on simulated time (Player.FrameUpdate) and raises loopPointReached at
-// its end. The length of URL content comes from VideoPlayer.UrlLengths, else VideoPlayer.DefaultLength.
+// its end. The length of URL content is VideoPlayer.DefaultLength.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Video
 {
@@ -26,14 +25,11 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        /// <summary>Length in seconds of URL content with no entry in UrlLengths.</summary>
+        /// <summary>Length in seconds of URL content.</summary>
         public static double DefaultLength = 5;
 
-        /// <summary>Length in seconds of the content at a URL (the host knows its videos).</summary>
-        public static readonly Dictionary<string, double> UrlLengths = new Dictionary<string, double>();
-
         const double UrlFrameRate = 30;
-        bool prepared, paused;
+        bool prepared;
         double contentLength, contentFrameRate;
         string _url;
         VideoClip _clip;
@@ -42,25 +38,22 @@ namespace UnityEngine.Video
         /// <summary>Setting other content stops the player (Play starts the new content).</summary>
         public string url { get => _url; set { if (value != _url) { Stop(); _url = value; } } }
         public VideoClip clip { get => _clip; set { if (!ReferenceEquals(value, _clip)) { Stop(); _clip = value; } } }
-        public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused => paused;
         public double time { get; set; }
         public double length => prepared ? contentLength : 0;
         public long frame => prepared ? (long)Math.Floor(time * contentFrameRate) : -1;
 
-        /// <summary>Raised when playback reaches the end of the content (each loop when looping).</summary>
+        /// <summary>Raised when playback reaches the end of the content.</summary>
         public event EventHandler loopPointReached;
 
         bool HasContent => source == VideoSource.Url ? !string.IsNullOrEmpty(url) : clip != null;
 
         void IActivation.OnActivated()
         {
-            if (playOnAwake && HasContent) Play();
+            if (HasContent) Play();
         }
 
-        /// <summary>Starts or resumes playback of the source's content (its length read when it starts).</summary>
+        /// <summary>Starts playback of the source's content (its length read when it starts).</summary>
         public void Play()
         {
             if (!isActiveAndEnabled)
@@ -76,11 +69,10 @@ namespace UnityEngine.Video
             if (!prepared)
             {
                 bool fromUrl = source == VideoSource.Url;
-                contentLength = fromUrl ? (UrlLengths.TryGetValue(url, out double l) ? l : DefaultLength) : clip.length;
+                contentLength = fromUrl ? DefaultLength : clip.length;
                 contentFrameRate = fromUrl ? UrlFrameRate : clip.frameRate;
                 prepared = true;
             }
-            paused = false;
             if (isPlaying) return;
             if (time >= contentLength) time = 0;
             isPlaying = true;
@@ -88,18 +80,10 @@ namespace UnityEngine.Video
             Player.FrameUpdate += Tick;
         }
 
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            isPlaying = false;
-            paused = true;
-        }
-
         /// <summary>Stops playback, goes back to the start and releases the content.</summary>
         public void Stop()
         {
             isPlaying = false;
-            paused = false;
             prepared = false;
             time = 0;
             Player.FrameUpdate -= Tick;
@@ -116,12 +100,8 @@ namespace UnityEngine.Video
             if (!isPlaying) return;
             time += Time.deltaTime;
             if (time < contentLength) return;
-            if (isLooping) time = contentLength > 0 ? time % contentLength : 0;
-            else
-            {
-                time = contentLength;
-                isPlaying = false;
-            }
+            time = contentLength;
+            isPlaying = false;
             loopPointReached?.Invoke(this);
         }
     }

@@ -260,8 +260,6 @@ namespace UnityEngine
 
         internal void SetScene(Scene s) { scene = s; foreach (Transform c in transform.children) c.gameObject.SetScene(s); }
 
-        public Scene sceneOf => scene;
-
         public Transform transform => _transform;
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
@@ -483,15 +481,6 @@ namespace UnityEngine
                 return go;
             }
             finally { creating--; }
-        }
-
-        public static T MarkAsPrefab<T>(T root) where T : Object
-        {
-            GameObject go = root as GameObject ?? (root as Component)?.gameObject;
-            if (go.transform.parent != null) go.transform.SetParent(null);
-            Mark(go, true);
-            go.scene = null;
-            return root;
         }
 
         internal static void Mark(GameObject go, bool value)

@@ -59,7 +59,6 @@ namespace UnityEngine
         /// <summary>The deep link the app was opened with (the host sets it), and links received while running.</summary>
         public static string absoluteURL = "";
         public static event Action<string> deepLinkActivated;
-        public static void ActivateDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 
         /// <summary>Every URL opened, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
@@ -226,9 +225,8 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        /// <summary>The active scene; the host may listen to Loaded to build a scene's objects.</summary>
+        /// <summary>The active scene.</summary>
         internal static Scene activeScene = new Scene("");
-        public static event Action<string> Loaded;
 
         public static Scene GetActiveScene() => activeScene;
 
@@ -238,9 +236,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in activeScene.GetRootGameObjects())
                 if (!go.dontDestroy) Object.DestroyImmediate(go);
             activeScene = new Scene(sceneName);
-            Loaded?.Invoke(sceneName);
         }
-
-        internal static void ResetLoaded() => Loaded = null;
     }
 }

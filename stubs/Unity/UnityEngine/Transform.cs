@@ -129,8 +129,6 @@ namespace UnityEngine
         public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
             sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
 
-        public void ForceUpdateRectTransforms() { }
-
         internal override void CopyFrom(Transform other)
         {
             base.CopyFrom(other);

@@ -13,10 +13,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() => listeners.Count;
-
-        public void RemoveAllListeners() => listeners.Clear();
-
         internal UnityEventBase CloneRemapped(Dictionary<object, object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());
