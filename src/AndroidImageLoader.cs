@@ -34,8 +34,7 @@ public class AndroidImageLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// An error shows a native alert and skips display, and the loading screen is not hidden on
-    /// that path.
+    /// An error shows a native alert, skips display and hides the loading screen.
     /// </summary>
     private void LoadImageCallback(string error, Texture2D image)
     {
@@ -50,6 +49,7 @@ public class AndroidImageLoader : MonoBehaviour
         {
             Debug.Log("ERROR");
             NativeUI.Alert("Load Image", "Error: " + error);
+            InterfaceManager.Instance.ShowLoadingScreen(false);
         }
         else
         {

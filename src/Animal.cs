@@ -143,8 +143,8 @@ public class Animal
         }, JSONUtilities.FailedGetField);
         j.GetField("weight", (JSONObject weight) =>
         {
-            // Parsed with the current culture, so the decimal separator must match that culture.
-            animal.weight = float.Parse(JSONUtilities.GetCleanString(weight));
+            // Parsed with the invariant culture, as the JSON number's "." separator needs.
+            animal.weight = float.Parse(JSONUtilities.GetCleanString(weight), System.Globalization.CultureInfo.InvariantCulture);
 
         }, JSONUtilities.FailedOptionalField);
         j.GetField("breed", (JSONObject breed) =>
@@ -234,12 +234,12 @@ public class Animal
             ["name"] = name,
             ["id"] = id.ToString(),
             ["kilos"] = ((int)Mathf.Floor(weight)).ToString(),
-            ["grammes"] = ((int)((weight - Mathf.Floor(weight)) * 100f)).ToString(),
-            ["breed"] = breed.ToString(),
-            ["coatColour"] = coatColour.ToString(),
+            ["grammes"] = ((int)Mathf.Round((weight - Mathf.Floor(weight)) * 1000f)).ToString(),
+            ["breed"] = breed,
+            ["coatColour"] = coatColour,
             ["species"] = species.ToString(),
-            ["isSterilized"] = isSterilized.ToString(),
-            ["sex"] = sex.ToString(),
+            ["isSterilized"] = isSterilized,
+            ["sex"] = sex,
             ["mois"] = birthDate.Month.ToString(),
             ["annee"] = birthDate.Year.ToString(),
             ["photo"] = photo

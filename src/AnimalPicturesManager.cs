@@ -157,6 +157,11 @@ public class AnimalPicturesManager : MonoBehaviour
                         // persistentDataPath.
                         File.WriteAllBytes(filePath, tex.EncodeToPNG());
                     }
+                    else
+                    {
+                        // A failed download is forgotten, so the next request downloads again.
+                        PicturesDictionary.Remove(id);
+                    }
                     // Queued callbacks run once and are then cleared.
                     CallbackLoadedDict[id]?.Invoke(tex);
                     CallbackLoadedDict[id] = null;
@@ -165,8 +170,7 @@ public class AnimalPicturesManager : MonoBehaviour
             }
             else
             {
-                // A null entry also remains after a failed download, so later requests queue onto
-                // a cleared callback list and are never answered.
+                // A null entry means the download is still running: the callback waits for it.
                 if (PicturesDictionary[id] == null)
                 {
                     if (CallbackLoadedDict.ContainsKey(id))

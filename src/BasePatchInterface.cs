@@ -79,7 +79,8 @@ public abstract class BasePatchInterface : BaseRequestInterface
             }
 
 
-            if (inputText != pair.Value)
+            // A stored null and an empty input both mean no value.
+            if ((inputText ?? "") != (pair.Value ?? ""))
             {
                 obj.AddField(pair.Key, inputText);
             }

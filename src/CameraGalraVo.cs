@@ -66,6 +66,7 @@ using UnityEngine;
     public WebCamTexture RequestNewResolution(int width, int height)
     {
         webCamTexture.Stop();
+        Destroy(webCamTexture);
         webCamTexture = new WebCamTexture(width, height, 30);
         webCamTexture.deviceName = devices[currentDevice].name;
 

@@ -41,7 +41,7 @@ public class ClientsManager : SerializedMonoBehaviour
         {
             if (!string.IsNullOrEmpty(pair.Value.text))
             {
-                concatenated += pair.Key + "=" + pair.Value.text + "&";
+                concatenated += pair.Key + "=" + System.Uri.EscapeDataString(pair.Value.text) + "&";
             }
         }
 

@@ -29,7 +29,6 @@ public class CompteRenduSaver : MonoBehaviour {
 	/// </summary>
 	public static CompteRendu compteRendu;
 
-	[ContextMenu("Save")]
 	void Start () {
 		if(loadOnAwake)
 		{
@@ -37,6 +36,7 @@ public class CompteRenduSaver : MonoBehaviour {
 		}
 	}
 
+	[ContextMenu("Save")]
 	public void Save()
 	{
 		compteRendu = new CompteRendu();

@@ -62,8 +62,8 @@ public class ConsultationsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// isExpecting is cleared only in the success handler, so a new poll starts only after the
-    /// previous request has succeeded.
+    /// isExpecting is cleared when the reply comes, so a new poll starts only after the previous
+    /// request has ended.
     /// </summary>
     IEnumerator RegularCheck()
     {
@@ -119,7 +119,7 @@ public class ConsultationsManager : MonoBehaviour
             (RequestError y) =>
             {
                 Debug.Log(y.err.Message);
-
+                InterfaceManager.Instance.ShowError(y);
             });
         
     }
@@ -170,6 +170,8 @@ public class ConsultationsManager : MonoBehaviour
             },
             (RequestError y) =>
             {
+                // A failed reply also lets the next poll request again.
+                isExpecting = false;
                 Debug.Log(y.err.Message);
 
             });

@@ -56,6 +56,9 @@ public class CreateChat : MonoBehaviour
     /// </summary>
     public void SortClients()
     {
+        // The rows are rebuilt, so the old selection goes with them.
+        currentlySelected = null;
+        CheckValidButton();
         for (int i = listTransform.childCount - 1; i >= 0; i--)
         {
             Destroy(listTransform.GetChild(i).gameObject);
@@ -82,6 +85,7 @@ public class CreateChat : MonoBehaviour
         // Rows are destroyed below, so the old selection must be cleared to avoid pointing at a
         // destroyed row.
         currentlySelected = null;
+        CheckValidButton();
         for (int i = listTransform.childCount - 1; i >= 0; i--)
         {
             Destroy(listTransform.GetChild(i).gameObject);

@@ -55,9 +55,9 @@ public class EditClinic : BasePatchInterface
     {
         valueKeys = ClinicManager.Instance.GetInformationsDictionary();
         FeedDataFields();
-        // Removes the "+33-" prefix for editing; assumes the stored phone has at least 4
-        // characters.
-        inputsKeys["phone"].text = inputsKeys["phone"].text.Substring(4);
+        // Removes the "+33-" prefix for editing, when the stored phone has it.
+        if (inputsKeys["phone"].text.StartsWith("+33-"))
+            inputsKeys["phone"].text = inputsKeys["phone"].text.Substring(4);
         inputsKeys["phone"].textComponent.ForceMeshUpdate();
     }
 

@@ -10,8 +10,9 @@ public class EditInformations : BasePatchInterface
     {
         valueKeys = OwnerManager.Instance.GetInformationsDictionary();
         FeedDataFields();
-        // Removes the "+33-" prefix that SubmitData adds back; assumes at least 4 characters.
-        inputsKeys["phone"].text = inputsKeys["phone"].text.Substring(4);
+        // Removes the "+33-" prefix that SubmitData adds back, when the stored phone has it.
+        if (inputsKeys["phone"].text.StartsWith("+33-"))
+            inputsKeys["phone"].text = inputsKeys["phone"].text.Substring(4);
         inputsKeys["phone"].textComponent.ForceMeshUpdate(); 
     }
 

@@ -43,9 +43,10 @@ public class EndConsultPopUp : MonoBehaviour
         animalBreed.text = consultation.animal.breed +" - "+ consultation.animal.coatColour;
         // The string "1" means male; any other value is shown as female.
         animalSex.text = consultation.animal.sex == "1" ? "Mâle" : "Femelle"; 
-        // Only the year difference is used, so an animal born late in the previous year shows as 1
-        // year old.
-        animalAge.text = $"{DateTime.Now.Year - consultation.animal.birthDate.Year} ans";
+        // Full years: an animal born late in the previous year shows as 0 years old.
+        int age = DateTime.Now.Year - consultation.animal.birthDate.Year;
+        if (DateTime.Now < consultation.animal.birthDate.AddYears(age)) age--;
+        animalAge.text = $"{age} ans";
         animalPoids.text = consultation.animal.weight + "kg";
         animalSterilized.text = consultation.animal.isSterilized == "1" ? "Oui" : "Non";
         
@@ -59,8 +60,8 @@ public class EndConsultPopUp : MonoBehaviour
         }
         
         var duration = consultation.hungUpAt - consultation.startedAt;
-        // Only the minutes part of the span is shown, so calls of an hour or more lose the hours.
-        durationTextObject.text = String.Format("{0}min {1}sec", duration.Minutes, duration.Seconds);
+        // Hours count as minutes, so a call of 1h02m05s reads "62min 5sec".
+        durationTextObject.text = String.Format("{0}min {1}sec", (int)duration.TotalMinutes, duration.Seconds);
        
 
     }

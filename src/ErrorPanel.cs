@@ -46,6 +46,9 @@ public class ErrorPanel : SerializedMonoBehaviour
             codesSplit[i] = lines[i].Split(new Char[] { ',' }, 2);
 
             Debug.Log(codesSplit[i].Length);
+            // A line without a comma, such as a trailing empty line, holds no message.
+            if (codesSplit[i].Length < 2)
+                continue;
 
             if (codesSplit[i][0].StartsWith("4"))
             {
@@ -57,8 +60,6 @@ public class ErrorPanel : SerializedMonoBehaviour
             {
                 var route = new ErrorsRoute();
                 route.errors = new Dictionary<string, string>();
-                // Every line needs a comma; a line without one, such as a trailing empty line, has
-                // no second part here.
                 route.generalError = codesSplit[i][1];
                 errors[codesSplit[i][0].Trim()] = route;
                 currentRoute = route;
@@ -111,7 +112,8 @@ public class ErrorPanel : SerializedMonoBehaviour
         if( res != null)
         {
             var err2 = errors[res];
-            if (!string.IsNullOrEmpty(err.err.Response))
+            // A body that is not JSON or has no errors object gives no detail.
+            if (!string.IsNullOrEmpty(err.err.Response) && new JSONObject(err.err.Response)["errors"] != null)
             {
                 JSONObject obj = new JSONObject(err.err.Response)["errors"];
                 // Builds the "code : message" key, with quotes removed from the message, to look
@@ -139,25 +141,21 @@ public class ErrorPanel : SerializedMonoBehaviour
             }
             
         }
-        // Texts are updated only when there is a response body; otherwise the panel shows while
-        // keeping the earlier texts.
-        if (!string.IsNullOrEmpty(err.err.Response))
-        { 
-            foreach (TMP_Text txt in errorTitlesTextObjects)
-            {
-                txt.text = title;
-            }
-            
-            errorCodeTextObject.text = errorCode;
-            if(string.IsNullOrEmpty(detail))
-            {
-                errorMessageTextObject.transform.gameObject.SetActive(false);
-            }
-            else
-            {
-                errorMessageTextObject.transform.gameObject.SetActive(true);
-                errorMessageTextObject.text = detail;
-            }
+        // Texts are updated even without a response body, so no earlier error's texts stay.
+        foreach (TMP_Text txt in errorTitlesTextObjects)
+        {
+            txt.text = title;
+        }
+        
+        errorCodeTextObject.text = errorCode;
+        if(string.IsNullOrEmpty(detail))
+        {
+            errorMessageTextObject.transform.gameObject.SetActive(false);
+        }
+        else
+        {
+            errorMessageTextObject.transform.gameObject.SetActive(true);
+            errorMessageTextObject.text = detail;
         }
 
     }

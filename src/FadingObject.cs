@@ -36,6 +36,8 @@ public class FadingObject : MonoBehaviour
             // Activated before fading in so the tween can be seen.
             if (shouldActivate)
                 g.gameObject.SetActive(true);
+            // An earlier fade still running is killed, so its end cannot hide the graphic again.
+            g.DOKill();
             // -1 means the default duration is used.
             g.DOFade(shouldActivate ? 1 :0, overrideDuration != -1 ? overrideDuration : duration).onComplete +=
                 () =>

@@ -27,12 +27,11 @@ public class FindCompteRenduManager : MonoBehaviour
 			typeTextObject.text = ConsultationType.GetLabelFromTypeString(consultation.type);
 			priceTextObject.text = $"{consultation.GetTTCPrice()}€";
 		}
-		// Only Minutes and Seconds are shown, so a call of 1h02m05s reads "2min 5sec"; hours are
-		// dropped.
+		// Hours count as minutes, so a call of 1h02m05s reads "62min 5sec".
 		TimeSpan duration = cm.hangUpCallTime - cm.startCallTime;
-		durationTextObject.text = $"{duration.Minutes}min {duration.Seconds}sec";
+		durationTextObject.text = $"{(int)duration.TotalMinutes}min {duration.Seconds}sec";
 		field.text = "0";
-		// Runs after the null check above, so it still reads consultation even when that is null.
+		// Without a consultation the price is 0.
 		SetDiscountValue(0f);
 	}
 	public void ReportPreview()
@@ -44,7 +43,7 @@ public class FindCompteRenduManager : MonoBehaviour
 	}
 	private void SetDiscountValue(float value) {
 		crm.discountValue = value;
-		float priceTTC = consultation.GetTTCPrice();
+		float priceTTC = consultation != null ? consultation.GetTTCPrice() : 0f;
 		// The value is a fraction, not a percent: 0.15 on 40€ gives 34€; the result is rounded to
 		// cents.
 		float finalPrice = priceTTC - (priceTTC * value);

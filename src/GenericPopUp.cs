@@ -31,9 +31,8 @@ public class GenericPopUp : MonoBehaviour
         cancelCallback?.Invoke();
     }
     public void ValidModal() {
-        // Closing runs the cancel callback first, so validating triggers both callbacks, cancel
-        // before valid.
-        CloseModal();
+        // Only the valid callback runs; the cancel callback is for closing.
+        gameObject.SetActive(false);
         validCallback?.Invoke();
     }
 }

@@ -46,7 +46,14 @@ public static class JSONUtilities
         {
             return null;
         }
-        // Every quote is removed, inner ones included, before escapes are decoded.
+        if (obj.type == JSONObject.Type.STRING)
+        {
+            // A string is read as JSON, so its escaped quotes and backslashes come back as they
+            // were sent; dates stay as written.
+            return DecodeEncodedNonAsciiCharacters(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(obj.ToString(),
+                new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None }));
+        }
+        // Other values lose their quotes before escapes are decoded.
         return DecodeEncodedNonAsciiCharacters(obj.ToString().Replace("\"", ""));
     }
 

@@ -40,12 +40,16 @@ public class MobilePieceJointeJoiner : MonoBehaviour
                 foreach (var r in result)
                 {
                     // Images load asynchronously, one callback each; a failed load is dropped
-                    // while the others still attach.
+                    // while the others still attach, and hides the loading screen too.
                     r.LoadImage(delegate(string err, Texture2D texture)
                     {
                         if (err == null)
                         {
                             manager.AddPieceJointe(Path.GetFileName(r.Uri), texture.EncodeToJPG());
+                        }
+                        else
+                        {
+                            InterfaceManager.Instance.ShowLoadingScreen(false);
                         }
                     });
                 }

@@ -250,8 +250,8 @@ public class OwnerManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Unknown codes fall back to 0. The raw JSON text is parsed with the current culture, which
-    /// InterfaceManager sets to invariant; a quoted string value would throw here, unlike GetPrice.
+    /// Unknown codes fall back to 0. The JSON text, without quotes, is parsed with the current
+    /// culture, which InterfaceManager sets to invariant; numbers and strings both work.
     /// </summary>
     public float GetPriceAsFloat(string value)
     {
@@ -276,7 +276,7 @@ public class OwnerManager : MonoBehaviour
                 break;
         }
 
-        return float.Parse(price);
+        return float.Parse(price.Replace("\"", ""));
     }
 
     /// <summary>
@@ -340,11 +340,10 @@ public class OwnerManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Owners without a clinic id still get the callback so loading continues. A missing clinic
-    /// object reports a failure and never calls back; a price request failure passes no handler and
-    /// never calls back either.
+    /// Owners without a clinic or a clinic id still get the callback so loading continues; a price
+    /// request failure calls failureCallback.
     /// </summary>
-    private void LoadPricesData(Action successCallback = null)
+    private void LoadPricesData(Action successCallback = null, Action failureCallback = null)
     {
         ownerObject.GetField("data", (data) =>
         {
@@ -359,7 +358,7 @@ public class OwnerManager : MonoBehaviour
                                     // getters used before this throw.
                                     pricesObject = x;
                                     successCallback?.Invoke();
-                                }, null);
+                                }, failureCallback);
                         }
                         , (s) =>
                         {
@@ -367,7 +366,11 @@ public class OwnerManager : MonoBehaviour
                             successCallback?.Invoke();
                         });
                 }
-                , JSONUtilities.FailedGetField);
+                , (s) =>
+                {
+                    JSONUtilities.FailedOptionalField(s);
+                    successCallback?.Invoke();
+                });
         }, JSONUtilities.FailedGetField);
     }
 
@@ -386,7 +389,8 @@ public class OwnerManager : MonoBehaviour
             InstantiateConsultationManager();
             // Success is signalled only after prices are loaded, so screens shown afterwards can
             // read prices.
-            LoadPricesData(() => { successCallback?.Invoke(); });
+            // A failed price request fails the load; it carries no request error.
+            LoadPricesData(() => { successCallback?.Invoke(); }, () => { failureCallback?.Invoke(null); });
         }, (err) =>
         {
             Debug.Log("Not OK");

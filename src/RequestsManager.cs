@@ -141,10 +141,18 @@ public static class RequestsManager
             ProceedQueue();
         }).Catch((err) =>
         {
+            if (!(err is RequestException))
+            {
+                // Not a request error (a callback threw): the queue goes on.
+                Debug.LogError(err);
+                ProceedQueue();
+                return;
+            }
             Debug.Log((err as RequestException).StatusCode);
-            // A token is also taken from error responses, so a failed call can still refresh it.
+            // A token is also taken from error responses, so a failed call can still refresh it;
+            // a network error has no response headers.
             var headerList = requestHelper.Request.GetResponseHeaders();
-            if (headerList.ContainsKey("Authorization"))
+            if (headerList != null && headerList.ContainsKey("Authorization"))
             {
                 AuthToken = headerList["Authorization"];
                 Debug.Log("ERREUR HEADER : jeton d'authentification");

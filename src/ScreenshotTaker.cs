@@ -34,6 +34,8 @@ public class ScreenshotTaker : MonoBehaviour {
             }
         }
         result.Apply();
+        // The source is a step of Screenshot's own copy, so it is released.
+        Destroy(original);
         return result;
     }
 
@@ -63,6 +65,8 @@ public class ScreenshotTaker : MonoBehaviour {
         Texture2D rotatedTexture = new Texture2D(h, w);
         rotatedTexture.SetPixels32(rotated);
         rotatedTexture.Apply();
+        // The source is a step of Screenshot's own copy, so it is released.
+        Destroy(originalTexture);
         return rotatedTexture;
     }
 

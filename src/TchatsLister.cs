@@ -22,9 +22,9 @@ public class TchatsLister : MonoBehaviour
     [SerializeField] private GameObject noActiveTchats;
 
 	/// <summary>
-	/// Polling starts in Awake. The null check avoids starting a second loop.
+	/// Polling starts each time the lister is enabled. The null check avoids starting a second loop.
 	/// </summary>
-	void Awake()
+	void OnEnable()
 	{
 		shouldCheck = true;
 		if (checkingCoroutine == null)
@@ -55,7 +55,7 @@ public class TchatsLister : MonoBehaviour
 		}
 		else
 		{
-			this.RegularCheck();
+			this.UpdateChats();
 		}
 	}
 	private void OnDisable()
@@ -90,10 +90,10 @@ public class TchatsLister : MonoBehaviour
 				isExpecting = false;
 
 				// Si le retour n'est pas différent de l'objet existant (string == string)
-				if (tchatsObject != null && string.Compare(tchatsObject.ToString(), x.ToString(), System.StringComparison.OrdinalIgnoreCase) == 0)
+				if (tchatsObject != null && string.Compare(tchatsObject.ToString(), x.ToString(), System.StringComparison.Ordinal) == 0)
 				{
-					// An identical reply, compared case-insensitively as text, skips rebuilding
-					// and leaves subscribers unnotified.
+					// An identical reply, compared as text, skips rebuilding and leaves
+					// subscribers unnotified.
 					return;
 				}
 
@@ -138,7 +138,12 @@ public class TchatsLister : MonoBehaviour
 					JSONUtilities.FailedGetField
 				);
 			},
-			InterfaceManager.Instance.ShowError
+			e =>
+			{
+				// A failed reply also lets the next tick request again.
+				isExpecting = false;
+				InterfaceManager.Instance.ShowError(e);
+			}
 		);
 
 	}

@@ -179,8 +179,9 @@ public class TchatsManager : MonoBehaviour
 
     private void FeedTchat(TchatCapsule capsule)
     {
-        // Reference comparison: clicking the chat that is already open does not refetch.
-        if (currentTchat == capsule.data)
+        // Reference comparison: clicking the chat that is already open does not refetch, except
+        // on mobile, where the list hides the open chat's screen.
+        if (currentTchat == capsule.data && !isMobile)
             return;
 
         if(currentCapsule != null)
@@ -269,7 +270,7 @@ public class TchatsManager : MonoBehaviour
     {
         JSONObject payload = new JSONObject();
         // An empty edit is sent as a single space rather than an empty body.
-        payload.AddField("body", string.IsNullOrEmpty(tchatInputField.text) ? " " : tchatInputField.text);
+        payload.AddField("body", string.IsNullOrEmpty(tchatInputField.text) ? " " : JSONUtilities.CleanEscapeEverything(tchatInputField.text));
 
         GalraVoRequests.EditTchatMessage(lastMessage.id, payload, x =>
         {

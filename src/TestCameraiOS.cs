@@ -23,10 +23,17 @@ public class TestCameraiOS : MonoBehaviour
         }
         
         // Requests 640x480 at 30 fps; the device may run the nearest mode it supports.
-        WebCamTexture webCameraTexture = new WebCamTexture(640,480,30);
-        webCameraTexture.deviceName = devices[0].name;
-        webCameraTexture.Play();
+        webCamera = new WebCamTexture(640,480,30);
+        webCamera.deviceName = devices[0].name;
+        webCamera.Play();
         
-        image.texture = webCameraTexture;
+        image.texture = webCamera;
+    }
+
+    private void OnDestroy()
+    {
+        // The camera is released with the component.
+        if (webCamera != null)
+            webCamera.Stop();
     }
 }

@@ -176,7 +176,7 @@ public class SharedWidgetTests : AppTest
         Assert.Equal(new[] { 1f, 0.2f, 0.2f }, Alphas(dots.transform));
     }
     [Fact]
-    public void PopUpRunsCancelThenValidAndConfirmPasswordWaitsForAMatch()
+    public void PopUpRunsOnlyValidAndConfirmPasswordWaitsForAMatch()
     {
         Start(owner: false);
         GenericPopUp popUp = manager.genericPopUp;
@@ -184,7 +184,7 @@ public class SharedWidgetTests : AppTest
         var calls = new List<string>();
         manager.RequestModal("Supprimer ?", () => calls.Add("valid"), () => calls.Add("cancel"));
         Assert.True(valid.Click());
-        Assert.Equal(new[] { "cancel", "valid" }, calls);
+        Assert.Equal(new[] { "valid" }, calls);
         Assert.False(popUp.gameObject.activeSelf);
 
         var confirm = Add<ConfirmPassword>("Confirm", manager);

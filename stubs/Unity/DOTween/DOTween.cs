@@ -2,7 +2,7 @@
 // really play over the frames, advanced by Time.deltaTime on each Player.FrameUpdate; DOFade on a
 // UI Graphic changes its color's alpha. A tween starts on the next update (its start value is read
 // then, and that update already advances it by deltaTime), completes by setting the end value and calling onComplete, and is then killed; a tween
-// whose target was destroyed is killed silently (DOTween's safe mode).
+// whose target was destroyed is killed silently (DOTween's safe mode), and so is one that DOKill stops.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,6 +151,17 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static Sequence Join(this Sequence s, Tween t) { s.Join(t); return s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { s.AppendInterval(interval); return s; }
+    }
+
+    public static class ShortcutExtensions
+    {
+        /// <summary>Kills the tweens playing on this target (their onComplete never runs); returns how many.</summary>
+        public static int DOKill(this Component target)
+        {
+            var mine = DOTween.active.Where(t => t.target == (object)target && !t.killed).ToList();
+            foreach (Tween t in mine) t.killed = true;
+            return mine.Count;
+        }
     }
 
     /// <summary>DOTween's UI shortcuts.</summary>
