@@ -71,6 +71,17 @@ public abstract class AppTest : IDisposable
         return Start(owner, prepare);
     }
 
+    /// <summary>Points the app at a closed loopback port, as with no network; Online points it back.</summary>
+    protected static void Offline()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        RequestsManager.domainURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+    }
+
+    protected void Online() => RequestsManager.domainURL = server.Url;
+
     protected string Panel() => Host.PanelName(Host.CurrentPanel(manager));
 
     /// <summary>Runs frames until the flag is set by a callback.</summary>

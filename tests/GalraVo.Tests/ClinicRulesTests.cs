@@ -39,6 +39,29 @@ public class ClinicRulesTests : ClinicTest
     }
 
     [Fact]
+    public void AThrowingCallbackOrANetworkErrorLetsTheQueueGoOnAndShowsItsOwnError()
+    {
+        Start(owner: false);
+        bool answered = false;
+        GalraVoRequests.GetPartners(j => throw new System.InvalidOperationException("callback"));
+        GalraVoRequests.Connexion(Json(("email", Email), ("password", Password)), null, manager.ShowError);
+        GalraVoRequests.GetPartners(j => answered = true);
+        Wait(() => answered);
+        AssertError("Connexion impossible", "401", "Votre adresse email ou votre mot de passe est incorrect.");
+
+        // With no network the error has no body: the panel shows its own code, not the earlier one's.
+        Offline();
+        RequestError offline = null;
+        GalraVoRequests.GetPartners(null, e => { offline = e; manager.ShowError(e); });
+        Wait(() => offline != null);
+        AssertError("Un problème est survenu", "0", null);
+        Online();
+        answered = false;
+        GalraVoRequests.GetPartners(j => answered = true);
+        Wait(() => answered);
+    }
+
+    [Fact]
     public void TheTokenFromTheLoginReplyIsKeptAndSentBack()
     {
         Start(owner: false);
