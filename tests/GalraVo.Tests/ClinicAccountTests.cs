@@ -155,6 +155,29 @@ public class ClinicAccountTests : ClinicTest
         Assert.Equal(401, error.err.StatusCode);
     }
 
+    static EditClinic EditForm()
+    {
+        var go = new GameObject("EditClinic");
+        go.SetActive(false);
+        EditClinic edit = go.AddComponent<EditClinic>();
+        edit.inputsKeys = new Dictionary<string, TMP_InputField> { ["name"] = Field(go.transform), ["phone"] = Field(go.transform) };
+        edit.passwordConfirm = ConfirmPanel();
+        go.SetActive(true);
+        return edit;
+    }
+
+    [Fact]
+    public void ClinicWithoutPhoneOpensItsDetailsFormWithAnEmptyPhone()
+    {
+        Start(owner: false);
+        SignUpAndIn(Json(("email", Email), ("password", Password), ("name", "Clinique du Parc")));
+        // The form opens filled, with an empty phone.
+        EditClinic edit = EditForm();
+        Assert.Empty(Player.Exceptions);
+        Assert.Equal("Clinique du Parc", edit.inputsKeys["name"].text);
+        Assert.Equal("", edit.inputsKeys["phone"].text);
+    }
+
     [Fact]
     public void ClinicEditsItsNameAndPhoneBehindThePasswordConfirmation()
     {
@@ -166,12 +189,7 @@ public class ClinicAccountTests : ClinicTest
         Assert.Equal("Bonjour Clinique du Parc.", names.nameTextObject.text);
         Assert.Equal("Code clinique : LV" + ClinicManager.Instance.GetClinicCode(), names.clinicCodeTextObject.text);
 
-        var go = new GameObject("EditClinic");
-        go.SetActive(false);
-        EditClinic edit = go.AddComponent<EditClinic>();
-        edit.inputsKeys = new Dictionary<string, TMP_InputField> { ["name"] = Field(go.transform), ["phone"] = Field(go.transform) };
-        edit.passwordConfirm = ConfirmPanel();
-        go.SetActive(true);
+        EditClinic edit = EditForm();
         Assert.Equal("0102030405", edit.inputsKeys["phone"].text);
 
         (edit.inputsKeys["name"].text, edit.inputsKeys["phone"].text) = ("Clinique des Lilas", "0611223344");

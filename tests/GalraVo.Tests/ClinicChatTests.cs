@@ -141,6 +141,13 @@ public class ClinicChatTests : AppTest
         create.vets.value = 1;
         create.CheckValidButton();
         Assert.True(create.createChatButton.interactable);
+        // Typing in a filter rebuilds the rows: the choice is gone until a row is picked again.
+        create.clientSortField.text = "Dup";
+        create.SortClients();
+        Assert.False(create.createChatButton.interactable);
+        Player.RunFrames(1);
+        create.listTransform.GetComponentInChildren<RowContact>().OnSelected();
+        Assert.True(create.createChatButton.interactable);
         create.CreateNewChat();
         Wait(() => F<Transform>(chats, "tchatCapsulesTransform").childCount == 1);
         Player.RunSeconds(1f);
@@ -190,6 +197,18 @@ public class ClinicChatTests : AppTest
         Assert.Equal(new[] { "Bonjour, voici la radio", "Merci" }, Bodies);
         Assert.Equal((false, false), Locked);
 
+        // A message with quotes, then edited to a folder path: both show as typed.
+        input.text = "Il a dit \"bonjour\"";
+        chats.SendTchatMessage();
+        Wait(() => Bodies.Length == 3);
+        Assert.Equal("Il a dit \"bonjour\"", Bodies[2]);
+        chats.EditLastMessage();
+        Assert.Equal("Il a dit \"bonjour\"", input.text);
+        input.text = @"Voir C:\temp\dossier";
+        chats.SendTchatMessage();
+        Wait(() => input.text == "");
+        Assert.Equal(new[] { "Bonjour, voici la radio", "Merci", @"Voir C:\temp\dossier" }, Bodies);
+
         // An empty message is not sent.
         int sent = requests.Count(r => r.StartsWith("POST /api/talks/messages"));
         input.text = "";
@@ -202,6 +221,30 @@ public class ClinicChatTests : AppTest
         Wait(() => F<GameObject>(lister, "noActiveTchats").activeSelf);
         Assert.Empty(owner.Call("GET", "talks/metadata"));
         Assert.Empty(Player.Exceptions);
+    }
+
+    [Fact]
+    public void ChatListPollingGoesOnAfterAFailedRequestAndWhenShownAgain()
+    {
+        SetUp();
+        BuildChats();
+        Player.RunSeconds(1f);
+        int Polls() => requests.Count(r => r.StartsWith("GET /api/talks/metadata"));
+
+        // One poll without network; the next poll asks again.
+        Offline();
+        Player.RunSeconds(30f);
+        Online();
+        int polls = Polls();
+        Player.RunSeconds(30f);
+        Assert.True(Polls() > polls, "no poll after the failed one");
+
+        // The chat screen hidden then shown again: a chat created meanwhile shows at the next poll.
+        lister.gameObject.SetActive(false);
+        clinic.Call("POST", "talks/tchats", new { animalId = animal, vetId = vets[0], nbDays = 3, price = 0 });
+        lister.gameObject.SetActive(true);
+        Player.RunSeconds(31f);
+        Assert.False(F<GameObject>(lister, "noActiveTchats").activeSelf);
     }
 
     [Theory]

@@ -261,6 +261,14 @@ public class ClinicConsultationTests : AppTest
         Assert.Equal(new[] { 0, 1 }, told);
         Player.RunSeconds(31);
         Assert.Equal(new[] { 0, 1 }, told);
+
+        // A poll lost for want of network does not stop the next ones.
+        Offline();
+        Player.RunSeconds(31);
+        Online();
+        Owner("Martin", true, "Tom");
+        Player.RunSeconds(31);
+        Assert.Equal(new[] { 0, 1, 2 }, told);
     }
 
     static Consultation Parse(string dates, string price = "0", string byClinic = "0") =>

@@ -331,6 +331,16 @@ public class LiveConsultationTests : AppTest
         Assert.Equal(Color.red, shot.GetPixel(x, y));
     }
 
+    // The report of a call without a consultation opens and bills nothing.
+    [Fact]
+    public void ReportWithoutAConsultationBillsNothing()
+    {
+        var end = Object.Instantiate(LivePanel(false)).GetComponentInChildren<FindCompteRenduManager>(true);
+        end.gameObject.SetActive(true);
+        Assert.Equal("Montant facturé : 0€", Text(end, "factureTextObject"));
+        Assert.Empty(Player.Exceptions);
+    }
+
     // The draft is JSON of the cleaned text: trimmed, control characters out, CRLF line breaks.
     [Theory]
     [InlineData(" Fièvre\n\tToux\u0001 ", "Fièvre\r\nToux")]

@@ -41,13 +41,13 @@ public class OwnerAccountTests : AppTest
         return code;
     }
 
-    static JSONObject OwnerForm(string code, string password, string civility = "1") => Json(("email", "jean@example.org"), ("password", password),
-        ("firstname", "Jean"), ("lastname", "Dupont"), ("civility", civility), ("phone", "+33-0612345678"), ("clinicCode", code));
+    static JSONObject OwnerForm(string code, string password, string civility = "1", string phone = "+33-0612345678") => Json(("email", "jean@example.org"),
+        ("password", password), ("firstname", "Jean"), ("lastname", "Dupont"), ("civility", civility), ("phone", phone), ("clinicCode", code));
 
     /// <summary>Signs up (after the form's check), signs in and loads the owner.</summary>
-    int SignUpAndIn(string code, string civility = "1")
+    int SignUpAndIn(string code, string civility = "1", string phone = "+33-0612345678")
     {
-        JSONObject form = OwnerForm(code, Pw, civility);
+        JSONObject form = OwnerForm(code, Pw, civility, phone);
         Assert.True(RequestsValidation.InscriptionOwner(form));
         Done(cb => OwnerRequests.Inscription(form, cb, Fail));
         JSONObject login = Result<JSONObject>(cb => OwnerRequests.Connexion(Json(("email", "jean@example.org"), ("password", Pw)), cb, Fail));
@@ -70,6 +70,17 @@ public class OwnerAccountTests : AppTest
         Assert.Equal("1.0.0", Result<string>(cb => OwnerRequests.GetVersion(cb, Fail)));
         Done(cb => OwnerRequests.ResetPassword(Json(("email", "jean@example.org")), cb, Fail));
         Assert.Empty(Player.Exceptions);
+    }
+
+    [Fact]
+    public void OwnerLoadFailsWhenTheNetworkDropsBeforeThePrices()
+    {
+        int userId = SignUpAndIn(ClinicThenOwnerApp());
+        // The network drops right after the profile arrives: the load reports a failure.
+        server.Log += line => { if (line.StartsWith("GET /api/owners/")) Offline(); };
+        bool failed = false;
+        Owner.LoadOwnerData(userId, () => { }, e => failed = true);
+        Wait(() => failed);
     }
 
     [Fact]
@@ -104,17 +115,34 @@ public class OwnerAccountTests : AppTest
         return field;
     }
 
-    [Fact]
-    public void OwnerEditsProfileEmailAndPasswordAndCallsTheClinic()
+    /// <summary>The profile form with its three fields, opened.</summary>
+    static EditInformations EditForm()
     {
-        SignUpAndIn(ClinicThenOwnerApp());
-        GenericPopUp popUp = manager.genericPopUp;
         var form = new GameObject("EditInformations");
         form.SetActive(false);
         var edit = form.AddComponent<EditInformations>();
         foreach (string key in new[] { "lastname", "firstname", "phone" }) edit.inputsKeys[key] = Field(edit, key);
         form.SetActive(true);
         Player.Frame();
+        return edit;
+    }
+
+    [Fact]
+    public void OwnerWithoutPhoneOpensTheProfileForm()
+    {
+        SignUpAndIn(ClinicThenOwnerApp(), phone: "");
+        EditInformations edit = EditForm();
+        // The form opens filled in, with an empty phone.
+        Assert.Empty(Player.Exceptions);
+        Assert.Equal(new[] { "Dupont", "Jean", "" }, new[] { "lastname", "firstname", "phone" }.Select(k => edit.inputsKeys[k].text));
+    }
+
+    [Fact]
+    public void OwnerEditsProfileEmailAndPasswordAndCallsTheClinic()
+    {
+        SignUpAndIn(ClinicThenOwnerApp());
+        GenericPopUp popUp = manager.genericPopUp;
+        EditInformations edit = EditForm();
         Assert.Equal("0612345678", edit.inputsKeys["phone"].text);
         edit.inputsKeys["lastname"].text = "Durand";
         edit.PrepareRequest();
@@ -218,6 +246,14 @@ public class OwnerAccountTests : AppTest
             string photo = loader.displayer.GetResizedTexture().GetPictureAsJson();
             Done(cb => OwnerRequests.AddAnimal(Json(("name", name), ("species", species), ("photo", photo)), cb, Fail));
         }
+        // A picked file that is not an image keeps the last photo and clears the loading screen.
+        string note = Path.Combine(dataDir, "note.txt");
+        File.WriteAllText(note, "Rex");
+        EasyMobile.Media.Gallery.QueuePick(note);
+        loader.AskForImage();
+        Player.RunSeconds(1f);
+        Assert.False(manager.loadingModal.activeSelf);
+        Assert.Equal(50, loader.displayer.image.sprite.texture.width);
         Done(Owner.ReloadOwner);
 
         // Each icon shows its species' picture until its photo arrives, then the photo (saved too).
@@ -260,6 +296,19 @@ public class OwnerAccountTests : AppTest
         Assert.Equal(3, answers.Count);
         Assert.All(answers, a => Assert.Same(answers[0].tex, a.tex));
         Assert.Single(requests, l => l.StartsWith($"GET /api/animals/{id}/photo"));
+    }
+
+    [Fact]
+    public void PhotoAddedAfterAnEmptyDownloadComesWithTheNextRequest()
+    {
+        int userId = SignUpAndIn(ClinicThenOwnerApp());
+        Done(cb => OwnerRequests.AddAnimal(Json(("name", "Rex")), cb, Fail));
+        int id = int.Parse(Result<JSONObject>(cb => OwnerRequests.GetOwner(userId, cb, Fail))["data"]["animals"].list[0]["id"].ToString());
+        AnimalPicturesManager pictures = AnimalPicturesManager.Instance;
+        // An animal without a photo gets none; once its owner adds one, the next request brings it.
+        Assert.Null(Result<Texture2D>(cb => pictures.RequestAnimalPicture(id, cb)));
+        Done(cb => OwnerRequests.UpdateAnimal(id, Json(("photo", new Texture2D(8, 8).GetPictureAsJson())), cb, Fail));
+        Assert.Equal(8, Result<Texture2D>(cb => pictures.RequestAnimalPicture(id, cb)).width);
     }
 
     /// <summary>The booking screen and the urgency and confirm screens it leads to.</summary>

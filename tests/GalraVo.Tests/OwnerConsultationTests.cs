@@ -222,6 +222,22 @@ public class OwnerConsultationTests : AppTest
     }
 
     [Fact]
+    public void SoonPopUpNamesTheNextConsultationOnceTheFirstIsCancelled()
+    {
+        int first = 0;
+        SetUp(() => { first = Book("PREVNT", 5); Book("URGNCY", 10); }, m => RdvTab(m.truePanel.gameObject));
+        var lister = Shown<ConsultationLister>();
+        Wait(() => lister.nextConsult.consultationData?.id == first);
+        TMP_Text text = Shown("SoonPopUp").GetComponentInChildren<TMP_Text>();
+        Assert.Equal("Conseil pour Minou", text.text);
+
+        // Once the first is cancelled, the pop-up names the next one.
+        AsClinic(() => Await<JSONObject>(d => OwnerRequests.CancelConsultation(first, d, Fail)));
+        Wait(() => lister.nextConsult.consultationData.id != first, 40f);
+        Assert.Equal("Urgence pour Minou", text.text);
+    }
+
+    [Fact]
     public void HistoryShowsHungUpConsultationsAsPast()
     {
         SetUp(() =>
@@ -285,7 +301,24 @@ public class OwnerConsultationTests : AppTest
         manager.ShowScreen(manager.truePanel);
         OpenChat("Actif", "TchatPanel");
         Assert.StartsWith("Ce tchat expirera le : ", Expiry());
+
+        // Back in the list, a chat tapped with no network opens on the next tap.
+        manager.ShowScreen(manager.truePanel);
+        Wait(() => Panel() == "MainPanel");
+        Offline();
+        OpenChat("Actif", "MainPanel");
+        Wait(() => manager.GetComponent<ErrorHandler>().errorPanel.gameObject.activeSelf);
+        Online();
+        OpenChat("Actif", "TchatPanel");
         var chat = Shown<MobileTchatLister>();
+
+        // A picked file that is not an image attaches nothing and leaves the screen usable.
+        string note = Path.Combine(dataDir, "note.txt");
+        File.WriteAllText(note, "Bonjour");
+        EasyMobile.Media.Gallery.QueuePick(note);
+        chat.GetComponent<MobilePieceJointeJoiner>().AskForImage();
+        Player.RunFrames(3);
+        Assert.Equal((false, 0), (manager.loadingModal.activeSelf, Shown("piecesJointesTransform").transform.childCount));
         string picture = Path.Combine(dataDir, "chat.png");
         File.WriteAllBytes(picture, new Texture2D(8, 8).EncodeToPNG());
         EasyMobile.Media.Gallery.QueuePick(picture);

@@ -68,6 +68,22 @@ public class SharedWidgetTests : AppTest
     }
 
     [Fact]
+    public void FadingObjectShownAgainWhileFadingOutStaysShown()
+    {
+        FadingObject window = Fading("Window", Add<RectTransform>("Canvas"));
+        window.duration = 0.3f;
+        window.Activate(true);
+        Player.RunSeconds(1f);
+        // Hidden then shown again at once, the window ends shown and opaque.
+        window.Activate(false);
+        Player.Frame();
+        window.Activate(true);
+        Player.RunSeconds(1f);
+        Assert.True(window.graphics[0].gameObject.activeSelf);
+        Assert.Equal(1f, window.graphics[0].color.a);
+    }
+
+    [Fact]
     public void DashboardMenuShowsTheContentAtTheClickedButtonsIndex()
     {
         var menu = Add<DashboardMenu>("Menu");

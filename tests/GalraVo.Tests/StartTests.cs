@@ -51,6 +51,14 @@ public class StartTests : AppTest
         Player.RunSeconds(1f);
         Assert.Equal("FirstPanel", Panel());
         Assert.Empty(Application.OpenedUrls);
+
+        // "Télécharger" opens the update page and quits without loading the session.
+        Restart(owner: false);
+        Assert.True(manager.genericPopUp.validButtonTextObject.GetComponentInParent<UnityEngine.UI.Button>().Click());
+        Player.RunSeconds(2f);
+        Assert.Equal(new[] { "https://updates.example/maj/" }, Application.OpenedUrls);
+        Assert.True(Application.QuitRequested);
+        Assert.Equal("LoadingPanel", Panel());
     }
 
     [Fact]
