@@ -142,21 +142,7 @@ public class ErrorPanel : SerializedMonoBehaviour
             
         }
         // Texts are updated even without a response body, so no earlier error's texts stay.
-        foreach (TMP_Text txt in errorTitlesTextObjects)
-        {
-            txt.text = title;
-        }
-        
-        errorCodeTextObject.text = errorCode;
-        if(string.IsNullOrEmpty(detail))
-        {
-            errorMessageTextObject.transform.gameObject.SetActive(false);
-        }
-        else
-        {
-            errorMessageTextObject.transform.gameObject.SetActive(true);
-            errorMessageTextObject.text = detail;
-        }
+        DisplayCustom(title, errorCode, detail);
 
     }
 }

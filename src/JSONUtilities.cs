@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 using UnityEngine;
 
 public static class JSONUtilities
@@ -50,8 +51,8 @@ public static class JSONUtilities
         {
             // A string is read as JSON, so its escaped quotes and backslashes come back as they
             // were sent; dates stay as written.
-            return DecodeEncodedNonAsciiCharacters(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(obj.ToString(),
-                new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None }));
+            return DecodeEncodedNonAsciiCharacters(JsonConvert.DeserializeObject<string>(obj.ToString(),
+                new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }));
         }
         // Other values lose their quotes before escapes are decoded.
         return DecodeEncodedNonAsciiCharacters(obj.ToString().Replace("\"", ""));
