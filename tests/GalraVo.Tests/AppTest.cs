@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,12 +20,12 @@ public abstract class AppTest : IDisposable
     protected readonly ApiServer server;
     protected readonly string dataDir;
     protected InterfaceManager manager;
-    protected readonly List<string> requests = new List<string>();
+    protected readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
 
     protected AppTest()
     {
         server = new ApiServer();
-        server.Log = line => { lock (requests) requests.Add(line); };
+        server.Log = requests.Enqueue;
         server.Start();
         Environment.SetEnvironmentVariable("GALRAVO_API_URL", server.Url);
         dataDir = Path.Combine(Path.GetTempPath(), "galravo-test-" + Guid.NewGuid().ToString("N"));
