@@ -76,7 +76,7 @@ public abstract class ClinicTest : AppTest
     }
 }
 
-/// <summary>Jobs 2–6 and 13 of the clinic app.</summary>
+/// <summary>The clinic's account, vets, prices and error messages, in the clinic app.</summary>
 public class ClinicAccountTests : ClinicTest
 {
     static ConfirmPassword ConfirmPanel()

@@ -15,7 +15,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 11 and 12: the clinic's chats and history.</summary>
+/// <summary>The clinic's chats and history.</summary>
 public class ClinicChatTests : AppTest
 {
     /// <summary>The other app (or the clinic's set-up) over HTTP, with its own session.</summary>

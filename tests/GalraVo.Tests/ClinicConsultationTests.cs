@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 7 and 8: the clinic's clients list and its consultations.</summary>
+/// <summary>The clinic's clients list and its consultations.</summary>
 public class ClinicConsultationTests : AppTest
 {
     const string Pw = "motdepasse1";

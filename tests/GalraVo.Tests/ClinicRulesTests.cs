@@ -4,7 +4,7 @@ using Proyecto26;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules jobs 2–6 and 13 rest on.</summary>
+/// <summary>The rules that the clinic's account, vets, prices and error messages rest on.</summary>
 public class ClinicRulesTests : ClinicTest
 {
     const string Iban = "FR76 3000 6000 0112 3456 7890 189";

@@ -9,7 +9,7 @@ using Xunit;
 using static SharedWidgetTests;
 using static Texture2DExtensions;
 
-/// <summary>Jobs 25 (files) and 26 (image and text tools).</summary>
+/// <summary>Files, and the image and text tools.</summary>
 public class FileAndImageTests : AppTest
 {
     [Fact]

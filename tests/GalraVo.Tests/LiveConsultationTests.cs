@@ -16,7 +16,7 @@ using UnityEngine.Video;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Jobs 9 and 10: the live consultation, its report and prescription.</summary>
+/// <summary>The live consultation, its report and prescription.</summary>
 public class LiveConsultationTests : AppTest
 {
     const string Walk = "Limiter l'exercice pendant une semaine";

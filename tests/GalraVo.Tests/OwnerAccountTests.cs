@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using T = ConsultationType.TYPE;
 
-/// <summary>Jobs 15 to 19: the owner's account, animals and booking, in the owner app.</summary>
+/// <summary>The owner's account, animals and booking, in the owner app.</summary>
 public class OwnerAccountTests : AppTest
 {
     const string Pw = "motdepasse1";

@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 20-23: owner's consultations, history, chats, phone side of a call.</summary>
+/// <summary>The owner's consultations, history, chats, phone side of a call.</summary>
 public class OwnerConsultationTests : AppTest
 {
     const string Pw = "motdepasse1", OwnerEmail = "jean@example.org", ClinicEmail = "clinique@example.org";

@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 24: screens and widgets, built as a scene holds them.</summary>
+/// <summary>Screens and widgets, built as a scene holds them.</summary>
 public class SharedWidgetTests : AppTest
 {
     internal static T Add<T>(string name, Component parent = null) where T : Component

@@ -2,7 +2,7 @@ using GalraVoExample;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1 and 14: the start of each app.</summary>
+/// <summary>The start of each app.</summary>
 public class StartTests : AppTest
 {
     /// <summary>The main panel as the clinic scene holds it: AddFirstVet with the vet pop-up.</summary>
