@@ -8,16 +8,16 @@ public class CallClinic : MonoBehaviour
     {
         string fullPhone = OwnerManager.Instance.GetClinicPhone();
 
-        string number = "";
+        string url = "";
         if (fullPhone.Contains("+33-0")){
-            number = "tel://" + fullPhone.Replace("+33-0", "0");
+            url = "tel://" + fullPhone.Replace("+33-0", "0");
         }
         else
         {
-            number = "tel://" + fullPhone.Replace("+33-", "0");
+            url = "tel://" + fullPhone.Replace("+33-", "0");
         }
-        UnityEngine.Application.OpenURL(number);
-        Debug.Log(number);
+        UnityEngine.Application.OpenURL(url);
+        Debug.Log(url);
     }
 
 }
