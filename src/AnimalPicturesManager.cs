@@ -123,7 +123,7 @@ public class AnimalPicturesManager : MonoBehaviour
                 }, JSONUtilities.FailedGetField);
             }, JSONUtilities.FailedGetField);
             
-        }, (RequestError y) =>
+        }, (RequestError error) =>
         {
             callback.Invoke(null);
         });
