@@ -75,11 +75,11 @@ public class ClientsManager : SerializedMonoBehaviour
 
         foreach (var c in clients)
         {
-            foreach (var an in c.animals)
+            foreach (var animal in c.animals)
             {
                 Debug.Log(c.GetFormattedName(true));
                 var r = Instantiate(rowContactPrefab, listTransform);
-                r.FeedContact(an, c, Select);
+                r.FeedContact(animal, c, Select);
             }
         }
 

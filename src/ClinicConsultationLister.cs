@@ -53,8 +53,8 @@ public class ClinicConsultationLister : MonoBehaviour
             // awaiting assignment.
             Transform parent = consultation.scheduledAt == System.DateTime.MinValue ? RDVrequestTransform : futureRDVTransform;
             RDVCard prefab = consultation.scheduledAt == System.DateTime.MinValue ? RDVrequestPrefab : futureRDVPrefab;
-            RDVCard currrdv = Instantiate(prefab, Vector3.zero, Quaternion.identity, parent);
-            currrdv.FeedConsultation(consultation);
+            RDVCard card = Instantiate(prefab, Vector3.zero, Quaternion.identity, parent);
+            card.FeedConsultation(consultation);
         }
     }
     public void CancelAppointment(RDVCard rDVCard)

@@ -120,9 +120,9 @@ public class ClinicManager : MonoBehaviour
                     foreach (string key in data.keys)
                     {
                         Debug.Log(key);
-                        data.GetField(key, consult =>
+                        data.GetField(key, client =>
                         {
-                            clientsList.Add(Client.FromJsonbject(consult));
+                            clientsList.Add(Client.FromJsonbject(client));
                         }, JSONUtilities.FailedGetField);
                         Debug.Log(key + " done");
                     }
@@ -143,9 +143,9 @@ public class ClinicManager : MonoBehaviour
             {
                 successCallback?.Invoke();
             },
-        (y) =>
+        (error) =>
         {
-            InterfaceManager.Instance.ShowError(y);
+            InterfaceManager.Instance.ShowError(error);
             failureCallback?.Invoke();
         }
         );
@@ -261,19 +261,19 @@ public class ClinicManager : MonoBehaviour
 
     public int GetClinicUserId()
     {
-        int clinicId = 0;
+        int userId = 0;
         clinicObject.GetField("data", (data) =>
         {
             data.GetField("user", (user) =>
             {
                 user.GetField("id", id =>
                 {
-                    clinicId = int.Parse(JSONUtilities.GetCleanString(id));
+                    userId = int.Parse(JSONUtilities.GetCleanString(id));
                 }, JSONUtilities.FailedGetField);
             }, JSONUtilities.FailedGetField);
         }, JSONUtilities.FailedGetField);
 
-        return clinicId;
+        return userId;
     }
 
     public string GetPartner()
@@ -345,10 +345,10 @@ public class ClinicManager : MonoBehaviour
                 successCallback?.Invoke();
                 reloadCallback?.Invoke();
             });
-        }, y =>
+        }, error =>
         {
             Debug.Log("Can't find clinic " + id);
-            failureCallback?.Invoke(y);
+            failureCallback?.Invoke(error);
         });
     }
 

@@ -44,11 +44,11 @@ public class ConfirmRendezVous : MonoBehaviour, IPayloadReceiver
                     data.GetField("consultationId", consultationID =>
                     {
                         Debug.Log("invoke");
-                        OwnerRequests.RequestPaymentURL(int.Parse(JSONUtilities.GetCleanString(consultationID)), x2 =>
+                        OwnerRequests.RequestPaymentURL(int.Parse(JSONUtilities.GetCleanString(consultationID)), paymentResponse =>
                         {
-                            x2.GetField("data", data2 =>
+                            paymentResponse.GetField("data", paymentData =>
                             {
-                                data2.GetField("href", href =>
+                                paymentData.GetField("href", href =>
                                 {
                                     consultationURL = JSONUtilities.GetCleanString(href);
                                     // The payment page opens after a short 0.5 s delay, through

@@ -83,13 +83,13 @@ public class Consultation
             // A failed parse leaves DateTime.MinValue, which the status logic treats as not set.
             DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.startedAt);
         }, JSONUtilities.FailedOptionalField);
-        consult.GetField("hungUpAt", (JSONObject startedAt) =>
+        consult.GetField("hungUpAt", (JSONObject hungUpAt) =>
         {
-            DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.hungUpAt);
+            DateTime.TryParse(JSONUtilities.GetCleanString(hungUpAt), out consultation.hungUpAt);
         }, JSONUtilities.FailedOptionalField);
-        consult.GetField("finishedAt", (JSONObject startedAt) =>
+        consult.GetField("finishedAt", (JSONObject finishedAt) =>
         {
-            DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.finishedAt);
+            DateTime.TryParse(JSONUtilities.GetCleanString(finishedAt), out consultation.finishedAt);
         }, JSONUtilities.FailedOptionalField);
         consult.GetField("paymentPaidAt", (JSONObject paymentPaidAt) =>
         {

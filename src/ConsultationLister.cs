@@ -62,8 +62,8 @@ public class ConsultationLister : MonoBehaviour
         Consultation nextConsultation = null;
         foreach (Consultation consultation in consultations)
         {
-            RDVCard currrdv = Instantiate(prefab, Vector3.zero, Quaternion.identity, this.transform);
-            currrdv.FeedConsultation(consultation);
+            RDVCard card = Instantiate(prefab, Vector3.zero, Quaternion.identity, this.transform);
+            card.FeedConsultation(consultation);
 
             // Unscheduled requests are listed but can never become the next consultation; the
             // earliest date wins.

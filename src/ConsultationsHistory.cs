@@ -26,24 +26,24 @@ public class ConsultationsHistory : MonoBehaviour
         {
             Consultation current = consultations[i];
             RDVCard prefab;
-            Transform transform;
+            Transform parent;
             // A consultation counts as past only once it has been hung up.
             if (current.hungUpAt != DateTime.MinValue)
             {
 
                 prefab = pastConsultationPrefab;
 
-                transform = pastConsultations;
+                parent = pastConsultations;
             }
 
             else
             {
                 prefab = futureConsultationPrefab;
-                transform = futureConsultations;
+                parent = futureConsultations;
             }
 
-            RDVCard currrdv = Instantiate(prefab, Vector3.zero, Quaternion.identity, transform);
-            currrdv.FeedConsultation(current);
+            RDVCard card = Instantiate(prefab, Vector3.zero, Quaternion.identity, parent);
+            card.FeedConsultation(current);
         }
 
         // The empty message depends only on future consultations.

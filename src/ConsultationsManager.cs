@@ -44,7 +44,7 @@ public class ConsultationsManager : MonoBehaviour
 
     internal void CancelAppointment(int id)
     {
-        OwnerRequests.CancelConsultation(id, (JSONObject future) => {
+        OwnerRequests.CancelConsultation(id, (JSONObject response) => {
             UpdateFutureConsultations();
         }, InterfaceManager.Instance.ShowError);
     }
@@ -116,10 +116,10 @@ public class ConsultationsManager : MonoBehaviour
 
                 }, JSONUtilities.FailedGetField);
             },
-            (RequestError y) =>
+            (RequestError error) =>
             {
-                Debug.Log(y.err.Message);
-                InterfaceManager.Instance.ShowError(y);
+                Debug.Log(error.err.Message);
+                InterfaceManager.Instance.ShowError(error);
             });
         
     }
@@ -168,11 +168,11 @@ public class ConsultationsManager : MonoBehaviour
                     futureConsultationsCallback?.Invoke(futureConsultations);
                 }
             },
-            (RequestError y) =>
+            (RequestError error) =>
             {
                 // A failed reply also lets the next poll request again.
                 isExpecting = false;
-                Debug.Log(y.err.Message);
+                Debug.Log(error.err.Message);
 
             });
     }
@@ -184,7 +184,7 @@ public class ConsultationsManager : MonoBehaviour
         j.AddField("scheduldedAt", date);
         j.AddField("vetId", vetId);
         GalraVoRequests.AssignConsultation(consultId, j,
-            (JSONObject future) => {
+            (JSONObject response) => {
                 // Refetching here lets subscribers see the assignment without waiting for the next
                 // 30-second poll.
                 UpdateFutureConsultations();
@@ -202,8 +202,8 @@ public class ConsultationsManager : MonoBehaviour
         j.AddField("animalId", animalId);
         j.AddField("type", consultType);
         GalraVoRequests.CreateConsultation(j,
-            (JSONObject future) => {
-                Debug.Log(future);
+            (JSONObject response) => {
+                Debug.Log(response);
                 UpdateFutureConsultations();
                 
 
