@@ -17,8 +17,7 @@ public class CheckTarifs : MonoBehaviour
     public void Check()
     {
         bool isEverythingNull = true;
-        Dictionary<string, float> dico = ClinicManager.Instance.GetTarifs();
-        foreach (var item in dico)
+        foreach (var item in ClinicManager.Instance.GetTarifs())
         {
             if(item.Value != 0)
             {

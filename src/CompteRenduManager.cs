@@ -194,8 +194,7 @@ public class CompteRenduManager : MonoBehaviour
         //Examination
         reportObject.GetField("reportExamination", (JSONObject reportExamination) =>
         {
-            string exam = JSONUtilities.GetCleanString(reportExamination).Trim().Replace("\\r", "\r").Replace("\\n", "\n");
-            examen.text = exam;
+            examen.text = JSONUtilities.GetCleanString(reportExamination).Trim().Replace("\\r", "\r").Replace("\\n", "\n");
         }, Debug.Log);
 
         //Hypothesese
@@ -244,8 +243,7 @@ public class CompteRenduManager : MonoBehaviour
         //Recommandations
         prescriptionObject.GetField("reportRecommandations", (JSONObject reportRecommendations) =>
         {
-            string recom = JSONUtilities.GetCleanString(reportRecommendations).Trim().Replace("\\r", "\r").Replace("\\n", "\n");
-            recommandations.text = recom;
+            recommandations.text = JSONUtilities.GetCleanString(reportRecommendations).Trim().Replace("\\r", "\r").Replace("\\n", "\n");
         }, Debug.Log);
     }
 
@@ -323,8 +321,7 @@ public class CompteRenduManager : MonoBehaviour
     private JSONObject GetOrdonnanceJSON()
     {
         JSONObject toSend = JSONObject.Create();
-        string recom = recommandations.text;
-        toSend.SetField("reportRecommandations", CleanEscapeEverything(recom));
+        toSend.SetField("reportRecommandations", CleanEscapeEverything(recommandations.text));
         return toSend;
     }
 
@@ -459,9 +456,7 @@ public class CompteRenduManager : MonoBehaviour
 
         options.BodyString = jsonObject.ToString(false);
         // Errors are only logged here, not shown to the user.
-        IPromise<ResponseHelper> tmp = RestClient.Post(options);
-
-        tmp.Then(response => {
+        RestClient.Post(options).Then(response => {
             // Success
             string docPath = Application.persistentDataPath + "/prescription.pdf";
             File.WriteAllBytes(docPath, response.Data);

@@ -188,7 +188,7 @@ public class Consultation
         if (value > 0)
         {
             value = value * 1.2f;
-            value = (float)Math.Round((double)(value * 100.0f)) / 100.0f;
+            value = (float)Math.Round(value * 100.0f) / 100.0f;
         }
 
         return value;
