@@ -83,13 +83,13 @@ public class Consultation
             // A failed parse leaves DateTime.MinValue, which the status logic treats as not set.
             DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.startedAt);
         }, JSONUtilities.FailedOptionalField);
-        consult.GetField("hungUpAt", (JSONObject startedAt) =>
+        consult.GetField("hungUpAt", (JSONObject hungUpAt) =>
         {
-            DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.hungUpAt);
+            DateTime.TryParse(JSONUtilities.GetCleanString(hungUpAt), out consultation.hungUpAt);
         }, JSONUtilities.FailedOptionalField);
-        consult.GetField("finishedAt", (JSONObject startedAt) =>
+        consult.GetField("finishedAt", (JSONObject finishedAt) =>
         {
-            DateTime.TryParse(JSONUtilities.GetCleanString(startedAt), out consultation.finishedAt);
+            DateTime.TryParse(JSONUtilities.GetCleanString(finishedAt), out consultation.finishedAt);
         }, JSONUtilities.FailedOptionalField);
         consult.GetField("paymentPaidAt", (JSONObject paymentPaidAt) =>
         {
@@ -188,7 +188,7 @@ public class Consultation
         if (value > 0)
         {
             value = value * 1.2f;
-            value = (float)Math.Round((double)(value * 100.0f)) / 100.0f;
+            value = (float)Math.Round(value * 100.0f) / 100.0f;
         }
 
         return value;
