@@ -156,7 +156,7 @@ public class CreateChat : MonoBehaviour
         {
             // The entered price is divided by 1.2 and rounded to cents, e.g. 24 gives 20 and 10
             // gives 8.33; if parsing fails, 0 is sent.
-            price = (float)Mathf.Round((price / 1.2f) * 100.0f) / 100.0f;
+            price = Mathf.Round((price / 1.2f) * 100.0f) / 100.0f;
             Debug.Log(price);
         }
         data.AddField("price", price);

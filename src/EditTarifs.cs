@@ -91,7 +91,7 @@ public class EditTarifs : SerializedMonoBehaviour{
 
                 // Divided by 1.2 and rounded to cents, the same as chat creation, e.g. 30 is sent
                 // as "25". Invariant culture keeps the decimal point.
-                priceNoTax = (float)Mathf.Round((priceNoTax / 1.2f) * 100.0f) / 100.0f;
+                priceNoTax = Mathf.Round((priceNoTax / 1.2f) * 100.0f) / 100.0f;
                 request.AddField(corresId, priceNoTax.ToString("G", CultureInfo.InvariantCulture));
                 // Added once for each non-empty price, so the same email and timezone keys can
                 // appear several times.
