@@ -123,8 +123,7 @@ public class CreateChat : MonoBehaviour
         // Selects automatically only when the filters leave exactly one row.
         if (listTransform.childCount == 1)
         {
-            var chat = listTransform.GetChild(0).GetComponent<RowContact>();
-            Select(chat);
+            Select(listTransform.GetChild(0).GetComponent<RowContact>());
         }
     }
 
