@@ -136,7 +136,7 @@ public class CreateConsultation : MonoBehaviour
     public void CreateConsult()
     {
         
-        var compName = new CreateConsultation.NewConsultInfos();
+        var consultInfos = new CreateConsultation.NewConsultInfos();
 
         DateTime dd = calendar.DateTime;
         // Hour and minute are parsed from the dropdown label text, so the labels must be plain
@@ -147,12 +147,12 @@ public class CreateConsultation : MonoBehaviour
         // The date part comes from the calendar. The zzz offset is the local one, e.g. 14:30 in a
         // UTC+1 zone gives "…T14:30:00+01:00".
         string date = d.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.CreateSpecificCulture("fr-FR"));
-        compName.animal = currentAnimal;
-        compName.date = d.ToString("dd/MM/yyyy - HH:mm");
+        consultInfos.animal = currentAnimal;
+        consultInfos.date = d.ToString("dd/MM/yyyy - HH:mm");
 
         // Needs a selected type. Init resets the selection to null, and only SelectConsultType
         // sets it.
-        compName.consultType = ConsultationType.GetLabelFromType(currentlySelectedConsultIcon.consultType);
+        consultInfos.consultType = ConsultationType.GetLabelFromType(currentlySelectedConsultIcon.consultType);
 
         Dictionary<string, float> tarifs = ClinicManager.Instance.GetTarifs();
         string key = "";
@@ -173,7 +173,7 @@ public class CreateConsultation : MonoBehaviour
         }
 
         
-        compName.price = Consultation.GetTTCPrice(tarifs[key]).ToString() + "€";
+        consultInfos.price = Consultation.GetTTCPrice(tarifs[key]).ToString() + "€";
 
         
 
@@ -181,7 +181,7 @@ public class CreateConsultation : MonoBehaviour
         {
             // The popup, the switch to the appointments tab and hiding the form happen only when
             // the creation callback runs.
-            confirmPopUp.Display(compName);
+            confirmPopUp.Display(consultInfos);
 
             menu.Selected(rdvButton);
 
