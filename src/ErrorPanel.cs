@@ -108,10 +108,10 @@ public class ErrorPanel : SerializedMonoBehaviour
 
         // Takes the first key that prefixes the route; dictionary order decides between
         // overlapping prefixes.
-        var res = errors.Keys.ToList().Find(x => route.StartsWith(x));
-        if( res != null)
+        var routeKey = errors.Keys.ToList().Find(x => route.StartsWith(x));
+        if( routeKey != null)
         {
-            var err2 = errors[res];
+            var routeErrors = errors[routeKey];
             // A body that is not JSON or has no errors object gives no detail.
             if (!string.IsNullOrEmpty(err.err.Response) && new JSONObject(err.err.Response)["errors"] != null)
             {
@@ -121,23 +121,23 @@ public class ErrorPanel : SerializedMonoBehaviour
                 string errorString = obj["code"].ToString()+ " : " + obj["message"].ToString().Replace("\"", "");
                 Debug.Log(errorString);
 
-                if (err2.errors.ContainsKey(errorString))
+                if (routeErrors.errors.ContainsKey(errorString))
                 {
-                    detail = err2.errors[errorString];
+                    detail = routeErrors.errors[errorString];
                 }
                 else
                 {
                     // Falls back to the first detail whose key starts with the error code alone.
-                    var res2 = err2.errors.Keys.ToList().Find(x => x.StartsWith(obj["code"].ToString()));
-                    if (res2 != null)
+                    var detailKey = routeErrors.errors.Keys.ToList().Find(x => x.StartsWith(obj["code"].ToString()));
+                    if (detailKey != null)
                     {
-                        detail = err2.errors[res2];
+                        detail = routeErrors.errors[detailKey];
                     }
                 }
             }
-            if (!string.IsNullOrEmpty(err2.generalError))
+            if (!string.IsNullOrEmpty(routeErrors.generalError))
             {
-                title = err2.generalError;
+                title = routeErrors.generalError;
             }
             
         }

@@ -53,9 +53,9 @@ public abstract class FieldValidator : InputValidator
         // The message is set before the check, so the warning shows the current error text when it
         // becomes visible.
         warningTextObject.text = error;
-        var b = IsValid(s);
-        warningTextObject.gameObject.SetActive(!b);
-        return b;
+        var valid = IsValid(s);
+        warningTextObject.gameObject.SetActive(!valid);
+        return valid;
     }
 
     public abstract bool IsValid(string s);
