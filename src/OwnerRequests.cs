@@ -14,7 +14,7 @@ public class OwnerRequests
     public static void Logout(Action callbackSuccess = null, Action<RequestError> callbackFailure = null)
     {
         RequestsManager.PostRequest("auth/logout", null, true,
-                    (err) =>
+                    (response) =>
                     {
                         callbackSuccess?.Invoke();
                     },
@@ -34,7 +34,7 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PostRequest("owners", jsonData.ToString(), false,
-                    (err) =>
+                    (response) =>
                     {
                         callbackSuccess?.Invoke();
                     },
@@ -51,7 +51,7 @@ public class OwnerRequests
     internal static void DeleteAnimal(int id, Action callbackSuccess = null, Action<RequestError> callbackFailure = null)
     {
         RequestsManager.DeleteRequest("animals/" + id, true,
-            (err) =>
+            (response) =>
             {
                 callbackSuccess?.Invoke();
             },
@@ -69,10 +69,10 @@ public class OwnerRequests
     {
         Debug.Log("REQUEST ANIMAL PHOTO " + id);
         RequestsManager.GetRequest("animals/" + id + "/photo", true,
-            (err) =>
+            (response) =>
             {
                 Debug.Log("RECEIVED ANIMAL PHOTO " + id);
-                JSONObject data = new JSONObject(err.Text);
+                JSONObject data = new JSONObject(response.Text);
                 callbackSuccess?.Invoke(data);
             },
             (error) =>
@@ -91,10 +91,10 @@ public class OwnerRequests
     {
         Debug.Log("New GetOwner");
         RequestsManager.GetRequest("consultations/" + id + "/newPayment", true,
-            (err) =>
+            (response) =>
             {
                 RequestsManager.ignoreRequests = true;
-                JSONObject data = new JSONObject(err.Text);
+                JSONObject data = new JSONObject(response.Text);
                 Debug.Log("Calling success");
                 callbackSuccess?.Invoke(data);
             },
@@ -112,10 +112,10 @@ public class OwnerRequests
     {
         Debug.Log("New GetOwner");
         RequestsManager.GetRequest("talks/tchats/" + id + "/payment", true,
-            (err) =>
+            (response) =>
             {
                 RequestsManager.ignoreRequests = true;
-                JSONObject data = new JSONObject(err.Text);
+                JSONObject data = new JSONObject(response.Text);
                 Debug.Log("Calling success");
                 callbackSuccess?.Invoke(data);
             },
@@ -132,7 +132,7 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PatchRequest("animals/" + id, jsonData.ToString(), true,
-                    (err) =>
+                    (response) =>
                     {
                         callbackSuccess?.Invoke();
                     },
@@ -149,7 +149,7 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PatchRequest("owners/" + id, jsonData.ToString(), true,
-                         (err) =>
+                         (response) =>
                          {
                              callbackSuccess?.Invoke();
                          },
@@ -176,7 +176,7 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PostRequest("animals", jsonData.ToString(), true,
-                    (err) =>
+                    (response) =>
                     {
                         callbackSuccess?.Invoke();
                     },
@@ -194,9 +194,9 @@ public class OwnerRequests
     public static void GetVersion(Action<string> callbackSuccess = null, Action<RequestError> callbackFailure = null)
     {
         RequestsManager.GetRequest("../version.txt", false,
-               (err) =>
+               (response) =>
                {
-                   callbackSuccess?.Invoke(err.Text);
+                   callbackSuccess?.Invoke(response.Text);
                },
                    (error) =>
                    {
@@ -208,9 +208,9 @@ public class OwnerRequests
     public static void CancelConsultation(int id, Action<JSONObject> callbackSuccess = null, Action<RequestError> callbackFailure = null)
     {
         RequestsManager.DeleteRequest("consultations/" + id, true,
-                    (err) =>
+                    (response) =>
                     {
-                        JSONObject data = new JSONObject(err.Text);
+                        JSONObject data = new JSONObject(response.Text);
                         callbackSuccess?.Invoke(data);
                     },
                     (error) =>
@@ -231,9 +231,9 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PostRequest("auth/login", jsonData.ToString(), false,
-                    (err) =>
+                    (response) =>
                     {
-                        JSONObject data = new JSONObject(err.Text);
+                        JSONObject data = new JSONObject(response.Text);
                         callbackSuccess?.Invoke(data);
                     },
                     (error) =>
@@ -253,7 +253,7 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PostRequest("auth/resetPassword", jsonData.ToString(), false,
-                    (err) =>
+                    (response) =>
                     {
                         callbackSuccess?.Invoke();
                     },
@@ -271,9 +271,9 @@ public class OwnerRequests
         jsonData.AddField("data", data);
 
         RequestsManager.PostRequest("consultations", jsonData.ToString(), true,
-                    (err) =>
+                    (response) =>
                     {
-                        JSONObject data = new JSONObject(err.Text);
+                        JSONObject data = new JSONObject(response.Text);
                         callbackSuccess?.Invoke(data);
                     },
                     (error) =>
@@ -287,9 +287,9 @@ public class OwnerRequests
     {
         Debug.Log("New GetOwner");
         RequestsManager.GetRequest("owners/" + id, true,
-            (err) =>
+            (response) =>
             {
-                JSONObject data = new JSONObject(err.Text);
+                JSONObject data = new JSONObject(response.Text);
                 Debug.Log("Calling success");
                 callbackSuccess?.Invoke(data);
             },
@@ -309,9 +309,9 @@ public class OwnerRequests
     public static void GetPrices(int id, Action<JSONObject> callbackSuccess = null, Action callbackFailure = null)
     {
         RequestsManager.GetRequest("clinics/" + id + "/prices", true,
-            (err) =>
+            (response) =>
             {
-                JSONObject data = new JSONObject(err.Text);
+                JSONObject data = new JSONObject(response.Text);
                 callbackSuccess?.Invoke(data);
             },
             (error) =>
@@ -340,9 +340,9 @@ public class OwnerRequests
     public static void GetRequest(string url, Action<JSONObject> callbackSuccess = null, Action<RequestError> callbackFailure = null, bool showLoading = false)
     {
         RequestsManager.GetRequest(url, true,
-           (err) =>
+           (response) =>
            {
-               JSONObject data = new JSONObject(err.Text);
+               JSONObject data = new JSONObject(response.Text);
                callbackSuccess?.Invoke(data);
            },
                (error) =>
