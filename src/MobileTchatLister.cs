@@ -42,9 +42,9 @@ public class MobileTchatLister : TchatsManager, IPayloadReceiver
             if (tchat.tchatId == currentTchat.tchatId && tchat.hasUnreadMessages)
             {
                 GalraVoRequests.GetTchatMessages (currentTchat.animal.id, currentTchat.clinicId,
-                    delegate (JSONObject x) {
-                        Debug.Log(x);
-                        x.GetField("data", delegate (JSONObject data)
+                    delegate (JSONObject response) {
+                        Debug.Log(response);
+                        response.GetField("data", delegate (JSONObject data)
                             {
                             var messages = new List<Message>();
 
@@ -71,13 +71,13 @@ public class MobileTchatLister : TchatsManager, IPayloadReceiver
     /// </summary>
     public void ReceivedPayload(object payload)
     {
-        var paylaod = payload as MobileTchatPayload;
+        var tchatPayload = payload as MobileTchatPayload;
 
-        messagesList = paylaod?.messagesList;
-        currentTchat = paylaod?.currentTchat;
+        messagesList = tchatPayload?.messagesList;
+        currentTchat = tchatPayload?.currentTchat;
         // affiche l'expiration du tchat si le tchat est actif
         // sinon signale la date d'expiration
-        expirationDate.text = (paylaod.currentTchat.isOpen ? "Ce tchat expirera le : " : "Ce tchat a expiré le : ") + paylaod.currentTchat.expiredAt.ToString(new CultureInfo("fr"));
+        expirationDate.text = (tchatPayload.currentTchat.isOpen ? "Ce tchat expirera le : " : "Ce tchat a expiré le : ") + tchatPayload.currentTchat.expiredAt.ToString(new CultureInfo("fr"));
         FeedMessages(messagesList, false);
     }
 }
