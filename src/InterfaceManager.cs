@@ -92,7 +92,7 @@ public class InterfaceManager : MonoBehaviour
             OwnerManager.Instance.LoadOwnerData(PlayerPrefs.GetInt("ownerId"), () =>
             {
                 ShowScreen(truePanel, null);
-            }, (y) =>
+            }, (err) =>
             {
                 ShowScreen(firstPanel, null);
             });
@@ -110,7 +110,7 @@ public class InterfaceManager : MonoBehaviour
                 {
                     Instance.ShowScreen(truePanel, null);
                 }
-            }, (y) =>
+            }, (err) =>
             {
                 ShowScreen(firstPanel, null);
             });

@@ -471,7 +471,7 @@ public class OwnerManager : MonoBehaviour
                 data.GetField("clinic", (clinic) =>
                     {
                         Debug.Log(clinic.Count);
-                        clinic.GetField("id", (name) => { clinicID = Int32.Parse(name.GetCleanString()); },
+                        clinic.GetField("id", (id) => { clinicID = Int32.Parse(id.GetCleanString()); },
                             JSONUtilities.FailedGetField);
                     },
                     JSONUtilities.FailedOptionalField);
