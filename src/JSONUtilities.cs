@@ -17,8 +17,7 @@ public static class JSONUtilities
             if (c > 127)
             {
                 // This character is too big for ASCII
-                string encodedValue = "\\u" + ((int)c).ToString("x4");
-                sb.Append(encodedValue);
+                sb.Append("\\u" + ((int)c).ToString("x4"));
             }
             else
             {
