@@ -28,8 +28,8 @@ public class PaymentRendezVous : MonoBehaviour, IPayloadReceiver
     {
         // The URL sits at data.href in the response; any missing field goes to FailedGetField.
         OwnerRequests.RequestPaymentURL(consultation.id, z => {
-            z.GetField("data", data2 => {
-            data2.GetField("href", href => {
+            z.GetField("data", data => {
+            data.GetField("href", href => {
                 consultationURL = JSONUtilities.GetCleanString(href);
                 // Invoke finds ServePage by name half a second later, so renaming that method
                 // stops the payment page from opening.

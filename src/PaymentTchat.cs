@@ -37,9 +37,9 @@ public class PaymentTchat : MonoBehaviour, IPayloadReceiver
     {
         OwnerRequests.RequestTchatPaymentURL(tchatMetadata.tchatId, z =>
         {
-            z.GetField("data", data2 =>
+            z.GetField("data", data =>
             {
-                data2.GetField("href", href =>
+                data.GetField("href", href =>
                 {
                     tchatPaymentUrl = JSONUtilities.GetCleanString(href);
                     // ServePage is called by name after half a second, so the method name must
