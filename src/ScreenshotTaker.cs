@@ -24,7 +24,7 @@ public class ScreenshotTaker : MonoBehaviour {
     /// Mirrors the image horizontally: column x goes to column width-1-x (width 4: 0→3, 3→0), and
     /// rows stay in place.
     /// </summary>
-    Texture2D FlipText(Texture2D original) 
+    Texture2D FlipTexture(Texture2D original) 
     {
         Texture2D result = new Texture2D(original.width, original.height);
 
@@ -76,15 +76,14 @@ public class ScreenshotTaker : MonoBehaviour {
     {
         // Copies the frame so the rotations never touch the RawImage's own texture. The casts need
         // source.texture to be a Texture2D.
-        Texture2D screenImage = new Texture2D((int)source.texture.width,
-                                              (int)source.texture.height,
+        Texture2D screenImage = new Texture2D(source.texture.width,
+                                              source.texture.height,
                                               ((Texture2D)source.texture).format,
                                               false,
                                               false);
 
         CallStateHandler.CallState state = stateHandler.GetMobileState();
-        Color[] pixels = ((Texture2D)source.texture).GetPixels();
-        screenImage.SetPixels(pixels);
+        screenImage.SetPixels(((Texture2D)source.texture).GetPixels());
         screenImage.Apply();
 
         // Landscape frames get a quarter turn whose direction depends on platform and camera.
@@ -120,7 +119,7 @@ public class ScreenshotTaker : MonoBehaviour {
         // The mirror is applied after rotating, and only for frames that are not front-facing.
         if(!stateHandler.GetMobileState().isFrontFacing)
         {
-            screenImage = FlipText(screenImage);
+            screenImage = FlipTexture(screenImage);
         }
 
         // Both branches save after adding the picture. Only the local side with a CallApp displays
