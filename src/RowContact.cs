@@ -39,12 +39,8 @@ public class RowContact : MonoBehaviour
         telTextObject.text = c.phone;
         animalTextObject.text = a.name;
 
-        bool male = a.IsDog();
-
         Texture2D texture = AnimalPicturesManager.GetDefaultIcons(a.species);
-        Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-
-        animalLogo.sprite = sprite;
+        animalLogo.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         animalLogo.SetNativeSize();
     }
 
