@@ -28,28 +28,28 @@ public class TabNavigation : MonoBehaviour
 
             if (previous != null)
             {
-                Selectable next = previous.GetComponent("Selectable") as Selectable;
+                Selectable current = previous.GetComponent("Selectable") as Selectable;
 
-                if (next != null)
+                if (current != null)
                 {
-                    Selectable nextSelectable = next.FindSelectableOnDown();
-                    Selectable previousSelectable = next.FindSelectableOnUp();
-                    Selectable rightSelectable = next.FindSelectableOnRight();
-                    Selectable leftSelectable = next.FindSelectableOnLeft();
+                    Selectable downSelectable = current.FindSelectableOnDown();
+                    Selectable upSelectable = current.FindSelectableOnUp();
+                    Selectable rightSelectable = current.FindSelectableOnRight();
+                    Selectable leftSelectable = current.FindSelectableOnLeft();
 
                     // The order of preference is down, then right, then up, then left. If none
                     // exists, the selection stays where it is.
-                    if (nextSelectable != null)
+                    if (downSelectable != null)
                     {
-                        nextSelectable.Select();
+                        downSelectable.Select();
                     }
                     else if (rightSelectable != null)
                     {
                         rightSelectable.Select();
                     }
-                    else if (previousSelectable != null)
+                    else if (upSelectable != null)
                     {
-                        previousSelectable.Select();
+                        upSelectable.Select();
                     }
                     else if (leftSelectable != null)
                     {
