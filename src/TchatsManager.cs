@@ -68,7 +68,7 @@ public class TchatsManager : MonoBehaviour
         foreach (TchatMetadata t in tchats)
         {
             TchatCapsule capsule = Instantiate(tchatCapsulePrefab, tchatCapsulesTransform);
-            capsule.FeedCapsule(t, m =>
+            capsule.FeedCapsule(t, clickedCapsule =>
             {
                 // On mobile, a chat that needs payment opens the payment screen and its messages
                 // are not loaded.
@@ -78,7 +78,7 @@ public class TchatsManager : MonoBehaviour
                     return;
                 }
 
-                FeedTchat(m);
+                FeedTchat(clickedCapsule);
             });
 
             // On desktop with nothing open, the first chat is opened automatically. continue skips
@@ -205,9 +205,9 @@ public class TchatsManager : MonoBehaviour
                 List<Message> messages = new List<Message>();
                 if (data.list.Count != 0)
                 {
-                    foreach (JSONObject messageId in data.list)
+                    foreach (JSONObject messageJson in data.list)
                     {
-                        messages.Add(Message.FromJSON(messageId));
+                        messages.Add(Message.FromJSON(messageJson));
                     }
                 }
 
@@ -257,8 +257,7 @@ public class TchatsManager : MonoBehaviour
                 {
                     // Attachments are uploaded only once the server has returned the new message
                     // id.
-                    int msg_id = int.Parse(JSONUtilities.GetCleanString(id));
-                    SendPiecesJointes(msg_id);
+                    SendPiecesJointes(int.Parse(JSONUtilities.GetCleanString(id)));
                 }, JSONUtilities.FailedGetField);
             }, JSONUtilities.FailedGetField);
 
@@ -284,9 +283,9 @@ public class TchatsManager : MonoBehaviour
     
     private void SendPiecesJointes(int id)
     {
-        foreach (PieceJointeHolder prec in allPieces)
+        foreach (PieceJointeHolder holder in allPieces)
         {
-            GalraVoRequests.SendPieceJointe(id, prec.data, x =>
+            GalraVoRequests.SendPieceJointe(id, holder.data, x =>
                 {
                     Debug.Log("SUCCESS");
                     Debug.Log(x.Text);
@@ -308,9 +307,9 @@ public class TchatsManager : MonoBehaviour
                 List<Message> messages = new List<Message>();
                 if (data.list.Count != 0)
                 {
-                    foreach (JSONObject messageId in data.list)
+                    foreach (JSONObject messageJson in data.list)
                     {
-                        messages.Add(Message.FromJSON(messageId));
+                        messages.Add(Message.FromJSON(messageJson));
                     }
                 }
 
