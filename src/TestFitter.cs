@@ -13,8 +13,7 @@ public class TestFitter : MonoBehaviour
         tr = transform as RectTransform;
         // Waits for end of frame so the text has been laid out before its preferred size is read.
         yield return new WaitForEndOfFrame();
-        Vector2 v2 = text.GetPreferredValues();
-        tr.sizeDelta = v2;
+        tr.sizeDelta = text.GetPreferredValues();
     }
 
 }

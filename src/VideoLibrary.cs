@@ -31,8 +31,7 @@ public class VideoLibrary : VideoLibraryBase
     /// </summary>
     internal void PlayFromIndex(int v)
     {
-        VideoData data = libraryData.library[v];
-        PlayVideo(data);
+        PlayVideo(libraryData.library[v]);
     }
 
     /// <summary>
