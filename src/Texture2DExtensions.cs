@@ -36,8 +36,8 @@ public static class Texture2DExtensions
 					.Select(i => i * texture.width)
 					.Reverse()
 					.ToArray(), texture.width)
-				.SelectMany((frpi, rowIndex) =>
-					frpi.Select(i => originalPixels[i + rowIndex]));
+				.SelectMany((rowStarts, column) =>
+					rowStarts.Select(i => originalPixels[i + column]));
 			
 			if (rotation == Rotation.Right) {
 				rotatedPixels = rotatedPixels.Reverse();

@@ -29,7 +29,7 @@ public static class TextureTools
             yOffset = (int)((sourceHeight - sourceWidth / targetAspect) * 0.5f);
         }
         Color32[] data = source.GetPixels32();
-        Color32[] data2 = new Color32[targetWidth * targetHeight];
+        Color32[] targetData = new Color32[targetWidth * targetHeight];
         for (int y = 0; y < targetHeight; y++)
         {
             float pixely = (y / factor) + yOffset;
@@ -79,14 +79,14 @@ public static class TextureTools
                 int newIndex = y * targetWidth + x;
                 // The four weights sum to 1, so each channel stays within 0..255; the byte cast
                 // truncates.
-                data2[newIndex].r = (byte)r;
-                data2[newIndex].g = (byte)g;
-                data2[newIndex].b = (byte)b;
-                data2[newIndex].a = (byte)a;
+                targetData[newIndex].r = (byte)r;
+                targetData[newIndex].g = (byte)g;
+                targetData[newIndex].b = (byte)b;
+                targetData[newIndex].a = (byte)a;
             }
         }
         Texture2D asTexture = new Texture2D(targetWidth, targetHeight);
-        asTexture.SetPixels32(data2);
+        asTexture.SetPixels32(targetData);
         // Apply(true) also regenerates mipmaps for the new texture.
         asTexture.Apply(true);
         return asTexture;
@@ -118,7 +118,7 @@ public static class TextureTools
             xOffset = (sourceWidth - sourceHeight * targetAspect) * 0.5f;
         }
         Color32[] data = source.GetPixels32();
-        Color32[] data2 = new Color32[targetWidth * targetHeight];
+        Color32[] targetData = new Color32[targetWidth * targetHeight];
 
         // Converted once, outside the loops, rather than per pixel.
         Color32 clearWithBackground = aBackground;
@@ -132,7 +132,7 @@ public static class TextureTools
                 int index = y * targetWidth;
                 for (int x = 0; x < targetWidth; x++)
                 {
-                    data2[index + x] = clearWithBackground;
+                    targetData[index + x] = clearWithBackground;
                 }
                 continue;
             }
@@ -155,7 +155,7 @@ public static class TextureTools
                 // clear pixel if outside of the image
                 if (pixelx0 >= sourceWidth || pixelx0 < 0)
                 {
-                    data2[index] = clearWithBackground;
+                    targetData[index] = clearWithBackground;
                     continue;
                 }
 
@@ -176,14 +176,14 @@ public static class TextureTools
                 float b = c0.b * f0 + c1.b * f1 + c2.b * f2 + c3.b * f3;
                 float a = c0.a * f0 + c1.a * f1 + c2.a * f2 + c3.a * f3;
 
-                data2[index].r = (byte)r;
-                data2[index].g = (byte)g;
-                data2[index].b = (byte)b;
-                data2[index].a = (byte)a;
+                targetData[index].r = (byte)r;
+                targetData[index].g = (byte)g;
+                targetData[index].b = (byte)b;
+                targetData[index].a = (byte)a;
             }
         }
         Texture2D asTexture = new Texture2D(targetWidth, targetHeight);
-        asTexture.SetPixels32(data2);
+        asTexture.SetPixels32(targetData);
         asTexture.Apply(true);
         return asTexture;
     }
