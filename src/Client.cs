@@ -12,7 +12,7 @@ public class Client : Owner
     /// <summary>
     /// "animals" may be an array or an object keyed by id; each entry becomes an Animal.
     /// </summary>
-    public static Client FromJsonbject(JSONObject json)
+    public static Client FromJSONObject(JSONObject json)
     {
         Client client = new Client();
         client.FeedFields(json);

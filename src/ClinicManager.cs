@@ -122,7 +122,7 @@ public class ClinicManager : MonoBehaviour
                         Debug.Log(key);
                         data.GetField(key, client =>
                         {
-                            clientsList.Add(Client.FromJsonbject(client));
+                            clientsList.Add(Client.FromJSONObject(client));
                         }, JSONUtilities.FailedGetField);
                         Debug.Log(key + " done");
                     }
@@ -311,7 +311,7 @@ public class ClinicManager : MonoBehaviour
             {
                 foreach (JSONObject obj in data.list)
                 {
-                    vets.Add(Veterinary.FromJSONbject(obj));
+                    vets.Add(Veterinary.FromJSONObject(obj));
                 }
             }
         }, JSONUtilities.FailedGetField);

@@ -47,7 +47,7 @@ public class Consultation
     /// <summary>
     /// Builds a consultation from server JSON; id is passed in rather than read from the object.
     /// </summary>
-    public static Consultation FromJSONbject(JSONObject consult, int id)
+    public static Consultation FromJSONObject(JSONObject consult, int id)
     {
         Consultation consultation = new Consultation();
         consultation.id = id;
@@ -66,7 +66,7 @@ public class Consultation
             {
                 consult.GetField("vet", (JSONObject vet) =>
                 {
-                    consultation.veterinary = Veterinary.FromJSONbject(vet);
+                    consultation.veterinary = Veterinary.FromJSONObject(vet);
                     vet.GetField("firstname", (JSONObject firstname) =>
                     {
                         consultation.vetFirstname = JSONUtilities.GetCleanString(firstname);
@@ -120,7 +120,7 @@ public class Consultation
 
         consult.GetField("owner", (JSONObject owner) =>
         {
-            consultation.owner = Owner.FronJsonObject(owner);
+            consultation.owner = Owner.FromJSONObject(owner);
         }, JSONUtilities.FailedGetField);
         consult.GetField("price", (JSONObject price) =>
         {

@@ -106,7 +106,7 @@ public class ConsultationsManager : MonoBehaviour
                             data.GetField(consultID, (JSONObject consult) => {
                                 // Keys of "data" are the consultation ids, so each one must parse
                                 // as an int.
-                                consults.Add(Consultation.FromJSONbject(consult, int.Parse(consultID)));
+                                consults.Add(Consultation.FromJSONObject(consult, int.Parse(consultID)));
                             }, JSONUtilities.FailedGetField);
                             Debug.Log(consultID + " done");
                         }
@@ -158,7 +158,7 @@ public class ConsultationsManager : MonoBehaviour
                             {
                                 Debug.Log(consultID);
                                 data.GetField(consultID, (JSONObject consult) => {
-                                    futureConsultations.Add(Consultation.FromJSONbject(consult, int.Parse(consultID)));
+                                    futureConsultations.Add(Consultation.FromJSONObject(consult, int.Parse(consultID)));
                                 }, JSONUtilities.FailedGetField);
                             }
                         }

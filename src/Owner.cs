@@ -12,7 +12,7 @@ public class Owner
     public string email;
     public int civility;
 
-    public static Owner FronJsonObject(JSONObject json)
+    public static Owner FromJSONObject(JSONObject json)
     {
         Owner owner = new Owner();
         owner.FeedFields(json);

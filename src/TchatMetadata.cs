@@ -49,7 +49,7 @@ public class TchatMetadata
 
         jsonObject.GetField("animal", animal => { tchatMetadata.animal = Animal.FromJSONObject(animal); },
             JSONUtilities.FailedGetField);
-        jsonObject.GetField("owner", owner => { tchatMetadata.owner = Owner.FronJsonObject(owner); },
+        jsonObject.GetField("owner", owner => { tchatMetadata.owner = Owner.FromJSONObject(owner); },
             JSONUtilities.FailedGetField);
         jsonObject.GetField("clinic", clinic =>
         {

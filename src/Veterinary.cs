@@ -15,7 +15,7 @@ public class Veterinary
     /// id, firstname and lastname report failures through FailedGetField, the other fields through
     /// FailedOptionalField. id uses int.Parse, which throws on non-numeric text.
     /// </summary>
-    public static Veterinary FromJSONbject(JSONObject vet)
+    public static Veterinary FromJSONObject(JSONObject vet)
     {
         Veterinary veto = new Veterinary();
         vet.GetField("id", (JSONObject id) => { veto.id = int.Parse(JSONUtilities.GetCleanString(id)); }, JSONUtilities.FailedGetField);

@@ -183,7 +183,7 @@ internal sealed class Store
         return j;
     }
 
-    /// <summary>Consultation.FromJSONbject (ids are the keys of the list; "scheduldedAt" spelled as read).</summary>
+    /// <summary>Consultation.FromJSONObject (ids are the keys of the list; "scheduldedAt" spelled as read).</summary>
     public JObject ConsultJson(Consult k)
     {
         var a = Animals[k.AnimalId];

@@ -272,7 +272,7 @@ public class ClinicConsultationTests : AppTest
     }
 
     static Consultation Parse(string dates, string price = "0", string byClinic = "0") =>
-        Consultation.FromJSONbject(new JSONObject("{" + string.Concat(dates.Split(',', StringSplitOptions.RemoveEmptyEntries)
+        Consultation.FromJSONObject(new JSONObject("{" + string.Concat(dates.Split(',', StringSplitOptions.RemoveEmptyEntries)
             .Select(d => $"\"{d}\":\"2030-05-06T10:00:00+02:00\",")) + $"\"price\":\"{price}\",\"requestedByClinic\":{byClinic}}}"), 1);
 
     [Theory]

@@ -149,7 +149,7 @@ public class LiveConsultationTests : AppTest
         new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(href.GetCleanString()).Wait();
         Req((ok, ko) => GalraVoRequests.Connexion(Json(("email", "clinique@example.org"), ("password", "motdepasse1")), ok, ko));
         var data = Req((ok, ko) => GalraVoRequests.AssignConsultation(id, Json(("vetId", vet.ToString()), ("scheduldedAt", DateTime.Now.ToString("s"))), ok, ko));
-        return Consultation.FromJSONbject(data["data"], id);
+        return Consultation.FromJSONObject(data["data"], id);
     }
 
     // The card's button connects, then opens the live panel.
