@@ -30,7 +30,7 @@ public class AnimalIcon : MonoBehaviour, IIcon
 
         if (data.photoTexture == null)
         {
-            displayer.Display(AnimalPicturesManager.GetDefaultPictures(data.species));
+            displayer.Display(AnimalPicturesManager.GetDefaultPicture(data.species));
             // Each Init call adds another handler to the animal's event.
             data.doneLoadingPhoto += () =>
             {
@@ -53,12 +53,12 @@ public class AnimalIcon : MonoBehaviour, IIcon
     /// Unselected icons are drawn at half opacity; selected ones at full opacity with the marker
     /// shown.
     /// </summary>
-    public void SelectedFeedback(bool a)
+    public void SelectedFeedback(bool selected)
     {
         Color newColor = displayer.image.color;
-        newColor.a = (!a ? 0.5f : 1);
+        newColor.a = (!selected ? 0.5f : 1);
 
         displayer.image.color = newColor;
-        selectObject.SetActive(a);
+        selectObject.SetActive(selected);
     }
 }

@@ -15,7 +15,7 @@ public class AnimalPicturesManager : MonoBehaviour
 
     Dictionary<int, Texture2D> _picturesDictionary;
     Dictionary<int, Action<Texture2D> > _callbackLoadedDict;
-    public static Texture2D GetDefaultIcons(Animal.SPECIES species)
+    public static Texture2D GetDefaultIcon(Animal.SPECIES species)
     {
         if (defaultIcons == null)
         {
@@ -30,7 +30,7 @@ public class AnimalPicturesManager : MonoBehaviour
 
         return defaultIcons[species];
     }
-    public static Texture2D GetDefaultPictures(Animal.SPECIES species)
+    public static Texture2D GetDefaultPicture(Animal.SPECIES species)
     {
         if (defaultPictures == null)
         {

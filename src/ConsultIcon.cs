@@ -32,13 +32,13 @@ public class ConsultIcon : MonoBehaviour
         lister.SelectConsultType(this);
     }
 
-    public void SelectedFeedback(bool a)
+    public void SelectedFeedback(bool selected)
     {
         Color color = displayer.color;
         // Unselected icons are shown at half opacity.
-        color.a = a ? 1 : 0.5f;
+        color.a = selected ? 1 : 0.5f;
         displayer.color = color;
-        selectObject.SetActive(a);
+        selectObject.SetActive(selected);
     }
 
 }

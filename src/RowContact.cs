@@ -39,7 +39,7 @@ public class RowContact : MonoBehaviour
         telTextObject.text = c.phone;
         animalTextObject.text = a.name;
 
-        Texture2D texture = AnimalPicturesManager.GetDefaultIcons(a.species);
+        Texture2D texture = AnimalPicturesManager.GetDefaultIcon(a.species);
         animalLogo.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         animalLogo.SetNativeSize();
     }

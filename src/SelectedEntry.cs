@@ -16,9 +16,9 @@ public class SelectedEntry : MonoBehaviour
     /// The label goes into the TMP_Text on the second child, so the prefab must keep that child
     /// order.
     /// </summary>
-    internal void Initiate(Action<SelectedEntry> p, string entryText)
+    internal void Initiate(Action<SelectedEntry> removeCallback, string entryText)
     {
-        removeFeedback = p;
+        removeFeedback = removeCallback;
         label = entryText;
 
         transform.GetChild(1).GetComponent<TMPro.TMP_Text>().text = entryText;

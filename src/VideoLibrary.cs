@@ -26,12 +26,12 @@ public class VideoLibrary : VideoLibraryBase
     }
 
     /// <summary>
-    /// v must index the same library list; an out-of-range value throws
+    /// index must point into the same library list; an out-of-range value throws
     /// ArgumentOutOfRangeException.
     /// </summary>
-    internal void PlayFromIndex(int v)
+    internal void PlayFromIndex(int index)
     {
-        PlayVideo(libraryData.library[v]);
+        PlayVideo(libraryData.library[index]);
     }
 
     /// <summary>

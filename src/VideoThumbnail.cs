@@ -66,11 +66,11 @@ public class VideoThumbnail : MonoBehaviour, IPointerClickHandler, IPointerEnter
     /// Clicks do nothing until this has run. Feeding again replaces the data, picture, title and
     /// callback.
     /// </summary>
-    internal void FeedVideo(VideoData v, Action<VideoThumbnail> _callback)
+    internal void FeedVideo(VideoData videoData, Action<VideoThumbnail> _callback)
     {
-        data = v;
-        rawImage.texture = v.thumbnail;
+        data = videoData;
+        rawImage.texture = videoData.thumbnail;
         callbackSelect = _callback;
-        text.text = v.title;
+        text.text = videoData.title;
     }
 }
