@@ -154,11 +154,11 @@ public class InterfaceManager : MonoBehaviour
             return;
         
         currentPrefab = prefab;
-        CustomPanel go = Instantiate(prefab, panelsTransform);
+        CustomPanel panel = Instantiate(prefab, panelsTransform);
 
         if (payload != null)
         {
-            go.GetComponent<IPayloadReceiver>()?.ReceivedPayload(payload);
+            panel.GetComponent<IPayloadReceiver>()?.ReceivedPayload(payload);
         } 
         
         if (currentPanel != null)
@@ -167,21 +167,21 @@ public class InterfaceManager : MonoBehaviour
             raycaster.enabled = false;
             
             // The new panel sits under the old one so the old one fades out on top of it.
-            go.transform.SetAsFirstSibling();
+            panel.transform.SetAsFirstSibling();
             
             currentPanel.FadeToZero(durationTime, () =>
             {
                 Destroy(currentPanel.gameObject);
-                currentPanel = go;
+                currentPanel = panel;
                 raycaster.enabled = true;
             });
             
-            headerGO?.Activate(go.hasHeader);
-            returnGO?.Activate(go.returnPanel != null);
+            headerGO?.Activate(panel.hasHeader);
+            returnGO?.Activate(panel.returnPanel != null);
         }
         else
         {
-            currentPanel = go;
+            currentPanel = panel;
         }
     }
 
