@@ -4,7 +4,6 @@ using System.IO;
 using System;
 using UnityEngine;
 using DG.Tweening;
-using RSG;
 using TMPro;
 using UnityEngine.UI;
 using Proyecto26;
@@ -417,9 +416,6 @@ public class CompteRenduManager : MonoBehaviour
 
         toSend.SetField("examShots", jsonObject);
         UnityEngine.Debug.Log(toSend.ToString(true).Replace("\"{", "{").Replace("}\"", "}"));
-        RequestHelper helper = new RequestHelper();
-        helper.Uri = $"https://galravo-demo.example/galravo/api/demo/report";
-        helper.BodyString = toSend.ToString(true).Replace("\"{", "{").Replace("}\"", "}");
 
         return toSend;
     }
