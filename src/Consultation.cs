@@ -213,7 +213,7 @@ public class Consultation
         {
             return PAYMENT_STATUS.FREE;
         }
-        else if (requestedByClinic && (requestedByClinic && paymentPaidAt == DateTime.MinValue))
+        else if (requestedByClinic && paymentPaidAt == DateTime.MinValue)
         {
             return PAYMENT_STATUS.PENDING;
         }

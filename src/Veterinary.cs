@@ -20,10 +20,10 @@ public class Veterinary
         Veterinary veto = new Veterinary();
         vet.GetField("id", (JSONObject id) => { veto.id = int.Parse(JSONUtilities.GetCleanString(id)); }, JSONUtilities.FailedGetField);
         vet.GetField("firstname", (JSONObject firstname) => { veto.firstname = JSONUtilities.GetCleanString(firstname); }, JSONUtilities.FailedGetField);
-        vet.GetField("lastname", (JSONObject lastname) => { veto.lastname = JSONUtilities.GetCleanString(lastname);; }, JSONUtilities.FailedGetField);
-        vet.GetField("councilNumber", (JSONObject councilNumber) => { veto.councilNumber = JSONUtilities.GetCleanString(councilNumber);; }, JSONUtilities.FailedOptionalField);
-        vet.GetField("photo", (JSONObject photo) => { veto.photo = JSONUtilities.GetCleanString(photo);; }, JSONUtilities.FailedOptionalField);
-        vet.GetField("signature", (JSONObject signature) => { veto.signature = JSONUtilities.GetCleanString(signature); ; }, JSONUtilities.FailedOptionalField);
+        vet.GetField("lastname", (JSONObject lastname) => { veto.lastname = JSONUtilities.GetCleanString(lastname); }, JSONUtilities.FailedGetField);
+        vet.GetField("councilNumber", (JSONObject councilNumber) => { veto.councilNumber = JSONUtilities.GetCleanString(councilNumber); }, JSONUtilities.FailedOptionalField);
+        vet.GetField("photo", (JSONObject photo) => { veto.photo = JSONUtilities.GetCleanString(photo); }, JSONUtilities.FailedOptionalField);
+        vet.GetField("signature", (JSONObject signature) => { veto.signature = JSONUtilities.GetCleanString(signature); }, JSONUtilities.FailedOptionalField);
         
         // photoTexture is decoded only from a non-empty photo and otherwise stays null.
         if(!string.IsNullOrEmpty(veto.photo))
