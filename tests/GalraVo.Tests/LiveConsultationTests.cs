@@ -193,7 +193,7 @@ public class LiveConsultationTests : AppTest
 
     string Data(string file) => Path.Combine(dataDir, file);
 
-    static CallManager Offline()
+    static CallManager OfflineLivePanel()
     {
         var clinic = Object.Instantiate(LivePanel(false)).GetComponent<CallManager>();
         clinic.consultation = new Consultation { id = 2, animal = new Animal() };
@@ -320,7 +320,7 @@ public class LiveConsultationTests : AppTest
     [InlineData(2, "True:True:False:True", 0, 2)]
     public void ScreenshotsAreTurnedAndMirrored(int width, string phoneState, int x, int y)
     {
-        var clinic = Offline();
+        var clinic = OfflineLivePanel();
         clinic.GetComponent<CallStateHandler>().ReceiveStateAsString(phoneState);
         var frame = new Texture2D(width, 5 - width);
         frame.SetPixel(0, 0, Color.red);
@@ -347,7 +347,7 @@ public class LiveConsultationTests : AppTest
     [InlineData("Patte \"avant\" C:\\", "Patte \"avant\" C:\\")]
     public void DraftsHoldTheEscapedReport(string typed, string saved)
     {
-        var report = Offline().GetComponent<CompteRenduManager>();
+        var report = OfflineLivePanel().GetComponent<CompteRenduManager>();
         report.examen.text = typed;
         report.SaveDocuments();
         Assert.Equal(saved, JObject.Parse(File.ReadAllText(Data("2report.sav")))["reportExamination"].ToString());
